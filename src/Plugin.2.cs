@@ -424,7 +424,7 @@ namespace CysaRa
                 catch (Exception e) { Log.LogWarning("Settings lock: could not follow the last change on the way out: " + e.Message); }
             }
             _configWatcher?.Dispose();
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(_harmony.Id);
         }
 
         /// <summary>

@@ -17,7 +17,6 @@ using Jotunn.Extensions;
 using Jotunn.Managers;
 using Jotunn.Utils;
 using CysaRa.Content;
-using CysaRa.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

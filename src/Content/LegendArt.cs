@@ -264,7 +264,7 @@ namespace CysaRa.Content
         {
             // A null method or missing patch info counts as not ours.
             if (method == null) return false;
-            Patches info = Harmony.GetPatchInfo(method);
+            HarmonyLib.Patches info = Harmony.GetPatchInfo(method);
             if (info == null) return false;
             // Only prefixes and postfixes whose method is declared in LegendArt count; patches
             // from other classes do not.

@@ -109,6 +109,7 @@ namespace CysaRa.Content
                 CommandManager.Instance.AddConsoleCommand(new QolTerrainCommand());
                 CommandManager.Instance.AddConsoleCommand(new QolTableCommand(true));
                 CommandManager.Instance.AddConsoleCommand(new QolTableCommand(false));
+                new Terminal.ConsoleCommand("altars", Loc.T("altars_usage"), delegate(Terminal.ConsoleEventArgs a) { foreach (string line in ReplayAltars.Command(a.Args)) Say(line); });
             }
             catch (Exception ex) { Plugin.Log.LogWarning("Could not add the admin console commands of the QoL add-on: " + ex.Message); }
         }

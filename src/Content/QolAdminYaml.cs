@@ -87,9 +87,12 @@ namespace CysaRa.Content
             }
 
             node.Map = new Dictionary<string, Node>(StringComparer.OrdinalIgnoreCase);
-            while (at < rows.Count && rows[at].Indent == indent)
+            while (at < rows.Count && rows[at].Indent >= indent)
             {
                 Row row = rows[at];
+                // A deeper row left over here, such as one indented under a key that already had
+                // a scalar value, is reported, and only that one row is skipped.
+                if (row.Indent > indent) { problems?.Add("line " + row.Line + ": the spacing is wrong here"); at++; continue; }
                 int colon = row.Text.IndexOf(':');
                 // A row with no colon, or one starting with a colon, is reported and skipped.
                 if (colon <= 0) { problems?.Add("line " + row.Line + ": " + row.Text); at++; continue; }
@@ -105,13 +108,6 @@ namespace CysaRa.Content
                     value = new Node { Value = Clean(rest), Line = row.Line };
                 // Keys compare case-insensitively, and a repeated key overwrites the earlier one.
                 node.Map[key] = value;
-            }
-            // A deeper row left over here, such as one indented under a key that already had a
-            // scalar value, is reported, and only that one row is skipped.
-            if (at < rows.Count && rows[at].Indent > indent)
-            {
-                problems?.Add("line " + rows[at].Line + ": the spacing is wrong here");
-                at++;
             }
             return node;
         }

@@ -1,0 +1,14 @@
+// Stand-in for Jotunn.Configs: how a mod describes a build piece to the PieceManager.
+namespace Jotunn.Configs
+{
+    public class PieceConfig
+    {
+        /// <summary>The name token shown for the piece.</summary>
+        public string Name { get; set; }
+        public string Description { get; set; }
+        /// <summary>The piece table (or tool) it is built with, such as PieceTables.Cultivator.</summary>
+        public string PieceTable { get; set; }
+        /// <summary>What building it costs.</summary>
+        public RequirementConfig[] Requirements { get; set; }
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in for Jotunn.Entities: a build piece a mod adds, with the config that names its piece table
+// and its cost.
+using System.Collections.Generic;
+using Jotunn.Configs;
+using UnityEngine;
+
+namespace Jotunn.Entities
+{
+    public class CustomPiece
+    {
+        public GameObject PiecePrefab { get; }
+        public Piece Piece { get; }
+        /// <summary>The name of the piece table (or tool) it is built with.</summary>
+        public string PieceTable { get; set; }
+        public bool FixReference { get; set; }
+
+        private readonly PieceConfig _config;
+
+        /// <summary>Takes the config's name and description now; the cost is read once the items exist.</summary>
+        public CustomPiece(GameObject piecePrefab, bool fixReference, PieceConfig pieceConfig)
+        {
+            PiecePrefab = piecePrefab;
+            Piece = piecePrefab != null ? piecePrefab.GetComponent<Piece>() : null;
+            FixReference = fixReference;
+            _config = pieceConfig;
+            PieceTable = pieceConfig?.PieceTable;
+            if (Piece != null && pieceConfig != null)
+            {
+                if (pieceConfig.Name != null) Piece.m_name = pieceConfig.Name;
+                if (pieceConfig.Description != null) Piece.m_description = pieceConfig.Description;
+            }
+        }
+
+        /// <summary>Sets the piece's cost from the config's requirements, with the items of the game's ObjectDB.</summary>
+        internal void ApplyRequirements(ObjectDB db)
+        {
+            if (Piece == null || _config?.Requirements == null) return;
+            var resources = new List<Piece.Requirement>();
+            foreach (RequirementConfig requirement in _config.Requirements)
+            {
+                GameObject item = requirement != null ? db.GetItemPrefab(requirement.Item) : null;
+                ItemDrop drop = item != null ? item.GetComponent<ItemDrop>() : null;
+                if (drop == null)
+                {
+                    Managers.PrefabManager.Log.LogWarning("Piece " + PiecePrefab.name + " needs item " + requirement?.Item + ", which the game does not have");
+                    continue;
+                }
+                resources.Add(new Piece.Requirement { m_resItem = drop, m_amount = requirement.Amount, m_recover = requirement.Recover });
+            }
+            Piece.m_resources = resources.ToArray();
+        }
+    }
+}

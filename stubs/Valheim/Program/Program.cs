@@ -1,0 +1,126 @@
+// Stand-in for the game program valheim.exe. It plays the loader's part (BepInEx's chainloader
+// loads the plug-ins of <root>/BepInEx/plugins) and the game's: it makes a small world (see
+// WorldSetup), spawns the local player and runs frames. Each line read from standard input is
+// handed to the game's console, as the F5 console does; wait and quit are the program's own
+// commands. The game root is the folder of valheim.exe, or the one given by --root DIR; --suite NAME
+// asks the add-on to run that check suite.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BepInEx.Bootstrap;
+using UnityEngine;
+
+internal static class Program
+{
+    private const float FrameTime = 0.02f;
+    // The uid of the remote server after join.
+    private const long ServerUid = 1L;
+
+    private static readonly Queue<string> Lines = new Queue<string>();
+    private static bool s_inputEnded;
+    private static bool s_quit;
+    private static float s_waitLeft;
+    private static bool s_piped;
+
+    private static int Main(string[] args)
+    {
+        string root = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location));
+        for (int i = 0; i + 1 < args.Length; i++)
+        {
+            if (args[i] == "--root") root = Path.GetFullPath(args[++i]);
+            // The add-on's check suite to run in the world, as MP_PILOT names it.
+            else if (args[i] == "--suite") Environment.SetEnvironmentVariable("MP_PILOT", args[++i]);
+        }
+        s_piped = System.Console.IsInputRedirected;
+
+        Chainloader.Start(root, "valheim.exe");
+        System.Console.WriteLine("Plug-ins loaded: " + (Chainloader.PluginInfos.Count == 0 ? "none" :
+            string.Join(", ", Chainloader.PluginInfos.Values.Select(p => p.Metadata.Name + " " + p.Metadata.Version).ToArray())));
+
+        WorldSetup.Make(root, "Midgard");
+        new Terminal.ConsoleCommand("wait", "[seconds] - lets that much game time pass before the next line is read", a =>
+        {
+            float seconds;
+            if (a.TryParameterFloat(1, out seconds)) s_waitLeft = Mathf.Max(0f, seconds);
+        });
+        new Terminal.ConsoleCommand("quit", "Ends the game", a => s_quit = true);
+        // Multiplayer in one process: this game becomes a player on a remote server, whose calls
+        // the next command delivers.
+        new Terminal.ConsoleCommand("join", "- from here on this game is a player on a remote server", a =>
+        {
+            ZNet.SetServer(false, false, false, ZNet.instance.GetWorldName(), "", ZNet.World);
+            ZNet.instance.AddPeer(new ZNetPeer { m_uid = ServerUid, m_playerName = "Server", m_server = true });
+        });
+        new Terminal.ConsoleCommand("fromserver", "[rpc] [package in base64] - the remote server calls rpc with that package", a =>
+        {
+            if (a.Length >= 3) ZRoutedRpc.instance.HandleRoutedRPC(ServerUid, a[1], new ZPackage(a[2]));
+        });
+
+        // The world settles for a moment (zones are made, mods see the prefabs) before the player comes.
+        for (int i = 0; i < 10; i++) EngineLoop.Frame(FrameTime);
+        Player player = WorldSetup.SpawnPlayer();
+        System.Console.WriteLine("World " + ZNet.instance.GetWorldName() + " is ready, " + player.GetPlayerName() + " stands at " +
+            player.transform.position.ToString("F0") + "; dev commands " + (Terminal.m_cheat ? "on" : "off") + ". Type help for the commands.");
+
+        Thread reader = new Thread(ReadInput) { IsBackground = true };
+        reader.Start();
+        while (!s_quit)
+        {
+            if (s_waitLeft > 0f)
+            {
+                s_waitLeft -= FrameTime;
+                Frame();
+                continue;
+            }
+            string line = null;
+            lock (Lines)
+            {
+                // Piped input is taken as it comes: the world only moves for commands and waits.
+                if (s_piped && Lines.Count == 0 && !s_inputEnded) Monitor.Wait(Lines);
+                if (Lines.Count > 0) line = Lines.Dequeue();
+                else if (s_inputEnded) break;
+            }
+            if (line != null)
+            {
+                if (line.Trim().Length > 0) global::Console.instance.TryRunCommand(line.Trim());
+                EngineLoop.Frame(FrameTime);
+                continue;
+            }
+            if (!s_piped) Frame();
+        }
+        Quit();
+        return 0;
+    }
+
+    // One frame; at about 50 frames a second of wall time when a person types, as fast as
+    // possible when the input is piped.
+    private static void Frame()
+    {
+        EngineLoop.Frame(FrameTime);
+        if (!s_piped) Thread.Sleep((int)(FrameTime * 1000f));
+    }
+
+    private static void ReadInput()
+    {
+        string line;
+        while ((line = System.Console.ReadLine()) != null)
+            lock (Lines) { Lines.Enqueue(line); Monitor.Pulse(Lines); }
+        lock (Lines) { s_inputEnded = true; Monitor.Pulse(Lines); }
+    }
+
+    // As a game quits: every behaviour hears OnApplicationQuit (the game saves), then everything
+    // is destroyed (OnDisable, OnDestroy).
+    private static void Quit()
+    {
+        HashSet<GameObject> objects = new HashSet<GameObject>();
+        foreach (MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>(true)) objects.Add(behaviour.gameObject);
+        foreach (GameObject go in objects)
+            if (go != null) go.SendMessage("OnApplicationQuit", null, SendMessageOptions.DontRequireReceiver);
+        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true))
+            if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+        System.Console.WriteLine("Bye");
+        System.Console.Out.Flush();
+    }
+}

@@ -1,0 +1,429 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using CysaRa.Content;
+using HarmonyLib;
+using UnityEngine;
+using Xunit;
+
+namespace CysaRa.Tests
+{
+    /// Chest rules, the slot panel and bags, parties, trees and hidden pieces, in-process through the
+    /// add-on's own classes on the stand-in world.
+    public class ChestsSlotsTests : IDisposable
+    {
+        static readonly ConfigFile File = new ConfigFile(Path.Combine(Path.GetTempPath(), "cysara-chests-" + Guid.NewGuid().ToString("N") + ".cfg"), false);
+        readonly List<GameObject> _made = new List<GameObject>();
+
+        public ChestsSlotsTests()
+        {
+            if (Plugin.Log == null) Plugin.Log = new ManualLogSource("tests");
+            if (ZDOMan.instance == null) new ZDOMan(1L);
+        }
+
+        public void Dispose()
+        {
+            foreach (GameObject go in _made) UnityEngine.Object.DestroyImmediate(go);
+            Player.m_localPlayer = null;
+        }
+
+        static Synced<T> Set<T>(string key, T value)
+        {
+            var entry = File.Bind("tests", key, value, "");
+            entry.Value = value;
+            return ConfigSync.Register(entry, value);
+        }
+
+        static PlayerOption<T> Own<T>(string key, T value)
+        {
+            var entry = File.Bind("tests", key, value, "");
+            entry.Value = value;
+            return ConfigSync.RegisterOption(entry, value);
+        }
+
+        static ConfigEntry<T> Mine<T>(string key, T value)
+        {
+            var entry = File.Bind("tests", key, value, "");
+            entry.Value = value;
+            return entry;
+        }
+
+        static void Frame()
+        {
+            // Two frames, as one frame's time is capped at a third of a second.
+            EngineLoop.Frame(0.3f);
+            EngineLoop.Frame(0.3f);
+        }
+
+        // A frame, and the inventory laid out as the add-on's tick does.
+        static void Lay()
+        {
+            Frame();
+            InventoryRows.Tick();
+        }
+
+        Container Chest(string given, Vector3 at)
+        {
+            var go = new GameObject("piece_chest_wood");
+            _made.Add(go);
+            go.transform.position = at;
+            var view = go.AddComponent<ZNetView>();
+            var chest = go.AddComponent<Container>();
+            if (given != null) view.GetZDO().Set("MP_ChestName", given);
+            return chest;
+        }
+
+        static ItemDrop.ItemData Item(string prefab, string shared, ItemDrop.ItemData.ItemType type)
+        {
+            var item = new ItemDrop.ItemData();
+            item.m_shared.m_name = shared;
+            item.m_shared.m_itemType = type;
+            item.m_shared.m_maxStackSize = 50;
+            item.m_dropPrefab = new GameObject(prefab);
+            return item;
+        }
+
+        Player Me(string name)
+        {
+            var go = new GameObject("Player");
+            _made.Add(go);
+            var player = go.AddComponent<Player>();
+            player.SetPlayerID(name.GetHashCode() & 0xffff, name);
+            return player;
+        }
+
+        // ---- job 10: chest rules --------------------------------------------------------------
+
+        [Fact]
+        public void CraftingTakesOnlyFromAllowedChestsAndAChestRefusesWhatItsRulesDeny()
+        {
+            Container ore = Chest("Ore chest", new Vector3(0, 0, 0));
+            Container pantry = Chest("Pantry", new Vector3(2, 0, 0));
+            Container plain = Chest(null, new Vector3(4, 0, 0));
+            QolChestRules.Enabled = Set("craft on", true);
+            QolChestRules.Skips = Set("skips", "");
+            QolChestRules.Only = Set("only", "");
+            QolChestRules.Items = Set("items", "Ore chest: !$item_iron");
+            QolChestRules.StoreEnabled = Set("store on", true);
+            QolChestRules.Ground = Set("ground", "Ore chest: !$item_wood");
+            QolChestRules.Pockets = Set("pockets", "Pantry: $item_hammer");
+            Frame();
+
+            List<Container> iron = Nearby.ForCraftingItem(Vector3.zero, 25f, "$item_iron");
+            Assert.DoesNotContain(ore, iron);
+            Assert.Contains(pantry, iron);
+            Assert.Contains(ore, Nearby.ForCraftingItem(Vector3.zero, 25f, "$item_wood"));
+
+            var wood = Item("Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material);
+            var drop = new GameObject("Wood").AddComponent<ItemDrop>();
+            _made.Add(drop.gameObject);
+            drop.m_itemData = wood;
+            Assert.Equal(pantry, GroundStore.ChestFor(drop, ore.transform.position, 10f, false));
+            Assert.False(StorageRoutes.Fits(pantry, wood));
+            Assert.True(StorageRoutes.Fits(plain, wood));
+
+            // Off, every rule is ignored.
+            QolChestRules.Enabled.Value = false;
+            QolChestRules.StoreEnabled.Value = false;
+            Frame();
+            Assert.Contains(ore, Nearby.ForCraftingItem(Vector3.zero, 25f, "$item_iron"));
+            Assert.True(StorageRoutes.Fits(pantry, wood));
+        }
+
+        [Fact]
+        public void AGlobSkipsAChestAndSkippingWinsOverOnly()
+        {
+            Container ore = Chest("Ore chest", new Vector3(0, 0, 0));
+            Container pantry = Chest("Pantry", new Vector3(2, 0, 0));
+            QolChestRules.Enabled = Set("craft on", true);
+            QolChestRules.Skips = Set("skips", "ORE*");
+            QolChestRules.Only = Set("only", "pantry; ore chest");
+            QolChestRules.Items = Set("items", "");
+            Frame();
+            List<Container> kept = Nearby.ForCrafting(Vector3.zero, 25f);
+            Assert.DoesNotContain(ore, kept);
+            Assert.Contains(pantry, kept);
+        }
+
+        [Fact]
+        public void AnItemListAllowsOnlyItsItemsAndAMarkedWordIsRefused()
+        {
+            Container ore = Chest("Ore chest", new Vector3(0, 0, 0));
+            QolChestRules.StoreEnabled = Set("store on", true);
+            QolChestRules.Ground = Set("ground", "");
+            QolChestRules.Pockets = Set("pockets", "Ore*|Metal chest: $item_iron, !-$item_tin");
+            Frame();
+            Assert.True(StorageRoutes.Fits(ore, Item("Iron", "$item_iron", ItemDrop.ItemData.ItemType.Material)));
+            Assert.False(StorageRoutes.Fits(ore, Item("Tin", "$item_tin", ItemDrop.ItemData.ItemType.Material)));
+            Assert.False(StorageRoutes.Fits(ore, Item("Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material)));
+        }
+
+        // ---- job 11: slots, bags and backpack ------------------------------------------------
+
+        void PanelOn(int quick, int food)
+        {
+            Plugin.EquipmentAndQuickSlotsAllowed = Set("panel allowed", true);
+            Plugin.EquipmentAndQuickSlots = Own("panel", true);
+            EquipmentSlots.QuickSlots = Own("quick", quick);
+            Plugin.FoodSlots = Own("food", food);
+            Plugin.AmmoSlot = Own("ammo", false);
+            Plugin.QuickSlotsAnyItem = Own("any", false);
+            QolSlots.SlotApi = Mine("api", true);
+            QolSlots.TwoMore = Mine("two more", false);
+            Backpack.Enabled = Set("backpack", true);
+            QolSlots.BagNames = Mine("bags", "BeltStrength:2");
+        }
+
+        [Fact]
+        public void SlotsHoldItemsByIdAndAWornBagAddsRows()
+        {
+            Player me = Me("Tove");
+            me.SetLocalPlayer();
+            PanelOn(6, 3);
+            Lay();
+            Inventory bag = me.GetInventory();
+            Assert.True(SlotsApi.IsActive());
+            int rows = SlotsApi.GetBagRows();
+
+            var meat = Item("CookedMeat", "$item_cookedmeat", ItemDrop.ItemData.ItemType.Consumable);
+            meat.m_shared.m_food = 30f;
+            bag.AddItem(meat);
+            Assert.Equal("food1", SlotsApi.AddItem(meat));
+            Assert.Same(meat, SlotsApi.GetItem("food1"));
+            Assert.Equal(6, SlotsApi.GetQuickItems().Count);
+
+            var belt = Item("BeltStrength", "$item_beltstrength", ItemDrop.ItemData.ItemType.Utility);
+            bag.AddItem(belt);
+            me.EquipItem(belt, false);
+            Lay();
+            Assert.Equal(rows + 2, SlotsApi.GetBagRows());
+            // The meat followed its cell down.
+            Assert.Same(meat, SlotsApi.GetItem("food1"));
+
+            QolSlots.SlotApi.Value = false;
+            Assert.Null(SlotsApi.GetItem("food1"));
+            Assert.Empty(SlotsApi.GetSlotIds());
+        }
+
+        [Fact]
+        public void ThePlainBackpackGoesIntoTheGameFromItsStartWhileBackpackIsOn()
+        {
+            GameRun on = GameRun.Start("[9 - Crafting and inventory]\nBackpack = true\n", "wait 1");
+            Assert.Contains("The plain backpack is in the item list.", on.Output);
+            GameRun off = GameRun.Start(null, "wait 1");
+            Assert.DoesNotContain("The plain backpack", off.Output);
+        }
+
+        [Fact]
+        public void AFoodSlotRefusesStoneAndTheFreeCellOfFoodIsAFoodCell()
+        {
+            Player me = Me("Tove");
+            me.SetLocalPlayer();
+            PanelOn(6, 3);
+            Lay();
+            var stone = Item("Stone", "$item_stone", ItemDrop.ItemData.ItemType.Material);
+            Assert.False(SlotsApi.CanPut("food2", stone));
+            Assert.False(SlotsApi.PutItem("food2", stone));
+            // Quick 7 is off until Two more quick slots is on.
+            Assert.False(SlotsApi.IsOpen("quick7"));
+            QolSlots.TwoMore.Value = true;
+            Assert.True(SlotsApi.IsOpen("quick7"));
+        }
+
+        // ---- job 12: parties -------------------------------------------------------------------
+
+        [Fact]
+        public void PartyApiAnswersForAPartyOfTwoAndSaysChangedOncePerChange()
+        {
+            var harmony = new Harmony("tests.party");
+            harmony.CreateClassProcessor(typeof(PartyApiPatches)).Patch();
+            try
+            {
+                Player me = Me("Tove");
+                me.SetLocalPlayer();
+                Player ada = Me("Ada");
+                Parties.Enabled = Set("parties", true);
+                Parties.Size = Set("party size", 5);
+                QolSlots.PartyApi = Mine("party api", true);
+                int changed = 0;
+                Action count = () => changed++;
+                PartyApi.Changed += count;
+                Frame();
+                Parties.Tick();
+                changed = 0;
+
+                Assert.Equal("Ada joined your party.", Parties.Invite("Ada"));
+                Frame();
+                Parties.Tick();
+                Parties.Tick();
+                Assert.Equal(1, changed);
+                Assert.True(PartyApi.InParty());
+                Assert.True(PartyApi.IsLeader());
+                Assert.Equal(2, PartyApi.GetSize());
+                Assert.True(PartyApi.IsMemberName("ADA"));
+                Assert.True(PartyApi.IsPartyMateOf(ada));
+
+                QolSlots.PartyApi.Value = false;
+                Assert.False(PartyApi.InParty());
+                Assert.Empty(PartyApi.GetMembers());
+                PartyApi.Changed -= count;
+                Parties.Leave();
+            }
+            finally { harmony.UnpatchAll(harmony.Id); }
+        }
+
+        [Fact]
+        public void ThePartyCommandAnswersFromTheGameStart()
+        {
+            GameRun run = GameRun.Start("[6 - World]\nParties = true\n", "party", "party invite Nobody");
+            Assert.Contains("You are not in a party.", run.Output);
+            Assert.Contains("No player called Nobody is here.", run.Output);
+        }
+
+        [Fact]
+        public void APartyTakesNoMoreThanItsLimit()
+        {
+            Player me = Me("Tove");
+            me.SetLocalPlayer();
+            Me("Ada");
+            Me("Bo");
+            Parties.Enabled = Set("parties", true);
+            Parties.Size = Set("party size", 2);
+            Parties.Leave();
+            Parties.Invite("Ada");
+            Assert.Equal("The party is full at 2.", Parties.Invite("Bo"));
+            Assert.Equal(2, Parties.Roster.Count);
+            Parties.Leave();
+        }
+
+        // ---- job 13: seeds and stumps -------------------------------------------------------------
+
+        GameObject ItemPrefab(string name, ItemDrop.ItemData.ItemType type)
+        {
+            var go = new GameObject(name);
+            _made.Add(go);
+            var drop = go.AddComponent<ItemDrop>();
+            drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
+            drop.m_itemData.m_shared.m_itemType = type;
+            drop.m_itemData.m_dropPrefab = go;
+            return go;
+        }
+
+        static int Count(string name)
+        {
+            int n = 0;
+            foreach (ItemDrop drop in ItemDrop.GetInstances()) if (drop != null && drop.gameObject.name.StartsWith(name)) n++;
+            return n;
+        }
+
+        [Fact]
+        public void AFelledTreeDropsItsSeedAndLeavesAStumpOnlyAsTheStumpSettingSays()
+        {
+            var harmony = new Harmony("tests.trees");
+            harmony.CreateClassProcessor(typeof(TreeSeeds)).Patch();
+            harmony.CreateClassProcessor(typeof(Patches.GatheringPatches)).Patch();
+            harmony.CreateClassProcessor(typeof(Patches.TreeReplantPatches)).Patch();
+            try
+            {
+                TreeSeeds.Always = Set("seed always", true);
+                TreeSeeds.Multiplier = Set("seed times", 1f);
+                TreeStumps.Mode = Set("stumps", "No stump");
+                GameObject wood = ItemPrefab("Wood", ItemDrop.ItemData.ItemType.Material);
+                GameObject seeds = ItemPrefab("BeechSeeds", ItemDrop.ItemData.ItemType.Material);
+                var stump = new GameObject("Beech_Stub");
+                _made.Add(stump);
+                stump.AddComponent<ItemDrop>();
+
+                foreach (string mode in new[] { "No stump", "As in the game" })
+                {
+                    TreeStumps.Mode.Value = mode;
+                    var tree = new GameObject("Beech1").AddComponent<TreeBase>();
+                    tree.m_health = 1f;
+                    tree.m_stubPrefab = stump;
+                    tree.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = wood, m_stackMin = 1, m_stackMax = 1, m_weight = 1f });
+                    // The seed is listed but never rolled.
+                    tree.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = seeds, m_stackMin = 1, m_stackMax = 1, m_weight = 0f });
+                    int seedsBefore = Count("BeechSeeds"), stumpsBefore = Count("Beech_Stub(");
+                    var hit = new HitData();
+                    hit.m_damage.m_chop = 10f;
+                    tree.Damage(hit);
+                    Assert.Equal(seedsBefore + 1, Count("BeechSeeds"));
+                    Assert.Equal(stumpsBefore + (mode == "No stump" ? 0 : 1), Count("Beech_Stub("));
+                }
+            }
+            finally
+            {
+                harmony.UnpatchAll(harmony.Id);
+                foreach (ItemDrop drop in new List<ItemDrop>(ItemDrop.GetInstances())) if (drop != null) UnityEngine.Object.DestroyImmediate(drop.gameObject);
+            }
+        }
+
+        // ---- job 14: hidden pieces ----------------------------------------------------------------
+
+        static List<Piece> Offered(PieceTable table)
+        {
+            var all = new List<Piece>();
+            foreach (List<Piece> pieces in Traverse.Create(table).Field("m_availablePiecesByCategory").GetValue<List<List<Piece>>>()) all.AddRange(pieces);
+            return all;
+        }
+
+        // The character's unique keys, where a bought plan leaves its key.
+        static HashSet<string> Uniques(Player player)
+        {
+            return Traverse.Create(player).Field("m_uniques").GetValue<HashSet<string>>();
+        }
+
+        [Fact]
+        public void AKitPieceStaysOutOfTheHammerUntilItsPlanIsBought()
+        {
+            var harmony = new Harmony("tests.hidden");
+            harmony.CreateClassProcessor(typeof(HiddenPieceHooks)).Patch();
+            try
+            {
+                HiddenPieces.MoreOn = Set("more pieces", true);
+                HiddenPieces.NeedFinding = Set("need finding", true);
+                ItemPrefab("Wood", ItemDrop.ItemData.ItemType.Material);
+                ItemPrefab("BoneFragments", ItemDrop.ItemData.ItemType.Material);
+                GameObject hammerItem = ItemPrefab("Hammer", ItemDrop.ItemData.ItemType.Tool);
+                var table = new GameObject("_HammerPieceTable").AddComponent<PieceTable>();
+                _made.Add(table.gameObject);
+                hammerItem.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = table;
+                var fence = new GameObject("goblin_fence");
+                _made.Add(fence);
+                Piece piece = fence.AddComponent<Piece>();
+                piece.m_name = "$piece_goblin_fence";
+
+                var db = new GameObject("_ObjectDB").AddComponent<ObjectDB>();
+                _made.Add(db.gameObject);
+                foreach (string name in new[] { "Wood", "BoneFragments", "Hammer" })
+                    foreach (GameObject go in _made) if (go.name == name) db.m_items.Add(go);
+                Traverse.Create(db).Method("UpdateRegisters").GetValue();
+                var scene = new GameObject("_ZNetScene").AddComponent<ZNetScene>();
+                _made.Add(scene.gameObject);
+                Traverse.Create(scene).Field("m_namedPrefabs").GetValue<Dictionary<int, GameObject>>()["goblin_fence".GetStableHashCode()] = fence;
+
+                Player me = Me("Tove");
+                me.SetLocalPlayer();
+                HiddenPieceHooks.Make();
+                Assert.Contains(fence, table.m_pieces);
+                var known = new HashSet<string> { piece.m_name };
+                table.UpdateAvailable(known, me, false, false);
+                Assert.DoesNotContain(piece, Offered(table));
+
+                // Buying the Fuling plan sets its key.
+                Uniques(me).Add(HiddenPlans.KeyOf(HiddenPieces.Fuling));
+                table.UpdateAvailable(known, me, false, false);
+                Assert.Contains(piece, Offered(table));
+
+                // Off, nothing is hidden.
+                Uniques(me).Clear();
+                HiddenPieces.NeedFinding.Value = false;
+                table.UpdateAvailable(known, me, false, false);
+                Assert.Contains(piece, Offered(table));
+            }
+            finally { harmony.UnpatchAll(harmony.Id); }
+        }
+    }
+}

@@ -1,0 +1,257 @@
+using BepInEx;
+using BepInEx.Bootstrap;
+using CysaRa.Content;
+using CysaRa.Patches;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static CysaRa.Tests.SurvivalTests;
+
+namespace CysaRa.Tests
+{
+    /// Job 16: regen scale, durability left out, dungeon rooms, the Dvergr hammer, tools back after a
+    /// swim, creature fear, trophy plates, the loot add-on check, the tracker panel and standing.
+    public class WorldFeatureTests
+    {
+        static ItemDrop.ItemData Item(string prefab, ItemDrop.ItemData.ItemType type)
+        {
+            var item = new ItemDrop.ItemData { m_dropPrefab = new GameObject(prefab), m_durability = 100f };
+            item.m_shared.m_name = "$item_" + prefab.ToLowerInvariant();
+            item.m_shared.m_itemType = type;
+            item.m_shared.m_useDurability = true;
+            item.m_shared.m_maxDurability = 100f;
+            return item;
+        }
+
+        static void World()
+        {
+            if (ZDOMan.instance == null) new ZDOMan(1L);
+            if (ZNetScene.instance == null) new GameObject("_ZNetScene").AddComponent<ZNetScene>();
+            if (ObjectDB.instance == null) new GameObject("_ObjectDB").AddComponent<ObjectDB>();
+            if (ZoneSystem.instance == null) new GameObject("_ZoneSystem").AddComponent<ZoneSystem>();
+        }
+
+        [Fact]
+        public void RegenerationFollowsThePool()
+        {
+            Hooked(typeof(RegenScale), () =>
+            {
+                RegenScale.Enabled = Setting(true);
+                RegenScale.Reference = Setting(50f);
+                Player player = NewPlayer();
+                float health = 1f, stamina = 1f;
+                player.GetSEMan().ModifyHealthRegen(ref health);
+                player.GetSEMan().ModifyStaminaRegen(ref stamina);
+                Assert.Equal(player.GetMaxHealth() / 50f, health, 3);
+                Assert.Equal(player.GetMaxStamina() / 50f, stamina, 3);
+                RegenScale.Enabled = Setting(false);
+                health = 1f;
+                player.GetSEMan().ModifyHealthRegen(ref health);
+                Assert.Equal(1f, health);
+            });
+        }
+
+        [Fact]
+        public void AListedItemDrainsAtTheWorldsRate()
+        {
+            Hooked(typeof(DurabilityLeftOut), () =>
+            {
+                DurabilityLeftOut.Names = Setting("SwordBronze");
+                DurabilityLeftOut.BurnOut = Setting("");
+                DurabilityPatches.WorldRate = 1f;
+                Game.m_durabilityRate = 3f;
+                try
+                {
+                    Humanoid body = new GameObject("Body").AddComponent<Humanoid>();
+                    ItemDrop.ItemData listed = Item("SwordBronze", ItemDrop.ItemData.ItemType.OneHandedWeapon);
+                    ItemDrop.ItemData other = Item("Axe", ItemDrop.ItemData.ItemType.OneHandedWeapon);
+                    listed.m_shared.m_durabilityDrain = other.m_shared.m_durabilityDrain = 1f;
+                    body.DrainEquipedItemDurability(listed, 1f);
+                    body.DrainEquipedItemDurability(other, 1f);
+                    Assert.Equal(99f, listed.m_durability, 3);
+                    Assert.Equal(97f, other.m_durability, 3);
+                    Assert.Equal(3f, Game.m_durabilityRate);
+                }
+                finally { Game.m_durabilityRate = 1f; }
+            });
+        }
+
+        [Fact]
+        public void ADungeonGrowsByTheBossesBeaten()
+        {
+            World();
+            Hooked(typeof(DungeonRooms), () =>
+            {
+                DungeonRooms.SunkenCrypts = Setting(0);
+                DungeonRooms.GrowthPerBoss = Setting(10);
+                foreach (string boss in new[] { "defeated_eikthyr", "defeated_gdking", "defeated_bonemass" })
+                    ZoneSystem.instance.SetGlobalKey(boss);
+                DungeonGenerator dungeon = new GameObject("Crypt").AddComponent<DungeonGenerator>();
+                dungeon.m_algorithm = DungeonGenerator.Algorithm.Dungeon;
+                dungeon.m_themes = Room.Theme.SunkenCrypt;
+                dungeon.m_minRooms = 20;
+                dungeon.m_maxRooms = 30;
+                dungeon.Generate(7, ZoneSystem.SpawnMode.Full);
+                Assert.Equal(39, dungeon.m_maxRooms);
+                Assert.Equal(29, dungeon.m_minRooms);
+            });
+        }
+
+        [Fact]
+        public void TheHammerTakesDownOnlyListedPiecesInADvergrPlace()
+        {
+            World();
+            new GameObject("Mistlands_DvergrTownEntrance1").AddComponent<Location>().transform.position = new Vector3(500f, 0f, 500f);
+            GameObject stool = new GameObject("dvergrprops_stool");
+            stool.transform.position = new Vector3(505f, 0f, 500f);
+            stool.AddComponent<ZNetView>();
+            stool.AddComponent<WearNTear>();
+            GameObject wall = new GameObject("woodwall");
+            wall.transform.position = stool.transform.position;
+            GameObject farStool = new GameObject("dvergrprops_stool");
+            farStool.transform.position = new Vector3(-900f, 0f, 0f);
+
+            Assert.True(DvergrHammer.Qualifies(stool));
+            Assert.False(DvergrHammer.Qualifies(wall));
+            Assert.False(DvergrHammer.Qualifies(farStool));
+            Assert.True(DvergrHammer.Remove(NewPlayer(), stool));
+            EngineLoop.Frame(0.02f);
+            Assert.True(stool == null);
+        }
+
+        [Fact]
+        public void ToolsComeBackAfterASwim()
+        {
+            Hooked(typeof(ReequipAfterSwim), () =>
+            {
+                ReequipAfterSwim.Enabled = Setting(true);
+                Player player = NewPlayer();
+                ItemDrop.ItemData axe = Item("AxeBronze", ItemDrop.ItemData.ItemType.OneHandedWeapon);
+                player.GetInventory().AddItem(axe);
+                player.EquipItem(axe);
+                Assert.Same(axe, player.RightItem);
+                player.transform.position = new Vector3(0f, Floating.GetLiquidLevel(Vector3.zero) - 5f, 0f);
+                EngineLoop.Frame(0.02f);
+                EngineLoop.Frame(0.02f);
+                Assert.Null(player.RightItem);
+                player.transform.position = new Vector3(0f, Floating.GetLiquidLevel(Vector3.zero) + 5f, 0f);
+                EngineLoop.Frame(0.02f);
+                Assert.Null(player.RightItem);
+                EngineLoop.Frame(1f);
+                Assert.Same(axe, player.RightItem);
+            });
+        }
+
+        [Fact]
+        public void FearLeavesOutListedCreaturesAndOnlyWildlifePanics()
+        {
+            CreatureFear.LeftOut = Setting("Boar, , Neck");
+            Character boar = new GameObject("Boar_young").AddComponent<Character>();
+            Character boar2 = new GameObject("Boar2").AddComponent<Character>();
+            Assert.True(CreatureFear.LeftAlone(boar));
+            // A name covers the prefab and the prefab with an underscore suffix, nothing longer.
+            Assert.False(CreatureFear.LeftAlone(boar2));
+            Assert.True(CreatureFear.Wild(boar2));
+            Assert.False(CreatureFear.Wild(new GameObject("Greydwarf").AddComponent<Character>()));
+        }
+
+        [Fact]
+        public void ATrophyStandShowsItsCreaturesName()
+        {
+            World();
+            GameObject trophy = new GameObject("TrophyNeck");
+            ItemDrop drop = trophy.AddComponent<ItemDrop>();
+            drop.m_itemData.m_shared.m_name = "$item_trophy_neck";
+            drop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Trophy;
+            ObjectDB.instance.m_items.Add(trophy);
+            GameObject neck = new GameObject("Neck");
+            neck.AddComponent<Character>().m_name = "Neck";
+            neck.AddComponent<CharacterDrop>().m_drops.Add(new CharacterDrop.Drop { m_prefab = trophy });
+            ZNetScene.instance.m_prefabs.Add(neck);
+
+            GameObject stand = new GameObject("MP_TrophyPlaque");
+            ZNetView view = stand.AddComponent<ZNetView>();
+            stand.AddComponent<ItemStand>();
+            TrophyPlate plate = stand.AddComponent<TrophyPlate>();
+            plate.OneLine = true;
+            EngineLoop.Frame(0.02f);
+            view.GetZDO().Set(ZDOVars.s_item, "TrophyNeck".GetStableHashCode());
+            plate.Refresh();
+            Assert.Equal("<b>Neck</b>", stand.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        }
+
+        [Fact]
+        public void TheLootAddOnsMagicIsSeenOnlyWhenItIsLoaded()
+        {
+            ItemDrop.ItemData item = Item("SwordIron", ItemDrop.ItemData.ItemType.OneHandedWeapon);
+            item.m_customData[EpicLootTogether.MagicKey] = "{\"Rarity\":2}";
+            Assert.False(EpicLootTogether.Magic(item));
+            Chainloader.PluginInfos[EpicLootTogether.Guid] = new PluginInfo();
+            try
+            {
+                Assert.True(EpicLootTogether.Magic(item));
+                item.m_customData[EpicLootTogether.MagicKey] = "null";
+                Assert.False(EpicLootTogether.Magic(item));
+            }
+            finally { Chainloader.PluginInfos.Remove(EpicLootTogether.Guid); }
+        }
+
+        [Fact]
+        public void TheTrackerPanelShowsItsText()
+        {
+            Hud hud = TheHud();
+            ZeldaTracker.Show("Rune Hand", "Glue two planks", "[E]", null, "");
+            Assert.True(ZeldaTracker.Visible);
+            string shown = hud.m_rootObject.transform.Find("CysaRa_RuneHandTutorial").GetComponentInChildren<Text>().text;
+            Assert.Equal("<color=#D9A441><b>Rune Hand</b></color>\nGlue two planks\n<color=yellow>[E]</color>", shown);
+            ZeldaTracker.Hide();
+            Assert.False(ZeldaTracker.Visible);
+        }
+
+        [Fact]
+        public void AReputationMapsToItsBand()
+        {
+            Assert.Equal(Rank.Honoured, Renown.Of(45));
+            Assert.Equal(Rank.Neutral, Renown.Of(-10));
+            Assert.Equal(Rank.Unfriendly, Renown.Of(-11));
+            Assert.Equal(Rank.KinSworn, Renown.Of(150));
+            Assert.Equal(Rank.Hated, Renown.Of(-150));
+            Assert.True(Renown.Attacks(-70));
+            Assert.False(Renown.Attacks(-40));
+            Assert.Equal(70, Renown.FloorOf(Rank.Revered));
+        }
+
+        [Fact]
+        public void RoomPlansKeepWithinBoundsAndLeaveUnsetThemesAlone()
+        {
+            DungeonRooms.GrowthPerBoss = Setting(0);
+            DungeonRooms.FrostCaves = Setting(500);
+            DungeonRooms.BurialChambers = Setting(0);
+            // No setting and no growth: the game's numbers stand.
+            Assert.False(DungeonRooms.Plan(Room.Theme.ForestCrypt, 20, 30, 5, out int min, out int max));
+            Assert.Equal(new[] { 20, 30 }, new[] { min, max });
+            // A huge setting is held at 200, and the floor at three quarters of it.
+            Assert.True(DungeonRooms.Plan(Room.Theme.Cave, 20, 30, 0, out min, out max));
+            Assert.Equal(new[] { 150, 200 }, new[] { min, max });
+            // Growth is held to 50 percent a boss.
+            DungeonRooms.GrowthPerBoss = Setting(90);
+            Assert.True(DungeonRooms.Plan(Room.Theme.ForestCrypt, 10, 10, 2, out min, out max));
+            Assert.Equal(new[] { 15, 20 }, new[] { min, max });
+        }
+
+        [Fact]
+        public void RegenFactorIsHeldBetweenATenthAndForty()
+        {
+            Assert.Equal(0.1f, RegenScale.Factor(5f, 100f));
+            Assert.Equal(40f, RegenScale.Factor(5000f, 100f));
+            Assert.Equal(1f, RegenScale.Factor(0f, 100f));
+            Assert.Equal(2.5f, RegenScale.Factor(250f, 100f));
+        }
+
+        [Fact]
+        public void DurabilityListsSplitOnCommasSemicolonsAndLines()
+        {
+            Assert.Equal(new[] { "torch", "torchmist", "sparkler" }, DurabilityLeftOut.Parse("Torch; Torch Mist,\n,Sparkler"));
+        }
+    }
+}
