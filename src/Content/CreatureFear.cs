@@ -458,5 +458,22 @@ namespace CysaRa.Content
             // picks the last target is kept even if it is wet.
             for (var i = 0; i < 4 && Wet(FleeTargetOf(ai)); i++) { FleeStampOf(ai) = -100f; Flee(ai, dt, from); }
         }
+
+        /// <summary>Each brain update: while a fear lasts the creature runs, and the brain's own step is skipped.</summary>
+        [HarmonyPrefix]
+        [HarmonyPatch(typeof(BaseAI), "UpdateAI")]
+        private static bool Fear(BaseAI __instance, float dt, ref bool __result)
+        {
+            var body = BodyOf != null ? BodyOf(__instance) : null;
+            if (!On || body == null || Flee == null) return true;
+            var scare = Scares.GetOrCreateValue(__instance);
+            var now = Time.time;
+            if (now >= scare.Until) Look(__instance, body, scare, now);
+            if (now >= scare.Until) return true;
+            Run(__instance, dt, scare.From, body);
+            // A false result stops the subclass's step (hunting, idling) after its base call.
+            __result = false;
+            return false;
+        }
     }
 }

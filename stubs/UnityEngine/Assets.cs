@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine: assets (Texture, Texture2D, Sprite, Material, Shader, Mesh) kept as plain data.
+// Stand-in for UnityEngine: Texture and Texture2D (a pixel array).
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +16,7 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
     }
 
-    // A pixel array: GetPixel/SetPixel work on it, EncodeToPNG gives the raw bytes, LoadImage only sizes it.
+    // A pixel array: SetPixel works on it, EncodeToPNG gives the raw bytes, LoadImage only sizes it.
     public class Texture2D : Texture
     {
         Color32[] pixels;
@@ -28,9 +28,8 @@ namespace UnityEngine
             Resize(width, height);
             format = textureFormat;
         }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
-        public bool Resize(int w, int h)
+        bool Resize(int w, int h)
         {
             width = Math.Max(1, w);
             height = Math.Max(1, h);
@@ -38,7 +37,7 @@ namespace UnityEngine
             return true;
         }
 
-        static Texture2D s_white, s_black;
+        static Texture2D s_white;
 
         public static Texture2D whiteTexture { get { return s_white != null ? s_white : (s_white = Filled("UnityWhite", new Color32(255, 255, 255, 255))); } }
 
@@ -49,36 +48,24 @@ namespace UnityEngine
             return t;
         }
 
-        int Index(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return y * width + x;
-        }
-
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
 
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         // There is no screen to read: the pixels are left as they are.
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-        public byte[] GetRawTextureData()
+        // The raw RGBA bytes, in place of a PNG file.
+        public byte[] EncodeToPNG()
         {
             var b = new byte[pixels.Length * 4];
             for (int i = 0; i < pixels.Length; i++) { b[i * 4] = pixels[i].r; b[i * 4 + 1] = pixels[i].g; b[i * 4 + 2] = pixels[i].b; b[i * 4 + 3] = pixels[i].a; }
             return b;
         }
 
-        public byte[] EncodeToPNG() { return GetRawTextureData(); }
-
         // Reads the picture's size from a PNG or JPEG header (no decoding); the pixels stay blank.
-        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length < 24) return false;
             int w = 0, h = 0;

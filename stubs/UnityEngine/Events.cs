@@ -6,8 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     // Listeners run in the order they were added; one that throws is logged and the rest still run.
     [Serializable]
@@ -39,23 +37,6 @@ namespace UnityEngine.Events
             foreach (var c in calls.ToArray())
             {
                 try { c(arg0); }
-                catch (Exception e) { Debug.LogException(e); }
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1>
-    {
-        [NonSerialized] List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call) { calls.Add(call); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var c in calls.ToArray())
-            {
-                try { c(arg0, arg1); }
                 catch (Exception e) { Debug.LogException(e); }
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine: Input (fed by EngineLoop.SetKey/SetMouse), KeyCode, Cursor and Screen.
+// Stand-in for UnityEngine: Input (fed by EngineLoop.SetKey/SetMouse), KeyCode, Cursor and Screen (1920 x 1080).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -38,17 +38,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return downNow.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return upNow.Contains(key); }
-        public static bool GetKey(string name) { return GetKey(Parse(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
-
-        static KeyCode Parse(string name)
-        {
-            name = (name ?? "").Replace(" ", "");
-            if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
-            KeyCode k;
-            return System.Enum.TryParse(name, true, out k) ? k : KeyCode.None;
-        }
 
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }

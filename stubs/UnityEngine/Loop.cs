@@ -31,18 +31,11 @@ namespace UnityEngine
             invokes.Add(new InvokeEntry { target = mb, method = method, due = Time.time + Math.Max(0f, time), repeat = repeat });
         }
 
-        internal static void CancelInvoke(MonoBehaviour mb, string method)
+        internal static void CancelInvoke(MonoBehaviour mb)
         {
             foreach (var e in invokes)
-                if (ReferenceEquals(e.target, mb) && (method == null || e.method == method)) e.cancelled = true;
+                if (ReferenceEquals(e.target, mb)) e.cancelled = true;
             invokes.RemoveAll(e => e.cancelled);
-        }
-
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            foreach (var e in invokes)
-                if (!e.cancelled && ReferenceEquals(e.target, mb) && (method == null || e.method == method)) return true;
-            return false;
         }
 
         public static void SetKey(KeyCode key, bool down) { Input.SetKey(key, down); }

@@ -406,8 +406,6 @@ namespace UnityEngine
     public static class ImageConversion
     {
         public static bool LoadImage(Texture2D tex, byte[] data) { return tex.LoadImage(data); }
-        public static bool LoadImage(Texture2D tex, byte[] data, bool markNonReadable) { return tex.LoadImage(data, markNonReadable); }
-        public static byte[] EncodeToPNG(Texture2D tex) { return tex.EncodeToPNG(); }
     }
 }
 
@@ -415,8 +413,4 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum GraphicsDeviceType { OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
-}
-
-namespace UnityEngine
-{
 }

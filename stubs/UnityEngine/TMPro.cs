@@ -1,7 +1,6 @@
 // Stand-in for TextMeshPro (namespace TMPro) and UnityEngine.PostProcessing: text components as plain state.
 using System;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -16,9 +15,6 @@ namespace TMPro
         CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196
     }
 
-    [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
-
     public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
 
     public class TMP_Asset : ScriptableObject
@@ -28,7 +24,6 @@ namespace TMPro
 
     public class TMP_FontAsset : TMP_Asset
     {
-        public bool HasCharacter(char character) { return true; }
     }
 
     public abstract class TMP_Text : MaskableGraphic
@@ -36,21 +31,15 @@ namespace TMPro
         [SerializeField] protected string m_text = "";
         [SerializeField] TMP_FontAsset m_fontAsset;
         [SerializeField] Material m_sharedMaterial;
-        [SerializeField] float m_fontSize = 36f;
 
         public virtual string text { get { return m_text; } set { m_text = value ?? ""; SetVerticesDirty(); } }
         public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; SetAllDirty(); } }
         public virtual Material fontSharedMaterial { get { return m_sharedMaterial ?? m_fontAsset?.material; } set { m_sharedMaterial = value; } }
-        public float fontSize { get { return m_fontSize; } set { m_fontSize = value; SetVerticesDirty(); } }
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public FontStyles fontStyle { get; set; }
-
-        public void SetText(string sourceText) { text = sourceText; }
-        public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
     }
 
     public class TextMeshProUGUI : TMP_Text

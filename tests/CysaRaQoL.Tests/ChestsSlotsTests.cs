@@ -298,7 +298,24 @@ namespace CysaRa.Tests
             Parties.Leave();
         }
 
-        // ---- job 13: seeds and stumps -------------------------------------------------------------
+        // ---- job 13: saplings, collectors, seeds and stumps ----------------------------------------
+
+        [Fact]
+        public void TheCultivatorPlantsTheWildTreesFromTheGameStart()
+        {
+            GameRun run = GameRun.Start("[5 - Production]\nPlant every tree = true\n", "spawn Cultivator 1 1 e", "wait 0.1", "pieces");
+            Assert.Contains("Plant every tree: added 7 saplings to the cultivator.", run.Output);
+            Assert.Contains("Build menu: Beech_Sapling, QolSapling_Birch, QolSapling_Oak", run.Output);
+        }
+
+        [Fact]
+        public void ASwitchedOnCollectorIsInTheHammerFromTheGameStart()
+        {
+            GameRun run = GameRun.Start("[5 - Production]\nTar collector = true\n", "spawn Hammer 1 1 e", "wait 0.1", "pieces");
+            Assert.Contains("MP_TarCollector", run.Output);
+            Assert.DoesNotContain("MP_FeatherCollector", run.Output);
+        }
+
 
         GameObject ItemPrefab(string name, ItemDrop.ItemData.ItemType type)
         {
@@ -362,68 +379,29 @@ namespace CysaRa.Tests
 
         // ---- job 14: hidden pieces ----------------------------------------------------------------
 
-        static List<Piece> Offered(PieceTable table)
-        {
-            var all = new List<Piece>();
-            foreach (List<Piece> pieces in Traverse.Create(table).Field("m_availablePiecesByCategory").GetValue<List<List<Piece>>>()) all.AddRange(pieces);
-            return all;
-        }
+        const string Kit = "[3 - Building]\nMore hidden game pieces = true\nHidden game pieces need finding first = true\nHaldor sells building plans = true\n";
 
-        // The character's unique keys, where a bought plan leaves its key.
-        static HashSet<string> Uniques(Player player)
+        // The build menu lines the pieces command printed.
+        static List<string> Menus(GameRun run)
         {
-            return Traverse.Create(player).Field("m_uniques").GetValue<HashSet<string>>();
+            var menus = new List<string>();
+            foreach (string line in run.Output.Split('\n')) if (line.StartsWith("Build menu: ")) menus.Add(line);
+            return menus;
         }
 
         [Fact]
-        public void AKitPieceStaysOutOfTheHammerUntilItsPlanIsBought()
+        public void AKitPieceStaysOutOfTheHammerUntilItsPlanIsBoughtAtTheTrader()
         {
-            var harmony = new Harmony("tests.hidden");
-            harmony.CreateClassProcessor(typeof(HiddenPieceHooks)).Patch();
-            try
-            {
-                HiddenPieces.MoreOn = Set("more pieces", true);
-                HiddenPieces.NeedFinding = Set("need finding", true);
-                ItemPrefab("Wood", ItemDrop.ItemData.ItemType.Material);
-                ItemPrefab("BoneFragments", ItemDrop.ItemData.ItemType.Material);
-                GameObject hammerItem = ItemPrefab("Hammer", ItemDrop.ItemData.ItemType.Tool);
-                var table = new GameObject("_HammerPieceTable").AddComponent<PieceTable>();
-                _made.Add(table.gameObject);
-                hammerItem.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = table;
-                var fence = new GameObject("goblin_fence");
-                _made.Add(fence);
-                Piece piece = fence.AddComponent<Piece>();
-                piece.m_name = "$piece_goblin_fence";
+            GameRun run = GameRun.Start(Kit, "wait 0.1", "spawn Hammer 1 1 e", "wait 0.1", "pieces", "spawn Haldor", "setkey defeated_dragon",
+                "spawn Coins 300 1 p", "buy plans_fuling_name", "pieces");
+            Assert.Contains("Bought plans_fuling_name", run.Output);
+            List<string> menus = Menus(run);
+            Assert.DoesNotContain("goblin_fence", menus[0]);
+            Assert.Contains("goblin_fence", menus[1]);
 
-                var db = new GameObject("_ObjectDB").AddComponent<ObjectDB>();
-                _made.Add(db.gameObject);
-                foreach (string name in new[] { "Wood", "BoneFragments", "Hammer" })
-                    foreach (GameObject go in _made) if (go.name == name) db.m_items.Add(go);
-                Traverse.Create(db).Method("UpdateRegisters").GetValue();
-                var scene = new GameObject("_ZNetScene").AddComponent<ZNetScene>();
-                _made.Add(scene.gameObject);
-                Traverse.Create(scene).Field("m_namedPrefabs").GetValue<Dictionary<int, GameObject>>()["goblin_fence".GetStableHashCode()] = fence;
-
-                Player me = Me("Tove");
-                me.SetLocalPlayer();
-                HiddenPieceHooks.Make();
-                Assert.Contains(fence, table.m_pieces);
-                var known = new HashSet<string> { piece.m_name };
-                table.UpdateAvailable(known, me, false, false);
-                Assert.DoesNotContain(piece, Offered(table));
-
-                // Buying the Fuling plan sets its key.
-                Uniques(me).Add(HiddenPlans.KeyOf(HiddenPieces.Fuling));
-                table.UpdateAvailable(known, me, false, false);
-                Assert.Contains(piece, Offered(table));
-
-                // Off, nothing is hidden.
-                Uniques(me).Clear();
-                HiddenPieces.NeedFinding.Value = false;
-                table.UpdateAvailable(known, me, false, false);
-                Assert.Contains(piece, Offered(table));
-            }
-            finally { harmony.UnpatchAll(harmony.Id); }
+            // Off, nothing is hidden.
+            GameRun off = GameRun.Start(Kit.Replace("need finding first = true", "need finding first = false"), "wait 0.1", "spawn Hammer 1 1 e", "wait 0.1", "pieces");
+            Assert.Contains("goblin_fence", Menus(off)[0]);
         }
     }
 }

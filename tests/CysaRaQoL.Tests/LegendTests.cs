@@ -12,8 +12,9 @@ using Xunit;
 
 namespace CysaRa.Tests
 {
-    /// Legendary weapons and Vordr (job 17), in-process through the add-on's own classes on the
-    /// stand-in engine: no console command makes a legendary, so the tests hand one to a player.
+    /// Legendary weapons and Vordr (job 17): the hooks in the game program from its start, the rest
+    /// in-process through the add-on's own classes on the stand-in engine, since no console
+    /// command makes a legendary; the tests hand one to a player.
     public class LegendTests : IDisposable
     {
         // Dry ground, above the water the stand-in world has at 30.

@@ -156,6 +156,36 @@ namespace CysaRa.Tests
         }
 
         [Fact]
+        public void ASpiritFleesATorchAndWildlifeFleesAStrike()
+        {
+            Hooked(typeof(CreatureFear), () =>
+            {
+                CreatureFear.Enabled = Setting(true);
+                CreatureFear.Shy = Setting(true);
+                CreatureFear.Thunder = Setting(true);
+                Player player = NewPlayer();
+                player.transform.position = new Vector3(1000f, 100f, 0f);
+                ItemDrop.ItemData torch = Item("Torch", ItemDrop.ItemData.ItemType.Torch);
+                player.GetInventory().AddItem(torch);
+                player.EquipItem(torch);
+                EngineLoop.Frame(3f);
+                GameObject ghost = new GameObject("Ghost");
+                ghost.transform.position = new Vector3(1004f, 100f, 0f);
+                ghost.AddComponent<Character>();
+                ghost.AddComponent<MonsterAI>();
+                GameObject deer = new GameObject("Deer");
+                deer.transform.position = new Vector3(-1000f, 100f, 0f);
+                deer.AddComponent<Character>();
+                deer.AddComponent<MonsterAI>();
+                CreatureFear.Strike(new Vector3(-1010f, 100f, 0f));
+                // Calm creatures stand for their first five seconds; scared ones run away at once.
+                for (int i = 0; i < 100; i++) EngineLoop.Frame(0.02f);
+                Assert.True(ghost.transform.position.x > 1006f, "ghost at " + ghost.transform.position);
+                Assert.True(deer.transform.position.x > -998f, "deer at " + deer.transform.position);
+            });
+        }
+
+        [Fact]
         public void ATrophyStandShowsItsCreaturesName()
         {
             World();

@@ -22,4 +22,12 @@ public class PieceTable : MonoBehaviour
             m_availablePiecesByCategory[category].Add(piece);
         }
     }
+
+    // The stand-in's menu has one tab: every category's available pieces.
+    public List<Piece> GetPiecesInSelectedCategory()
+    {
+        List<Piece> pieces = new List<Piece>();
+        foreach (List<Piece> category in m_availablePiecesByCategory) pieces.AddRange(category);
+        return pieces;
+    }
 }

@@ -349,6 +349,19 @@ public class Player : Humanoid
         return m_uniques.Contains(name);
     }
 
+    public void AddUniqueKey(string name)
+    {
+        m_uniques.Add(name);
+    }
+
+    // What the player carries decides what can be built, so both lists follow each change.
+    protected override void OnInventoryChanged()
+    {
+        base.OnInventoryChanged();
+        UpdateKnownRecipesList();
+        UpdateAvailablePiecesList();
+    }
+
     // What the player may craft: every enabled recipe (nothing is left to discover here).
     private void UpdateKnownRecipesList()
     {
@@ -367,6 +380,12 @@ public class Player : Humanoid
     }
 
     // --- building ------------------------------------------------------------------------------
+
+    // What the build menu of the held tool offers.
+    public List<Piece> GetBuildPieces()
+    {
+        return m_buildPieces != null ? m_buildPieces.GetPiecesInSelectedCategory() : new List<Piece>();
+    }
 
     public bool InPlaceMode()
     {

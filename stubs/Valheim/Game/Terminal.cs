@@ -144,15 +144,24 @@ public class Terminal : MonoBehaviour
             player.transform.position = to;
             args.Context.AddString("Moved to " + to.ToString("F0"));
         }, true);
-        new ConsoleCommand("spawn", "[name] [amount] [level] - spawns a prefab in front of the player", args =>
+        new ConsoleCommand("spawn", "[name] [amount] [level] [p/e] - spawns a prefab in front of the player (an item with p goes into the inventory, with e it is also equipped)", args =>
         {
             Player player = Player.m_localPlayer;
-            if (args.Length < 2 || player == null || ZNetScene.instance == null) { args.Context.AddString("Syntax: spawn name [amount] [level]"); return; }
+            if (args.Length < 2 || player == null || ZNetScene.instance == null) { args.Context.AddString("Syntax: spawn name [amount] [level] [p/e]"); return; }
             GameObject prefab = ZNetScene.instance.GetPrefab(args[1]);
             if (prefab == null) { args.Context.AddString("Missing object " + args[1]); return; }
             int amount, level;
             args.TryParameterInt(2, out amount, 1);
             args.TryParameterInt(3, out level, 1);
+            string take = Array.Find(args.Args, a => a == "p" || a == "e");
+            if (take != null && prefab.GetComponent<ItemDrop>() != null)
+            {
+                ItemDrop.ItemData given = player.GetInventory().AddItem(prefab.name, Mathf.Max(1, amount), Mathf.Max(1, level), 0, 0L, "");
+                if (given == null) { args.Context.AddString("No room for " + prefab.name); return; }
+                if (take == "e") player.EquipItem(given);
+                args.Context.AddString("Picked up " + prefab.name);
+                return;
+            }
             for (int i = 0; i < Mathf.Max(1, amount); i++)
             {
                 Vector3 at = player.transform.position + player.transform.forward * 2f + Vector3.up + UnityEngine.Random.insideUnitSphere * (amount > 1 ? 0.5f : 0f);
@@ -182,6 +191,32 @@ public class Terminal : MonoBehaviour
             foreach (Character character in Character.GetAllCharacters())
                 if (character != null && !character.IsPlayer())
                     args.Context.AddString(Utils.GetPrefabName(character.gameObject) + " level " + character.GetLevel() + " at " + character.transform.position.ToString("F0"));
+        });
+        new ConsoleCommand("setkey", "[name] - sets a global key", args =>
+        {
+            if (args.Length < 2 || ZoneSystem.instance == null) return;
+            ZoneSystem.instance.SetGlobalKey(args[1]);
+            args.Context.AddString("Setting global key " + args[1]);
+        }, true);
+        // The store window of a trader within reach: without a name it lists the goods, with one it buys that good.
+        new ConsoleCommand("buy", "[good] - lists or buys the goods of the trader beside the player", args =>
+        {
+            Player player = Player.m_localPlayer;
+            Trader trader = null;
+            foreach (Trader near in FindObjectsOfType<Trader>())
+                if (player != null && Vector3.Distance(near.transform.position, player.transform.position) < 5f) trader = near;
+            if (trader == null) { args.Context.AddString("No trader is near"); return; }
+            string wanted = args.FullLine.Substring(3).Trim();
+            foreach (Trader.TradeItem good in trader.GetAvailableItems())
+            {
+                string name = good.m_prefab != null ? good.m_prefab.m_itemData.m_shared.m_name : good.m_name;
+                string shown = Localization.instance != null ? Localization.instance.Localize(name) : name;
+                if (wanted.Length == 0) { args.Context.AddString(shown + " - " + good.m_price + " coins"); continue; }
+                if (!string.Equals(wanted, shown, StringComparison.OrdinalIgnoreCase) && !(good.m_prefab != null && string.Equals(wanted, good.m_prefab.name, StringComparison.OrdinalIgnoreCase))) continue;
+                args.Context.AddString(trader.BuyItem(player, good) ? "Bought " + shown : "Not enough coins for " + shown);
+                return;
+            }
+            if (wanted.Length > 0) args.Context.AddString("The trader does not sell " + wanted);
         });
         new ConsoleCommand("save", "Saves the world", args =>
         {

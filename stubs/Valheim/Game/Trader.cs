@@ -1,5 +1,5 @@
 // Stand-in for the game's Trader: a merchant and the goods (TradeItem) it sells; a good waits for
-// its required global key.
+// its required global key. BuyItem is the store window's purchase.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -36,5 +36,28 @@ public class Trader : MonoBehaviour
                 list.Add(item);
         }
         return list;
+    }
+
+    // A purchase, as the store window does it: the price in coins leaves the player's inventory,
+    // the good (or the key it stands for) is the player's. False when the coins are short or the
+    // good does not fit.
+    public bool BuyItem(Player player, TradeItem item)
+    {
+        Inventory inventory = player.GetInventory();
+        GameObject coins = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab("Coins") : null;
+        string coin = coins != null ? coins.GetComponent<ItemDrop>().m_itemData.m_shared.m_name : "$item_coins";
+        if (inventory.CountItems(coin) < item.m_price) return false;
+        if (item.m_prefab != null && inventory.AddItem(item.m_prefab.gameObject.name, item.m_stack, 1, 0, 0L, "") == null) return false;
+        if (!string.IsNullOrEmpty(item.m_buyKey)) player.AddUniqueKey(item.m_buyKey);
+        if (!string.IsNullOrEmpty(item.m_incrementKey))
+        {
+            string had;
+            int count;
+            player.m_customData.TryGetValue(item.m_incrementKey, out had);
+            int.TryParse(had, out count);
+            player.m_customData[item.m_incrementKey] = (count + item.m_incrementAmount).ToString();
+        }
+        inventory.RemoveItem(coin, item.m_price);
+        return true;
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the game program valheim.exe. It plays the loader's part (BepInEx's chainloader
 // loads the plug-ins of <root>/BepInEx/plugins) and the game's: it makes a small world (see
 // WorldSetup), spawns the local player and runs frames. Each line read from standard input is
-// handed to the game's console, as the F5 console does; wait and quit are the program's own
-// commands. The game root is the folder of valheim.exe, or the one given by --root DIR; --suite NAME
-// asks the add-on to run that check suite.
+// handed to the game's console, as the F5 console does; wait, quit and pieces are the program's
+// own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
+// --suite NAME asks the add-on to run that check suite.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,6 +46,12 @@ internal static class Program
             if (a.TryParameterFloat(1, out seconds)) s_waitLeft = Mathf.Max(0f, seconds);
         });
         new Terminal.ConsoleCommand("quit", "Ends the game", a => s_quit = true);
+        // The build menu as text: what the held build tool offers now.
+        new Terminal.ConsoleCommand("pieces", "- lists what the build menu of the held tool offers", a =>
+        {
+            Player me = Player.m_localPlayer;
+            if (me != null) a.Context.AddString("Build menu: " + string.Join(", ", me.GetBuildPieces().Select(p => Utils.GetPrefabName(p.gameObject)).ToArray()));
+        });
         // Multiplayer in one process: this game becomes a player on a remote server, whose calls
         // the next command delivers.
         new Terminal.ConsoleCommand("join", "- from here on this game is a player on a remote server", a =>

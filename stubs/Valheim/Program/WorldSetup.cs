@@ -1,7 +1,8 @@
 // Stand-in for the game program: the small world it plays in. A server world (the local player
 // is its admin) on near-flat Meadows ground, the prefabs jobs need (items, pieces, creatures,
-// a tree, the player) in ZNetScene and ObjectDB, a few locations, weathers for EnvMan, English
-// words, and the HUD, map, console and camera objects of a running game.
+// wild trees, a beehive, a few kit pieces, the trader, the player) in ZNetScene and ObjectDB, a
+// few locations, weathers for EnvMan, English words, and the HUD, map, console and camera objects
+// of a running game.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -163,19 +164,41 @@ internal static class WorldSetup
         GameObject sapling = Piece("Beech_Sapling", "$piece_sapling_beech", Req("BeechSeeds", 1));
         sapling.GetComponent<Piece>().m_onlyInBiome = Heightmap.Biome.Meadows;
         Tool("Cultivator", "$item_cultivator", "_CultivatorPieceTable", "Beech_Sapling");
+        // A beehive, and the items it and the collectors made from it gather or cost.
+        Item("Honey", "$item_honey", ItemDrop.ItemData.ItemType.Consumable, 50, 0.2f);
+        foreach (string name in new[] { "Tar", "Feathers", "Guck", "FineWood", "Bronze" })
+            Item(name, "$item_" + name.ToLowerInvariant(), ItemDrop.ItemData.ItemType.Material, 50, 1f);
+        Beehive hive = Piece("piece_beehive", "$piece_beehive", Req("FineWood", 10)).AddComponent<Beehive>();
+        hive.m_name = "$piece_beehive";
+        hive.m_honeyItem = Made["Honey"].GetComponent<ItemDrop>();
+        hive.m_biome = Heightmap.Biome.Meadows | Heightmap.Biome.BlackForest;
+        // A few pieces of the Fuling village kit, found in the world and not in the hammer.
+        foreach (string name in new[] { "goblin_fence", "goblin_pole", "goblin_roof_45d", "goblin_stairs" })
+            Piece(name, "$" + name);
+        // The trader, who sells a belt for coins.
+        GameObject haldor = Prefab("Haldor", LayerMask.NameToLayer("character"));
+        Net(haldor);
+        haldor.AddComponent<CapsuleCollider>();
+        Trader trader = haldor.AddComponent<Trader>();
+        trader.m_name = "$npc_haldor";
+        trader.m_items.Add(new Trader.TradeItem { m_prefab = Made["BeltStrength"].GetComponent<ItemDrop>(), m_price = 950 });
 
         Creature<Character>("Boar", "$enemy_boar", 10f, false, Drop("RawMeat", 1, 2, 1f), Drop("LeatherScraps", 1, 2, 1f), Drop("TrophyBoar", 1, 1, 0.15f));
         Creature<Humanoid>("Greydwarf", "$enemy_greydwarf", 40f, false, Drop("Wood", 1, 1, 0.5f), Drop("Stone", 1, 1, 0.5f), Drop("Resin", 1, 1, 0.5f));
         Creature<Humanoid>("Troll", "$enemy_troll", 600f, false, Drop("Coins", 5, 25, 1f));
         Creature<Character>("Eikthyr", "$enemy_eikthyr", 500f, true, Drop("Coins", 20, 40, 1f));
 
-        GameObject tree = Prefab("Beech1", LayerMask.NameToLayer("static_solid"));
-        Net(tree);
-        tree.AddComponent<CapsuleCollider>();
-        TreeBase beech = tree.AddComponent<TreeBase>();
-        beech.m_health = 40f;
-        beech.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Made["Wood"], m_stackMin = 2, m_stackMax = 3, m_weight = 1f });
-        beech.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Made["BeechSeeds"], m_stackMin = 1, m_stackMax = 2, m_weight = 0.5f });
+        GameObject tree = Tree("Beech1", "BeechSeeds");
+        // The other wild trees and their seeds; the cultivator plants none of them.
+        foreach (string[] wild in new[]
+        {
+            new[] { "Birch1", "BirchSeeds" }, new[] { "Oak1", "Acorn" }, new[] { "Pinetree_01", "PineCone" }, new[] { "FirTree", "FirCone" },
+            new[] { "SnowFirTree", "FirConeFrost" }, new[] { "SwampTree1", "AncientSeed" }, new[] { "YggaShoot1", "AncientSeed" },
+        })
+        {
+            if (!Made.ContainsKey(wild[1])) Item(wild[1], "$item_" + wild[1].ToLowerInvariant(), ItemDrop.ItemData.ItemType.Material, 100, 0.1f);
+            Tree(wild[0], wild[1]);
+        }
         Plant growing = Made["Beech_Sapling"].AddComponent<Plant>();
         growing.m_name = "$piece_sapling_beech";
         growing.m_grownPrefabs = new[] { tree };
@@ -192,6 +215,19 @@ internal static class WorldSetup
         foreach (string name in new[] { "StartTemple", "Eikthyrnir", "Vendor_BlackForest", "Runestone_Meadows" })
             Prefab(name).AddComponent<Location>();
         Made["Runestone_Meadows"].AddComponent<RuneStone>().m_text = "$tutorial_runestone";
+    }
+
+    // A wild tree: wood when felled, and sometimes its seed.
+    private static GameObject Tree(string name, string seed)
+    {
+        GameObject tree = Prefab(name, LayerMask.NameToLayer("static_solid"));
+        Net(tree);
+        tree.AddComponent<CapsuleCollider>();
+        TreeBase wild = tree.AddComponent<TreeBase>();
+        wild.m_health = 40f;
+        wild.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Made["Wood"], m_stackMin = 2, m_stackMax = 3, m_weight = 1f });
+        wild.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Made[seed], m_stackMin = 1, m_stackMax = 2, m_weight = 0.5f });
+        return tree;
     }
 
     private static ItemDrop Item(string name, string token, ItemDrop.ItemData.ItemType type, int stack, float weight)
