@@ -191,6 +191,8 @@ namespace CysaRa
 
             Loc.Init();
             QolWords.Register();
+            QolSlots.AddWords();
+            QolSlots.AddTexts();
             Diagnostics.RegisterCommand();
             SkipIntro.Run();
             TerrainTools.Init();

@@ -73,7 +73,7 @@ namespace CysaRa
 
         // While bag support is on and the game's prefabs are available, makes the plain backpack
         // if it is not made yet and puts it into the running game.
-        private static void MakeBackpackLate()
+        internal static void MakeBackpackLate()
         {
             // Returns early, with nothing made and nothing injected, until bag support is on and
             // both ObjectDB and the prefab manager exist; a later call tries again.
@@ -291,7 +291,7 @@ namespace CysaRa
             return key;
         }
 
-        private static void AddWords()
+        internal static void AddWords()
         {
             // Row layout is column 0 the key, column 1 the English line, then a label and line per
             // language, so language i reads columns 2 + 2i and 3 + 2i. Example: Italian, i = 3,
@@ -302,7 +302,7 @@ namespace CysaRa
                     SettingWords.Add(langs[i], word[0], word[2 + i * 2], word[3 + i * 2]);
         }
 
-        private static void AddTexts()
+        internal static void AddTexts()
         {
             // Each row must hold at least six entries, since indexes 0 to 5 are read without a
             // length check.

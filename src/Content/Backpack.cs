@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using HarmonyLib;
 using Jotunn.Managers;
 using UnityEngine;
 
@@ -29,7 +28,6 @@ namespace CysaRa.Content
         // The recipes of the plain backpack.
         internal static readonly List<Recipe> Made = new List<Recipe>();
 
-        private static readonly Action MakeLate = AccessTools.MethodDelegate<Action>(AccessTools.Method(typeof(QolSlots), "MakeBackpackLate"));
         private static bool _applied;
 
         // Makes the item and its recipe, once.
@@ -67,7 +65,7 @@ namespace CysaRa.Content
         // the setting.
         internal static void Keep()
         {
-            if (On && (!_applied || ObjectDB.instance == null || ObjectDB.instance.GetItemPrefab(Prefab) == null)) MakeLate();
+            if (On && (!_applied || ObjectDB.instance == null || ObjectDB.instance.GetItemPrefab(Prefab) == null)) QolSlots.MakeBackpackLate();
             else if (!On && _applied) Apply();
         }
 

@@ -21,7 +21,7 @@ namespace CysaRa.Content
     // A kit that stays out of the hammer until someone has found one of its
     // pieces in the world or bought its plan.
     [HarmonyPatch]
-    internal static class HiddenPieces
+    internal static partial class HiddenPieces
     {
         /// <summary>
         /// Names of crafting stations and resource items, passed as plain strings into the recipe

@@ -17,7 +17,7 @@ namespace CysaRa.Content
     // Plans for the hidden kits, sold by the trader. Buying a plan makes its
     // kind count as known, so the kit goes into the hammer.
     [HarmonyPatch]
-    internal static class HiddenPlans
+    internal static partial class HiddenPlans
     {
         internal const string Seller = "Haldor";
         /// <summary>

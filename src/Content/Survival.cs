@@ -21,7 +21,7 @@ namespace CysaRa.Content
     /// stands, and the three readings are saved with the player.
     /// </summary>
     [HarmonyPatch]
-    internal static class Survival
+    internal static partial class Survival
     {
         /// <summary>The feature, and the three needs beneath it.</summary>
         internal static Synced<bool> Enabled;

@@ -118,6 +118,22 @@ namespace CysaRa.Tests
         }
 
         [Fact]
+        public void SpentStaminaDrainsVigour()
+        {
+            SurvivalOn(false, true, false);
+            Player player = NewPlayer("50.0|50.0|100.0");
+            Hooked(typeof(Survival), () =>
+            {
+                Survival.Tick(player);
+                float before = Survival.Vigour;
+                // 50 stamina takes 50 * 0.008 = 0.4 vigour, less up to a quarter for vigil; no time passes.
+                player.UseStamina(50f);
+                Survival.Tick(player);
+                Assert.True(Survival.Vigour <= before - 0.3f, "vigour " + before + " -> " + Survival.Vigour);
+            });
+        }
+
+        [Fact]
         public void MetersShowTheReadings()
         {
             Hooked(typeof(SurvivalHud), () =>

@@ -27,6 +27,7 @@ public class Attack
     public float m_attackHeight = 0.6f;
     public float m_attackAngle = 90f;
     public float m_attackDuration = 0.5f;
+    public float m_attackStamina = 20f;
     public GameObject m_attackProjectile;
     public float m_projectileVel = 10f;
     public int m_projectiles = 1;
@@ -62,6 +63,8 @@ public class Attack
             m_ammoItem = FindAmmo(character, weapon);
             if (m_ammoItem == null) return false;
         }
+        Player player = character as Player;
+        if (player != null) player.UseStamina(m_attackStamina);
         ZSyncAnimation zanim = character.GetZAnim();
         if (zanim != null && !string.IsNullOrEmpty(m_attackAnimation)) zanim.SetTrigger(m_attackAnimation);
         m_time = 0f;

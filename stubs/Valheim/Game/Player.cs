@@ -272,6 +272,14 @@ public class Player : Humanoid
         return m_maxStamina;
     }
 
+    // Spends stamina, never below none; its regeneration waits the regen delay after.
+    public void UseStamina(float v)
+    {
+        if (v == 0f) return;
+        m_stamina = Mathf.Max(0f, m_stamina - v);
+        m_staminaRegenTimer = m_staminaRegenDelay;
+    }
+
     public float GetMaxEitr()
     {
         return m_maxEitr;

@@ -168,6 +168,9 @@ internal static class WorldSetup
         Item("Honey", "$item_honey", ItemDrop.ItemData.ItemType.Consumable, 50, 0.2f);
         foreach (string name in new[] { "Tar", "Feathers", "Guck", "FineWood", "Bronze" })
             Item(name, "$item_" + name.ToLowerInvariant(), ItemDrop.ItemData.ItemType.Material, 50, 1f);
+        // The other materials the game has that the plain backpack's recipe places are matched to.
+        foreach (string name in new[] { "DeerHide", "TrollHide", "WolfPelt", "Silver", "LoxPelt", "LinenThread", "Carapace", "JuteRed", "MooseHide", "MooseSinew" })
+            Item(name, "$item_" + name.ToLowerInvariant(), ItemDrop.ItemData.ItemType.Material, 50, 1f);
         Beehive hive = Piece("piece_beehive", "$piece_beehive", Req("FineWood", 10)).AddComponent<Beehive>();
         hive.m_name = "$piece_beehive";
         hive.m_honeyItem = Made["Honey"].GetComponent<ItemDrop>();
