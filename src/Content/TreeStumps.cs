@@ -10,7 +10,7 @@ namespace CysaRa.Content
 {
     /// <summary>The two ways a tree can go.</summary>
     [HarmonyPatch]
-    internal static class TreeStumps
+    internal static partial class TreeStumps
     {
         private const string OneHit = "Break in one hit";
         private const string None = "No stump";

@@ -341,7 +341,7 @@ namespace CysaRa.Tests
             var harmony = new Harmony("tests.trees");
             harmony.CreateClassProcessor(typeof(TreeSeeds)).Patch();
             harmony.CreateClassProcessor(typeof(Patches.GatheringPatches)).Patch();
-            harmony.CreateClassProcessor(typeof(Patches.TreeReplantPatches)).Patch();
+            harmony.CreateClassProcessor(typeof(TreeStumps)).Patch();
             try
             {
                 TreeSeeds.Always = Set("seed always", true);
