@@ -40,8 +40,7 @@ namespace CysaRa
             QolSlots.SlotApi = Cfg.Bind(SecInventory, "Slot API for other mods", false, Line("Slot API for other mods"));
             QolSlots.BagNames = Cfg.Bind(SecInventory, "Bag item names", "", Line("Bag item names"));
             // The box is read again on the next look after it changes.
-            QolSlots.BagNames.SettingChanged += (_, __) =>
-                HarmonyLib.Traverse.Create(typeof(QolSlots)).Field("_namesRead").SetValue(false);
+            QolSlots.BagNames.SettingChanged += (_, __) => QolSlots._namesRead = false;
             QolSlots.PartyApi = Cfg.Bind(QolSlots.World, "Party API for other mods", false, Line("Party API for other mods"));
             Backpack.Enabled = Bind(SecInventory, "Backpack", false,
                 "Adds a plain backpack, made at a workbench from leather scraps and deer and troll hide. Worn in " +

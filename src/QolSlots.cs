@@ -108,7 +108,7 @@ namespace CysaRa
         /// False until ReadNames first runs; TaggedCount and TaggedRows use it to read the box
         /// lazily.
         /// </summary>
-        private static bool _namesRead = false;
+        internal static bool _namesRead = false;
 
         // How many bags are known right now.
         private static int TaggedCount()
