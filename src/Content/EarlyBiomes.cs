@@ -13,7 +13,7 @@ namespace CysaRa.Content
     /// start them. Off by default — just on or off.
     /// </summary>
     [HarmonyPatch]
-    internal static class EarlyBiomes
+    internal static partial class EarlyBiomes
     {
         internal static Synced<bool> Enabled;
 

@@ -2,6 +2,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using CysaRa.Content;
 using CysaRa.Patches;
+using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -94,6 +95,23 @@ namespace CysaRa.Tests
                 dungeon.Generate(7, ZoneSystem.SpawnMode.Full);
                 Assert.Equal(39, dungeon.m_maxRooms);
                 Assert.Equal(29, dungeon.m_minRooms);
+            });
+        }
+
+        [Fact]
+        public void AMeadowsSpawnNeedingTheElderStaysOutWhileEarlyBiomesIsOn()
+        {
+            if (WorldGenerator.instance == null) WorldGenerator.Initialize(new World("Early", "Early"));
+            SpawnSystem spawner = new GameObject("Spawner").AddComponent<SpawnSystem>();
+            var spawn = new SpawnSystem.SpawnData { m_name = "Greydwarf", m_biome = Heightmap.Biome.Meadows, m_requiredGlobalKey = "defeated_gdking" };
+            var good = AccessTools.Method(typeof(SpawnSystem), "IsSpawnPointGood");
+            Hooked(typeof(EarlyBiomes), () =>
+            {
+                EarlyBiomes.Radius = Setting(0);
+                EarlyBiomes.Enabled = Setting(true);
+                Assert.False((bool)good.Invoke(spawner, new object[] { spawn, new Vector3(10f, 0f, 10f) }));
+                EarlyBiomes.Enabled = Setting(false);
+                Assert.True((bool)good.Invoke(spawner, new object[] { spawn, new Vector3(10f, 0f, 10f) }));
             });
         }
 

@@ -97,6 +97,7 @@ public class SpawnSystem : MonoBehaviour
                 Vector2 offset = UnityEngine.Random.insideUnitCircle * critter.m_groupRadius;
                 Vector3 point = spawnPoint + new Vector3(offset.x, 0f, offset.y);
                 point.y = ZoneSystem.instance != null ? ZoneSystem.instance.GetGroundHeight(point) + critter.m_groundOffset : point.y;
+                if (!IsSpawnPointGood(critter, ref point)) continue;
                 Spawn(critter, point, false);
             }
         }
@@ -118,6 +119,13 @@ public class SpawnSystem : MonoBehaviour
         }
         point = Vector3.zero;
         return false;
+    }
+
+    // Whether the entry may spawn at this point: the point must lie in one of the entry's biomes.
+    private bool IsSpawnPointGood(SpawnData spawn, ref Vector3 spawnPoint)
+    {
+        Heightmap.Biome biome = WorldGenerator.instance != null ? WorldGenerator.instance.GetBiome(spawnPoint) : Heightmap.Biome.Meadows;
+        return (biome & spawn.m_biome) != Heightmap.Biome.None;
     }
 
     private static int GetNrOfInstances(GameObject prefab, Vector3 center, float maxRange)
