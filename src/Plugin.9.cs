@@ -13,7 +13,6 @@ namespace CysaRa
         void BindSettings()
         {
             BindCore();
-            BindQolAdmin();
             BindWorldPack();
             BindPackDoors();
             BindPackWorld();
