@@ -2,7 +2,8 @@
  * Lists the world's boss replay altar locations and can pin them on the map. It also holds helpers
  * that copy meshes, embers and lights from the game's prefabs and register altar locations. The
  * console command checks for a world and admin rights. On the server it reads the zone system's
- * location instances directly; a client sends an empty routed RPC to the server instead. Collect
+ * location instances directly; a client sends an empty routed RPC to the server instead, and shows
+ * and pins the list the server sends back. Collect
  * keeps only instances whose prefab name is in AltarNames. Show sorts them by flat distance and
  * prints them grouped per altar type in AltarNames order, adding a saved boss pin for each one
  * unless a matching pin is already close by. PointTo asks the game to discover the nearest
@@ -235,6 +236,68 @@ namespace CysaRa.Content
             // Uses the same distance check, so finding the same sea altar twice leaves a single
             // pin.
             Pinned(at, Loc.Token(KrakenPin));
+        }
+
+        // The list request and its answer join each network session's routed calls once; a session
+        // that ends takes them along, so the next one registers them again.
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(ZNet), "Update")]
+        private static void AfterNetUpdate()
+        {
+            if (_registered || ZRoutedRpc.instance == null)
+            {
+                return;
+            }
+
+            ZRoutedRpc.instance.Register<ZPackage>(ListRpc, Listed);
+            ZRoutedRpc.instance.Register<ZPackage>(ListResultRpc, Answered);
+            _registered = true;
+        }
+
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(ZNet), "OnDestroy")]
+        private static void AfterNetGone()
+        {
+            _registered = false;
+        }
+
+        // On the server: the altars it knows, at most MaxListed, sent back to the player who asked.
+        private static void Listed(long sender, ZPackage request)
+        {
+            if (ZNet.instance == null || !ZNet.instance.IsServer() || ZoneSystem.instance == null)
+            {
+                return;
+            }
+
+            List<Spot> spots = Collect(ZoneSystem.instance);
+            int count = Mathf.Min(spots.Count, MaxListed);
+            ZPackage answer = new ZPackage();
+            answer.Write(count);
+            for (int i = 0; i < count; i++)
+            {
+                answer.Write(spots[i].Name);
+                answer.Write(spots[i].Position);
+                answer.Write(spots[i].Built);
+            }
+
+            ZRoutedRpc.instance.InvokeRoutedRPC(sender, ListResultRpc, answer);
+        }
+
+        // On the client: the server's list, shown as the command shows its own, and pinned when the
+        // command asked for it.
+        private static void Answered(long sender, ZPackage answer)
+        {
+            List<Spot> spots = new List<Spot>();
+            int count = answer.ReadInt();
+            for (int i = 0; i < count; i++)
+            {
+                spots.Add(new Spot { Name = answer.ReadString(), Position = answer.ReadVector3(), Built = answer.ReadBool() });
+            }
+
+            foreach (string line in Show(spots, _pinAnswer))
+            {
+                QolAdmin.Say(line);
+            }
         }
 
         private static List<Spot> Collect(ZoneSystem zones)

@@ -105,7 +105,16 @@ namespace CysaRa.Content
             record.Host = _world;
             record.Level = Math.Max(record.Level, Math.Min(level, def.LevelTop));
             List<string> say = new List<string>();
-            Apply(def, record, op, arg, say);
+            // Switching a town for the whole world is for admins; the map offers it to them alone,
+            // and the server holds to that too.
+            if (op == "switch" && !Admin(sender))
+            {
+                Say(say, "qoladmin_admin_only");
+            }
+            else
+            {
+                Apply(def, record, op, arg, say);
+            }
             ZPackage answer = new ZPackage();
             answer.Write(TreeRecords.ToJson(new[] { record }, Format));
             answer.Write(say.Count > 0 ? say[0] : "");
@@ -207,6 +216,17 @@ namespace CysaRa.Content
                     }
                     return;
             }
+        }
+
+        /// <summary>The host's own requests, or a player whose id is on the server's admin list.</summary>
+        private static bool Admin(long sender)
+        {
+            if (sender == ZNet.instance.GetUID())
+            {
+                return true;
+            }
+            ZNetPeer peer = ZNet.instance.GetPeer(sender);
+            return peer != null && peer.m_socket != null && ZNet.instance.IsAdmin(peer.m_socket.GetHostName());
         }
 
         private static void Say(List<string> say, string key, params string[] values)

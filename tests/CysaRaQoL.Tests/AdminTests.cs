@@ -145,6 +145,33 @@ namespace CysaRa.Tests
             finally { UnityEngine.Object.DestroyImmediate(world); }
         }
 
+        [Fact]
+        public void TheQolAdminSuiteFindsEveryInterfaceTextInAllFiveLanguages()
+        {
+            var run = GameRun.Prepare();
+            Environment.SetEnvironmentVariable("MP_PILOT", "qoladmin");
+            try { run.Play("wait 5"); }
+            finally { Environment.SetEnvironmentVariable("MP_PILOT", null); }
+            var file = Directory.GetFiles(Path.Combine(run.Root, "BepInEx", "pilot", "results"), "qoladmin-*.txt").Single();
+            Assert.Contains(File.ReadAllLines(file), l => l.Contains("qoladmin | settings exist, start off and have all five languages | PASS"));
+        }
+
+        [Fact]
+        public void AClientShowsAndPinsTheAltarListTheServerSendsBack()
+        {
+            // One built Mosskin altar at (100, 0, 5), as the server packs it: count, then name,
+            // position and whether it is built.
+            var answer = new ZPackage();
+            answer.Write(1);
+            answer.Write("MP_MosskinAltar");
+            answer.Write(new Vector3(100f, 0f, 5f));
+            answer.Write(true);
+            var run = GameRun.Start(null, "join", "altars pin", "fromserver CysaRa_AltarListResult " + Convert.ToBase64String(answer.GetArray()));
+            Assert.Contains("Asked the server for the altars.", run.Output);
+            Assert.Contains("Mosskin altar (MP_MosskinAltar): 1 in this world, 1 built.", run.Output);
+            Assert.Contains("Pinned 1 altar(s) on the map.", run.Output);
+        }
+
         static Synced<T> Setting<T>(string key, T value)
         {
             var file = new ConfigFile(Path.Combine(Path.GetTempPath(), "cysara-admin-" + Guid.NewGuid().ToString("N") + ".cfg"), false);

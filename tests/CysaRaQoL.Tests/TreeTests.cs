@@ -230,6 +230,25 @@ namespace CysaRa.Tests
             Assert.Empty(records[8].Nodes);
         }
 
+        sealed class Socket : ISocket { public string GetHostName() => "76561198000000042"; }
+
+        [Fact]
+        public void TheServerSwitchesATownForTheHostButNotForAPlayerWhoIsNoAdmin()
+        {
+            ZNet.instance.AddPeer(new ZNetPeer { m_uid = 42, m_socket = new Socket() });
+            foreach (long sender in new[] { 42L, ZNet.instance.GetUID() })
+            {
+                var package = new ZPackage();
+                package.Write("switch");
+                package.Write("might1");
+                package.Write(sender);
+                package.Write("Asker");
+                package.Write(0);
+                ZRoutedRpc.instance.HandleRoutedRPC(sender, TreeKeeper.AskRpc, package);
+                Assert.Equal(sender != 42L, TreeRules.WorldKey(GreatTree.OffKey + "might1"));
+            }
+        }
+
         [Fact]
         public void ARespecGivesBackTheDifference()
         {

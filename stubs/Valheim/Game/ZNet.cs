@@ -123,6 +123,7 @@ public class ZNet : MonoBehaviour
 public class ZNetPeer
 {
     public long m_uid;
+    public ISocket m_socket;
     public string m_playerName = "";
     public ZDOID m_characterID = ZDOID.None;
     public Vector3 m_refPos;
