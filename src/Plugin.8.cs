@@ -530,7 +530,7 @@ namespace CysaRa
             DoorAssist.Tick, OreSupport.Tick, ServerLimits.Tick, AnimalLabels.Tick,
             WishboneFinder.Tick, AmmoReadout.Tick, ClockHud.Tick, BeehiveRange.Tick,
             LowSpec.Tick, QuickBar.Tick,
-            StormgrinderThor.Tick, ZeroBow.Tick,
+            StormgrinderThor.Tick, ZeroBow.Tick, WorldTools.Tick,
         };
 
         /// <summary>

@@ -107,6 +107,7 @@ namespace CysaRa.Content
             {
                 CommandManager.Instance.AddConsoleCommand(new QolBuildCommand());
                 CommandManager.Instance.AddConsoleCommand(new QolTerrainCommand());
+                CommandManager.Instance.AddConsoleCommand(new QolWorldCommand());
                 CommandManager.Instance.AddConsoleCommand(new QolTableCommand(true));
                 CommandManager.Instance.AddConsoleCommand(new QolTableCommand(false));
                 new Terminal.ConsoleCommand("altars", Loc.T("altars_usage"), delegate(Terminal.ConsoleEventArgs a) { foreach (string line in ReplayAltars.Command(a.Args)) Say(line); });

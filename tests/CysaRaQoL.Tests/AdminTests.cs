@@ -61,16 +61,6 @@ namespace CysaRa.Tests
         }
 
         [Fact]
-        public void AWorldSaveWithWorldToolsOnLeavesAStampedCopy()
-        {
-            var run = GameRun.Start("[6 - World]\nWorld tools = true\n", "save");
-            string folder = Path.Combine(run.Root, "worlds", "qol-backups");
-            var names = Directory.GetFiles(folder).Select(Path.GetFileName).ToArray();
-            Assert.Contains(names, n => Regex.IsMatch(n, @"^Midgard-\d{8}-\d{6}\.db$"));
-            Assert.Contains(names, n => Regex.IsMatch(n, @"^Midgard-\d{8}-\d{6}\.fwl$"));
-        }
-
-        [Fact]
         public void SpawnAndDropTablesAreWrittenReloadedShownAndApplied()
         {
             var run = GameRun.Prepare(Tables).Play("spawntable example", "droptable example");

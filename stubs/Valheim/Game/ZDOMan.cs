@@ -1,5 +1,5 @@
 // Stand-in for the game's ZDOMan: holds every ZDO of the world by id, makes new ones for this
-// session and writes them all when the world is saved.
+// session, finds them by zone or prefab and writes them all when the world is saved.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -45,6 +45,24 @@ public class ZDOMan
     }
 
     public int NrOfObjects() { return m_objectsByID.Count; }
+
+    // Every object in one zone (sector).
+    public void FindObjects(Vector2s sector, List<ZDO> objects)
+    {
+        foreach (ZDO zdo in m_objectsByID.Values)
+            if (zdo.GetSector() == sector) objects.Add(zdo);
+    }
+
+    // Every object of one prefab in the world. The game goes through the zones a few at a time and
+    // answers true once done; the stand-in goes through them all at once.
+    public bool GetAllZDOsWithPrefabIterative(string prefab, List<ZDO> zdos, ref int index)
+    {
+        int hash = prefab.GetStableHashCode();
+        foreach (ZDO zdo in m_objectsByID.Values)
+            if (zdo.GetPrefab() == hash) zdos.Add(zdo);
+        index = m_objectsByID.Count;
+        return true;
+    }
 
     public void PrepareSave()
     {

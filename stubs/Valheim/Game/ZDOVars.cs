@@ -9,4 +9,7 @@ public static class ZDOVars
     public static readonly int s_health = "health".GetStableHashCode();
     public static readonly int s_level = "level".GetStableHashCode();
     public static readonly int s_plantTime = "plantTime".GetStableHashCode();
+    public static readonly int s_tamed = "tamed".GetStableHashCode();
+    public static readonly int s_owner = "owner".GetStableHashCode();
+    public static readonly int s_crafterID = "crafterID".GetStableHashCode();
 }

@@ -1,6 +1,7 @@
 // Stand-in for the game's ZNetView: ties a scene object to its ZDO. Made in the world, it gets a
 // new ZDO for its prefab (or the one ZNetScene is creating it for), owned by this session; its
-// RPCs are called in-process.
+// RPCs are called in-process. The owner keeps the ZDO where the object is, as the game's
+// ZSyncTransform does for things that move.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -43,6 +44,13 @@ public class ZNetView : MonoBehaviour
     private void OnDestroy()
     {
         if (m_zdo != null && ZNetScene.instance != null) ZNetScene.instance.RemoveInstance(m_zdo);
+    }
+
+    private void LateUpdate()
+    {
+        if (m_zdo == null || !m_zdo.IsOwner()) return;
+        m_zdo.SetPosition(transform.position);
+        m_zdo.SetRotation(transform.rotation);
     }
 
     public string GetPrefabName() { return Utils.GetPrefabName(gameObject); }

@@ -1,7 +1,8 @@
 // Stand-in for the game's ZoneSystem: the world in 64 m zones. It makes the zones around the
 // player (their ground and spawners, from the zone prefab), places the world's locations (where
 // each kind goes is worked out from the seed, and a location is built when its zone is made),
-// answers ground heights and keeps the global keys.
+// answers ground heights and keeps the global keys. A zone can be made anew, and a zone's location
+// set down again.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -213,8 +214,24 @@ public class ZoneSystem : MonoBehaviour
         if (m_generatedZones.Add(zoneID)) PlaceLocation(zoneID);
     }
 
-    // Builds the location waiting in a zone when the zone is first made.
-    private void PlaceLocation(Vector2s zoneID)
+    // Makes a zone anew, as the first time: its ground is made again and its location set down again.
+    public void ResetZone(Vector2s zoneID)
+    {
+        GameObject root;
+        if (m_zones.TryGetValue(zoneID, out root))
+        {
+            Destroy(root);
+            m_zones.Remove(zoneID);
+        }
+        m_generatedZones.Remove(zoneID);
+        LocationInstance location;
+        if (m_locationInstances.TryGetValue(zoneID, out location)) RegisterLocation(location.m_location, location.m_position, false);
+        SpawnZone(zoneID);
+    }
+
+    // Builds the location waiting in a zone (not placed yet) when the zone is first made, or when
+    // it is set down again.
+    public void PlaceLocation(Vector2s zoneID)
     {
         LocationInstance location;
         if (!m_locationInstances.TryGetValue(zoneID, out location) || location.m_placed) return;

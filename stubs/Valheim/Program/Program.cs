@@ -1,7 +1,7 @@
 // Stand-in for the game program valheim.exe. It plays the loader's part (BepInEx's chainloader
 // loads the plug-ins of <root>/BepInEx/plugins) and the game's: it makes a small world (see
 // WorldSetup), spawns the local player and runs frames. Each line read from standard input is
-// handed to the game's console, as the F5 console does; wait, quit and pieces are the program's
+// handed to the game's console, as the F5 console does; wait, quit, pieces and place are the program's
 // own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
 // --suite NAME asks the add-on to run that check suite.
 using System;
@@ -51,6 +51,16 @@ internal static class Program
         {
             Player me = Player.m_localPlayer;
             if (me != null) a.Context.AddString("Build menu: " + string.Join(", ", me.GetBuildPieces().Select(p => Utils.GetPrefabName(p.gameObject)).ToArray()));
+        });
+        // Building as text: a piece of that menu placed 2 m ahead, the player its builder.
+        new Terminal.ConsoleCommand("place", "[piece] - places that piece of the held tool's build menu in front of the player", a =>
+        {
+            Player me = Player.m_localPlayer;
+            Piece piece = me != null && a.Length > 1 ? me.GetBuildPieces().FirstOrDefault(p => Utils.GetPrefabName(p.gameObject) == a[1]) : null;
+            if (piece == null) { a.Context.AddString("The held tool does not build " + (a.Length > 1 ? a[1] : "that")); return; }
+            GameObject made = UnityEngine.Object.Instantiate(piece.gameObject, me.transform.position + me.transform.forward * 2f, me.transform.rotation);
+            made.GetComponent<Piece>().SetCreator(me.GetPlayerID(), default(Splatform.PlatformUserID));
+            a.Context.AddString("Placed " + Utils.GetPrefabName(made) + " at " + made.transform.position.ToString("F0"));
         });
         // Multiplayer in one process: this game becomes a player on a remote server, whose calls
         // the next command delivers.
