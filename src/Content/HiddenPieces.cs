@@ -246,6 +246,76 @@ namespace CysaRa.Content
             if (build.Health > 0f) { rules.m_health = build.Health; }
         }
 
+        /// <summary>
+        /// Reads Extra piece list into Listed and ListedOff. "goblin_fence: Wood 4, BoneFragments 2
+        /// at piece_workbench" gives a row (at the workbench when "at" is left out), and
+        /// "goblin_banner: off" takes that piece out. An entry that cannot be read goes to
+        /// SkipLines and is named in the log.
+        /// </summary>
+        private static void ReadList(string text)
+        {
+            Listed.Clear();
+            ListedOff.Clear();
+            SkipLines.Clear();
+            foreach (string part in (text ?? "").Split(';'))
+            {
+                string line = part.Trim();
+                if (line.Length == 0) { continue; }
+                int colon = line.IndexOf(':');
+                string prefab = colon > 0 ? line.Substring(0, colon).Trim() : "";
+                string cost = colon > 0 ? line.Substring(colon + 1).Trim() : "";
+                if (prefab.Length > 0 && cost.Equals("off", StringComparison.OrdinalIgnoreCase)) { ListedOff.Add(prefab); continue; }
+
+                string station = Workbench;
+                int at = cost.LastIndexOf(" at ", StringComparison.OrdinalIgnoreCase);
+                if (at >= 0) { station = cost.Substring(at + 4).Trim(); cost = cost.Substring(0, at); }
+                List<string> items = new();
+                List<int> amounts = new();
+                foreach (string need in cost.Split(','))
+                {
+                    // Each need is an item name and a whole amount above zero, like "Wood 4".
+                    string[] words = need.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length != 2 || !int.TryParse(words[1], out int amount) || amount <= 0) { items.Clear(); break; }
+                    items.Add(words[0]);
+                    amounts.Add(amount);
+                }
+
+                if (prefab.Length == 0 || station.Length == 0 || items.Count == 0) { SkipLines.Add(line); continue; }
+                Listed.Add(new Entry { Prefab = prefab, Station = station, Items = items.ToArray(), Amounts = amounts.ToArray() });
+            }
+
+            if (SkipLines.Count > 0)
+            {
+                Plugin.Log.LogWarning("Extra piece list: could not read \"" + string.Join("; ", SkipLines) +
+                    "\". Write each entry as the prefab, a colon, then the cost, like goblin_fence: Wood 4 at piece_workbench.");
+            }
+        }
+
+        /// <summary>
+        /// Whether a listed prefab that is on neither list may go into the hammer: a piece with
+        /// health whose name says it is a building part (BuildWords), that drops no loot and holds
+        /// none. Each prefab is checked once; Adopted keeps those that fit and Skipped those that
+        /// do not, which are named in the log once.
+        /// </summary>
+        private static bool Adopt(GameObject prefab)
+        {
+            if (Adopted.Contains(prefab.name)) { return true; }
+            if (Skipped.Contains(prefab.name)) { return false; }
+            string name = prefab.name.ToLowerInvariant();
+            DropOnDestroyed drops = prefab.GetComponent<DropOnDestroyed>();
+            Container box = prefab.GetComponent<Container>();
+            if (prefab.GetComponent<WearNTear>() != null && BuildWords.Any(word => name.Contains(word))
+                && (drops == null || drops.m_dropWhenDestroyed.IsEmpty()) && (box == null || box.m_defaultItems.IsEmpty()))
+            {
+                Adopted.Add(prefab.name);
+                return true;
+            }
+
+            Skipped.Add(prefab.name);
+            Plugin.Log.LogWarning("Extra piece list: " + prefab.name + " is left out, as it is not a building piece or it drops loot.");
+            return false;
+        }
+
         // --- finding --------------------------------------------------------
 
         internal sealed class Kind

@@ -393,8 +393,8 @@ namespace CysaRa.Tests
         public void AKitPieceStaysOutOfTheHammerUntilItsPlanIsBoughtAtTheTrader()
         {
             GameRun run = GameRun.Start(Kit, "wait 0.1", "spawn Hammer 1 1 e", "wait 0.1", "pieces", "spawn Haldor", "setkey defeated_dragon",
-                "spawn Coins 300 1 p", "buy plans_fuling_name", "pieces");
-            Assert.Contains("Bought plans_fuling_name", run.Output);
+                "spawn Coins 300 1 p", "buy Fuling building plans", "pieces");
+            Assert.Contains("Bought Fuling building plans", run.Output);
             List<string> menus = Menus(run);
             Assert.DoesNotContain("goblin_fence", menus[0]);
             Assert.Contains("goblin_fence", menus[1]);

@@ -33,16 +33,20 @@ public class Container : MonoBehaviour
         m_nview = GetComponent<ZNetView>() ?? GetComponentInParent<ZNetView>();
         m_piece = GetComponent<Piece>();
         m_inventory = new Inventory(m_name, m_bkg, m_width, m_height);
-        if (m_defaultItems != null && !m_defaultItems.IsEmpty())
+        AddDefaultItems();
+    }
+
+    // What the chest starts with: a roll of its default items.
+    private void AddDefaultItems()
+    {
+        if (m_defaultItems == null || m_defaultItems.IsEmpty()) return;
+        foreach (GameObject prefab in m_defaultItems.GetDropList())
         {
-            foreach (GameObject prefab in m_defaultItems.GetDropList())
-            {
-                ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-                if (drop == null) continue;
-                ItemDrop.ItemData item = drop.m_itemData.Clone();
-                item.m_dropPrefab = prefab;
-                m_inventory.AddItem(item);
-            }
+            ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
+            if (drop == null) continue;
+            ItemDrop.ItemData item = drop.m_itemData.Clone();
+            item.m_dropPrefab = prefab;
+            m_inventory.AddItem(item);
         }
     }
 

@@ -395,6 +395,15 @@ public class Player : Humanoid
         return m_buildPieces != null ? m_buildPieces.GetPiecesInSelectedCategory() : new List<Piece>();
     }
 
+    // Builds the piece where it is placed, marked as this player's.
+    private bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot, bool doAttack)
+    {
+        GameObject built = Instantiate(piece.gameObject, pos, rot);
+        Piece made = built.GetComponent<Piece>();
+        if (made != null) made.SetCreator(GetPlayerID(), Splatform.PlatformManager.DistributionPlatform.LocalUser.PlatformUserID);
+        return true;
+    }
+
     public bool InPlaceMode()
     {
         return m_placementMode && m_buildPieces != null;

@@ -1,6 +1,6 @@
 // Stand-in for the game's WearNTear: a built piece's health. Rain wears an unroofed piece down,
 // hits damage it, repair restores it, and at no health (or when removed) it breaks, giving back
-// its materials.
+// its materials and what its DropOnDestroyed drops.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -139,6 +139,8 @@ public class WearNTear : MonoBehaviour
     {
         m_destroyedEffect.Create(transform.position, transform.rotation, transform);
         if (m_piece != null) m_piece.DropResources();
+        DropOnDestroyed drops = GetComponent<DropOnDestroyed>();
+        if (drops != null) drops.OnDestroyed();
         if (m_nview != null && m_nview.IsValid()) m_nview.Destroy();
         else Destroy(gameObject);
     }

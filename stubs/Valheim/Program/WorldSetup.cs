@@ -178,6 +178,8 @@ internal static class WorldSetup
         // A few pieces of the Fuling village kit, found in the world and not in the hammer.
         foreach (string name in new[] { "goblin_fence", "goblin_pole", "goblin_roof_45d", "goblin_stairs" })
             Piece(name, "$" + name);
+        // A beam of a Dvergr town, on neither of the add-on's hidden piece lists.
+        Piece("dvergrtown_wood_beam", "$dvergrtown_wood_beam");
         // The trader, who sells a belt for coins.
         GameObject haldor = Prefab("Haldor", LayerMask.NameToLayer("character"));
         Net(haldor);
