@@ -254,7 +254,8 @@ namespace CysaRa.Tests
                 Parties.Tick();
                 changed = 0;
 
-                Assert.Equal("Ada joined your party.", Parties.Invite("Ada"));
+                Assert.Equal("You invited Ada to your party.", Parties.Invite("Ada"));
+                PartyTests.Answer(ada);
                 Frame();
                 Parties.Tick();
                 Parties.Tick();
@@ -287,12 +288,13 @@ namespace CysaRa.Tests
         {
             Player me = Me("Tove");
             me.SetLocalPlayer();
-            Me("Ada");
+            Player ada = Me("Ada");
             Me("Bo");
             Parties.Enabled = Set("parties", true);
             Parties.Size = Set("party size", 2);
             Parties.Leave();
             Parties.Invite("Ada");
+            PartyTests.Answer(ada);
             Assert.Equal("The party is full at 2.", Parties.Invite("Bo"));
             Assert.Equal(2, Parties.Roster.Count);
             Parties.Leave();

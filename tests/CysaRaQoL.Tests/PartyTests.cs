@@ -1,0 +1,86 @@
+using System.CodeDom.Compiler;
+using System.IO;
+using Microsoft.CSharp;
+using UnityEngine;
+using Xunit;
+
+namespace CysaRa.Tests
+{
+    /// Parties shared by their members over the game's routed calls, as another mod reads them.
+    public class PartyTests
+    {
+        // Another mod: prints the party as PartyApi gives it, each time it changes.
+        const string Reader = @"
+[BepInEx.BepInPlugin(""test.partyreader"", ""PartyReader"", ""1.0.0"")]
+public class PartyReader : BepInEx.BaseUnityPlugin
+{
+    void Awake()
+    {
+        CysaRa.PartyApi.Changed += () =>
+        {
+            var names = new System.Collections.Generic.List<string>();
+            foreach (var m in CysaRa.PartyApi.GetMembers()) names.Add(m.Name + (m.IsLeader ? "" leads"" : """") + "" at "" + m.Position.x);
+            System.Console.WriteLine(""PartyApi: in party "" + CysaRa.PartyApi.InParty() + "": "" + string.Join("", "", names.ToArray()));
+        };
+    }
+}";
+
+        [Fact]
+        public void AnInvitedPlayerJoinsTheLeadersPartyAndKeepsIt()
+        {
+            var run = GameRun.Prepare("[6 - World]\nParty API for other mods = true\n");
+            var options = new CompilerParameters(new[] { "System.dll", typeof(BepInEx.BaseUnityPlugin).Assembly.Location,
+                typeof(PartyApi).Assembly.Location, typeof(Vector3).Assembly.Location, typeof(ZDOID).Assembly.Location },
+                Path.Combine(run.Root, "BepInEx", "plugins", "PartyReader.dll"));
+            var built = new CSharpCodeProvider().CompileAssemblyFromSource(options, Reader);
+            Assert.False(built.Errors.HasErrors);
+
+            // The server turns Parties on; its host, far away, invites this player, then says where it is.
+            var settings = new ZPackage();
+            settings.Write(true);
+            settings.Write(1);
+            settings.Write("6 - World/Parties");
+            settings.Write("true");
+            var invite = new ZPackage();
+            invite.Write(777L);
+            invite.Write(1);
+            Host(invite, 500f);
+            var where = new ZPackage();
+            Host(where, 900f);
+            run.Play("party invite", "join", "fromserver CysaRaQoL_Settings " + settings.GetBase64(),
+                "fromserver CysaRaQoL_PartyInvite " + invite.GetBase64(), "party accept", "wait 1",
+                "fromserver CysaRaQoL_PartyWhere " + where.GetBase64(), "wait 1");
+            Assert.Contains("Usage: party invite NAME", run.Output);
+            Assert.Contains("[Center] Host invites you to a party. Type party accept to join it.", run.Output);
+            Assert.Contains("PartyApi: in party True: Host leads at 500, Player at 0", run.Output);
+            Assert.Contains("PartyApi: in party True: Host leads at 900, Player at 0", run.Output);
+
+            // The party is kept with the character: the next game, with Parties on, has it again.
+            File.WriteAllText(run.ConfigPath, run.Cfg.Replace("Parties = false", "Parties = true"));
+            run.Play("wait 1", "party");
+            Assert.Contains("Party: Host (away), Player", run.Output);
+        }
+
+        // That player, on peer 7, accepts the local player's invitation (for the in-process party tests).
+        internal static void Answer(Player who)
+        {
+            new ZRoutedRpc(true);
+            Content.Parties.Tick();
+            var answer = new ZPackage();
+            answer.Write(who.GetPlayerID());
+            answer.Write(who.GetPlayerName());
+            answer.Write(new ZDOID(7L, 1u));
+            answer.Write(who.transform.position);
+            ZRoutedRpc.instance.HandleRoutedRPC(7L, "CysaRaQoL_PartyAnswer", answer);
+        }
+
+        // The host's player as a party member: its id, name, character (on the server's peer) and position.
+        static void Host(ZPackage package, float x)
+        {
+            package.Write(777L);
+            package.Write("Host");
+            package.Write(new ZDOID(1L, 1u));
+            package.Write(new Vector3(x, 0f, 0f));
+        }
+    }
+}
