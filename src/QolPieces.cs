@@ -1,11 +1,11 @@
 /*
  * Starts the added pieces once: the tree saplings always get a chance, since QolTrees.Start checks
  * its own setting, while the collectors are initialised and hooked to register with the vanilla
- * prefabs only when at least one of the tar, feather or guck settings is on.
+ * prefabs, and follow each change of the tar, feather and guck settings from then on.
  */
 namespace CysaRa
 {
-    // Starts the building pieces: the tree saplings, and the collectors when any of them is switched on.
+    // Starts the building pieces: the tree saplings, and the collectors, which follow their switches.
     internal static class QolPieces
     {
         private static bool _started;
@@ -17,13 +17,10 @@ namespace CysaRa
 
             QolTrees.Start();
 
-            if (CysaRa.Content.Collectors.TarOn.Value
-                || CysaRa.Content.Collectors.FeatherOn.Value
-                || CysaRa.Content.Collectors.GuckOn.Value)
-            {
-                CysaRa.Content.Collectors.Init();
-                Jotunn.Managers.PrefabManager.OnVanillaPrefabsAvailable += CysaRa.Content.Collectors.Register;
-            }
+            CysaRa.Content.Collectors.Init();
+            Jotunn.Managers.PrefabManager.OnVanillaPrefabsAvailable += CysaRa.Content.Collectors.Register;
+            foreach (Synced<bool> on in new[] { CysaRa.Content.Collectors.TarOn, CysaRa.Content.Collectors.FeatherOn, CysaRa.Content.Collectors.GuckOn })
+                on.Entry.SettingChanged += (_, __) => CysaRa.Content.Collectors.Changed();
         }
     }
 }

@@ -1,8 +1,8 @@
 // Stand-in for the game's Beehive: makes one unit of its honey item each m_secPerUnit seconds, up
-// to m_maxHoney, while in its biome; the level lives in the ZDO.
+// to m_maxHoney, while in its biome; the level lives in the ZDO. Looked at, it shows what it holds.
 using UnityEngine;
 
-public class Beehive : MonoBehaviour
+public class Beehive : MonoBehaviour, Hoverable
 {
     public string m_name = "";
     public ItemDrop m_honeyItem;
@@ -25,6 +25,15 @@ public class Beehive : MonoBehaviour
     public int GetHoneyLevel()
     {
         return m_nview != null && m_nview.GetZDO() != null ? m_nview.GetZDO().GetInt(ZDOVars.s_level, 0) : 0;
+    }
+
+    // Its name, and what it holds or that it is empty.
+    public string GetHoverText()
+    {
+        int level = GetHoneyLevel();
+        string held = level > 0 && m_honeyItem != null ? m_honeyItem.m_itemData.m_shared.m_name + " x " + level : "$piece_container_empty";
+        string text = m_name + " ( " + held + " )";
+        return Localization.instance != null ? Localization.instance.Localize(text) : text;
     }
 
     private void IncreseLevel(int i)

@@ -1,6 +1,6 @@
 // Stand-in for the game's Player: the character a person plays. It eats (foods tick down), keeps
 // stamina and eitr, knows recipes and pieces, places, repairs and removes pieces with a build
-// tool, sleeps, and keeps custom data with the character.
+// tool, sees what it looks at, sleeps, and keeps custom data with the character.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -21,6 +21,7 @@ public class Player : Humanoid
     private static readonly List<Player> s_players = new List<Player>();
 
     public float m_maxPlaceDistance = 5f;
+    public float m_maxInteractDistance = 5f;
     public float m_maxCarryWeight = 300f;
     public float m_baseHP = 25f;
     public float m_baseStamina = 50f;
@@ -420,6 +421,18 @@ public class Player : Humanoid
             return;
         }
         m_hoveringPiece = FindHoveringPiece();
+    }
+
+    // What the player looks at: the first thing on the camera's line, when it is within reach.
+    public GameObject GetHoverObject()
+    {
+        Transform view = GameCamera.instance != null ? GameCamera.instance.transform : m_eye;
+        foreach (RaycastHit hit in Physics.RaycastAll(view.position, view.forward, 50f))
+        {
+            if (hit.collider.GetComponentInParent<Player>() == this) continue;
+            return Vector3.Distance(m_eye.position, hit.point) < m_maxInteractDistance ? hit.collider.gameObject : null;
+        }
+        return null;
     }
 
     private Piece FindHoveringPiece()

@@ -192,6 +192,14 @@ public class Terminal : MonoBehaviour
                 if (character != null && !character.IsPlayer())
                     args.Context.AddString(Utils.GetPrefabName(character.gameObject) + " level " + character.GetLevel() + " at " + character.transform.position.ToString("F0"));
         });
+        // The world's locations whose name holds the text, and where each lies.
+        new ConsoleCommand("find", "[text] - lists the locations whose name holds the text, with where they are", args =>
+        {
+            if (args.Length < 2 || ZoneSystem.instance == null) return;
+            foreach (ZoneSystem.LocationInstance place in ZoneSystem.instance.m_locationInstances.Values)
+                if (place.m_location != null && place.m_location.m_prefabName.IndexOf(args[1], StringComparison.OrdinalIgnoreCase) >= 0)
+                    args.Context.AddString(place.m_location.m_prefabName + " at " + place.m_position.ToString("F0"));
+        }, true);
         new ConsoleCommand("setkey", "[name] - sets a global key", args =>
         {
             if (args.Length < 2 || ZoneSystem.instance == null) return;

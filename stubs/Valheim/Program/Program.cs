@@ -1,8 +1,8 @@
 // Stand-in for the game program valheim.exe. It plays the loader's part (BepInEx's chainloader
 // loads the plug-ins of <root>/BepInEx/plugins) and the game's: it makes a small world (see
 // WorldSetup), spawns the local player and runs frames. Each line read from standard input is
-// handed to the game's console, as the F5 console does; wait, quit and pieces are the program's
-// own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
+// handed to the game's console, as the F5 console does; wait, quit, pieces and look are the
+// program's own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
 // --suite NAME asks the add-on to run that check suite.
 using System;
 using System.Collections.Generic;
@@ -51,6 +51,13 @@ internal static class Program
         {
             Player me = Player.m_localPlayer;
             if (me != null) a.Context.AddString("Build menu: " + string.Join(", ", me.GetBuildPieces().Select(p => Utils.GetPrefabName(p.gameObject)).ToArray()));
+        });
+        // The HUD's line for what the player looks at.
+        new Terminal.ConsoleCommand("look", "- prints what the HUD shows for the thing the player looks at", a =>
+        {
+            GameObject seen = Player.m_localPlayer != null ? Player.m_localPlayer.GetHoverObject() : null;
+            Hoverable hover = seen != null ? seen.GetComponentInParent<Hoverable>() : null;
+            a.Context.AddString(hover != null ? hover.GetHoverText() : "Nothing to look at");
         });
         // Multiplayer in one process: this game becomes a player on a remote server, whose calls
         // the next command delivers.

@@ -52,6 +52,7 @@ internal static class WorldSetup
             z.m_locations.Add(Place("Eikthyrnir", Heightmap.Biome.Meadows, 3, 200f, 1000f, false));
             z.m_locations.Add(Place("Vendor_BlackForest", Heightmap.Biome.BlackForest, 2, 1500f, 2500f, false));
             z.m_locations.Add(Place("Runestone_Meadows", Heightmap.Biome.Meadows, 10, 100f, 1000f, false));
+            CollectorPlaces(z);
         });
         Add<EnvMan>("_EnvMan", Weathers);
         Add<Game>("_Game", g => g.m_playerPrefab = Made["Player"]);
@@ -218,6 +219,52 @@ internal static class WorldSetup
         foreach (string name in new[] { "StartTemple", "Eikthyrnir", "Vendor_BlackForest", "Runestone_Meadows" })
             Prefab(name).AddComponent<Location>();
         Made["Runestone_Meadows"].AddComponent<RuneStone>().m_text = "$tutorial_runestone";
+        CollectorSources();
+    }
+
+    // What the collectors cost and gather from: a forge in the hammer, ancient bark, tar pits, and
+    // swamp trees with a guck sack hanging on them. A beehive stands about two metres tall.
+    private static void CollectorSources()
+    {
+        Item("ElderBark", "$item_elderbark", ItemDrop.ItemData.ItemType.Material, 50, 1f);
+        GameObject forge = Piece("forge", "$piece_forge", Req("Stone", 4), Req("Wood", 10));
+        forge.AddComponent<CraftingStation>().m_name = "$piece_forge";
+        Made["Hammer"].GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces.Add(forge);
+        Made["piece_beehive"].GetComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+        // A tar pit: the pit itself, eight metres across.
+        GameObject pit = Prefab("TarPit1", LayerMask.NameToLayer("static_solid"));
+        pit.AddComponent<BoxCollider>().size = new Vector3(8f, 1f, 8f);
+        Location tar = pit.AddComponent<Location>();
+        tar.m_exteriorRadius = 12f;
+        tar.m_noBuild = false;
+        // A guck sack: it bursts into guck.
+        GameObject sack = Prefab("GuckSack", LayerMask.NameToLayer("static_solid"));
+        Net(sack);
+        sack.AddComponent<SphereCollider>();
+        sack.AddComponent<Destructible>().m_health = 20f;
+        sack.AddComponent<DropOnDestroyed>().m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = Made["Guck"], m_stackMin = 2, m_stackMax = 3, m_weight = 1f });
+        // A swamp tree with a guck sack hanging four metres up on it.
+        GameObject place = Prefab("SwampTree_GuckSack");
+        Location swamp = place.AddComponent<Location>();
+        swamp.m_exteriorRadius = 4f;
+        swamp.m_noBuild = false;
+        UnityEngine.Object.Instantiate(Made["SwampTree1"], place.transform).name = "SwampTree1";
+        GameObject hanging = UnityEngine.Object.Instantiate(sack, place.transform);
+        hanging.name = "GuckSack";
+        hanging.transform.localPosition = new Vector3(0.8f, 4f, 0f);
+        foreach (string[] word in new[]
+        {
+            new[] { "item_tar", "Tar" }, new[] { "item_feathers", "Feathers" }, new[] { "item_guck", "Guck" },
+            new[] { "item_elderbark", "Ancient bark" }, new[] { "piece_forge", "Forge" }, new[] { "piece_container_empty", "Empty" },
+        })
+            Localization.instance.AddWord(word[0], word[1]);
+    }
+
+    // Tar pits in the Plains and guck sack trees in the Swamp.
+    private static void CollectorPlaces(ZoneSystem z)
+    {
+        z.m_locations.Add(Place("TarPit1", Heightmap.Biome.Plains, 5, 2500f, 4500f, false));
+        z.m_locations.Add(Place("SwampTree_GuckSack", Heightmap.Biome.Swamp, 5, 1000f, 2500f, false));
     }
 
     // A wild tree: wood when felled, and sometimes its seed.
