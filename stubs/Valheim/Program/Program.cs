@@ -1,8 +1,8 @@
 // Stand-in for the game program valheim.exe. It plays the loader's part (BepInEx's chainloader
 // loads the plug-ins of <root>/BepInEx/plugins) and the game's: it makes a small world (see
 // WorldSetup), spawns the local player and runs frames. Each line read from standard input is
-// handed to the game's console, as the F5 console does; wait, quit, pieces and place are the program's
-// own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
+// handed to the game's console, as the F5 console does; wait, quit, pieces, place and look are the
+// program's own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
 // --suite NAME asks the add-on to run that check suite.
 using System;
 using System.Collections.Generic;
@@ -58,9 +58,17 @@ internal static class Program
             Player me = Player.m_localPlayer;
             Piece piece = me != null && a.Length > 1 ? me.GetBuildPieces().FirstOrDefault(p => Utils.GetPrefabName(p.gameObject) == a[1]) : null;
             if (piece == null) { a.Context.AddString("The held tool does not build " + (a.Length > 1 ? a[1] : "that")); return; }
-            GameObject made = UnityEngine.Object.Instantiate(piece.gameObject, me.transform.position + me.transform.forward * 2f, me.transform.rotation);
-            made.GetComponent<Piece>().SetCreator(me.GetPlayerID(), default(Splatform.PlatformUserID));
-            a.Context.AddString("Placed " + Utils.GetPrefabName(made) + " at " + made.transform.position.ToString("F0"));
+            Vector3 at = me.transform.position + me.transform.forward * 2f;
+            // The player's own (private) PlacePiece, as a click in build mode calls it.
+            typeof(Player).GetMethod("PlacePiece", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(me, new object[] { piece, at, me.transform.rotation, false });
+            a.Context.AddString("Placed " + Utils.GetPrefabName(piece.gameObject) + " at " + at.ToString("F0"));
+        });
+        // The HUD's line for what the player looks at.
+        new Terminal.ConsoleCommand("look", "- prints what the HUD shows for the thing the player looks at", a =>
+        {
+            GameObject seen = Player.m_localPlayer != null ? Player.m_localPlayer.GetHoverObject() : null;
+            Hoverable hover = seen != null ? seen.GetComponentInParent<Hoverable>() : null;
+            a.Context.AddString(hover != null ? hover.GetHoverText() : "Nothing to look at");
         });
         // Multiplayer in one process: this game becomes a player on a remote server, whose calls
         // the next command delivers.
