@@ -41,7 +41,7 @@ namespace CysaRa.Tests
             Assert.Contains("Extra piece list: piece_beehive is left out, as it is not a building piece or it drops loot.", run.Output);
             Assert.Contains("Extra piece list: could not read \"goblin_stairs Wood 2\"", run.Output);
             // On the server, which has not said it yet, the switch is off: the added pieces go.
-            Assert.Equal("Build menu: woodwall, wood_floor, piece_chest_wood, piece_workbench, fire_pit", menus[1].Trim());
+            Assert.Equal("Build menu: woodwall, wood_floor, piece_chest_wood, piece_workbench, fire_pit, forge", menus[1].Trim());
             // The server's switch and list then decide.
             Assert.Contains("goblin_pole", menus[2]);
             Assert.DoesNotContain("goblin_fence", menus[2]);
