@@ -2,8 +2,8 @@
  * Binds the settings of survival and of the world features that no other binder holds: body heat,
  * vigour and sleep with their perils and meters, the seasons and summer heat, the screen edge
  * warnings, regeneration by pool size, tools back after a swim, items left out of durability
- * changes and the Dvergr hammer. The edge warnings are each player's own and the meters a player
- * option; the rest are server settings.
+ * changes, the Dvergr hammer and creature fear. The edge warnings are each player's own and the
+ * meters a player option; the rest are server settings.
  */
 using BepInEx.Configuration;
 using CysaRa.Content;
@@ -84,6 +84,25 @@ namespace CysaRa
                 "The hammer's remove takes down the Dvergr build pieces in the Dvergr places, one at a time. Pieces " +
                 "players built, containers, doors, stations and portals keep the game's rules. This is a server " +
                 "setting.");
+
+            CreatureFear.Enabled = Bind(SecWorld, "Creature fear", false,
+                "Creatures take fright: wildlife panics at thunder strikes nearby, and ghosts and wraiths shy away " +
+                "from light. Each fear below has its own switch. Off, creatures behave as the game's own. This is " +
+                "a server setting.");
+            CreatureFear.Thunder = Bind(SecWorld, "Wildlife panics at thunder", true,
+                "Now and then in a thunder storm a strike lands near you, and deer, boars, necks, hares and hens " +
+                "within 45 metres of it run from it for eight seconds, then go back to what they were doing. Needs " +
+                "Creature fear on. This is a server setting.");
+            CreatureFear.Shy = Bind(SecWorld, "Spirits shy from light", true,
+                "Ghosts and wraiths back away from a player holding a torch and from a fire close by. Needs " +
+                "Creature fear on. This is a server setting.");
+            CreatureFear.DryFeet = Bind(SecWorld, "Wildlife keeps dry feet", true,
+                "Fleeing wildlife picks another way when the one it chose runs into water. Needs Creature fear " +
+                "on. This is a server setting.");
+            CreatureFear.LeftOut = Bind(SecWorld, "Creatures left out of fear", "",
+                "Creatures that never take fright, by prefab or name and split with commas, like Boar, Neck. A " +
+                "name also covers its variants that add an underscore, such as Boar_piggy. Needs Creature fear " +
+                "on. This is a server setting.");
         }
     }
 }

@@ -459,21 +459,21 @@ namespace CysaRa.Content
             for (var i = 0; i < 4 && Wet(FleeTargetOf(ai)); i++) { FleeStampOf(ai) = -100f; Flee(ai, dt, from); }
         }
 
-        /// <summary>Each brain update: while a fear lasts the creature runs, and the brain's own step is skipped.</summary>
-        [HarmonyPrefix]
+        /// <summary>Each brain update, after BaseAI's own step: while a fear lasts the creature runs, and the subclass's step is skipped.</summary>
+        [HarmonyPostfix]
         [HarmonyPatch(typeof(BaseAI), "UpdateAI")]
-        private static bool Fear(BaseAI __instance, float dt, ref bool __result)
+        private static void Fear(BaseAI __instance, float dt, ref bool __result)
         {
             var body = BodyOf != null ? BodyOf(__instance) : null;
-            if (!On || body == null || Flee == null) return true;
+            // A false base step (a brain this machine does not own) leaves the creature alone.
+            if (!__result || !On || body == null || Flee == null) return;
             var scare = Scares.GetOrCreateValue(__instance);
             var now = Time.time;
             if (now >= scare.Until) Look(__instance, body, scare, now);
-            if (now >= scare.Until) return true;
+            if (now >= scare.Until) return;
             Run(__instance, dt, scare.From, body);
             // A false result stops the subclass's step (hunting, idling) after its base call.
             __result = false;
-            return false;
         }
     }
 }

@@ -3,7 +3,8 @@
  * counts just before it runs. Grow, a Harmony prefix on DungeonGenerator.Generate, reads the
  * number of bosses beaten from BossGates and hands the generator's themes and counts to Plan. Plan
  * picks the setting for the theme, applies the per-boss growth and clamps the result. The game's
- * original counts are recorded in the patch state with a Changed flag.
+ * original counts are recorded in the patch state with a Changed flag, and Restore puts them back
+ * once the generation is done, so a generator that generates again starts from the game's own.
  */
 using HarmonyLib;
 using CysaRa.Patches;
@@ -137,6 +138,18 @@ namespace CysaRa.Content
             {
                 Plugin.Log.LogWarning("Bigger dungeons left a dungeon at the game's own size: " + exception.Message);
             }
+        }
+
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(DungeonGenerator), "Generate", new[] { typeof(int), typeof(ZoneSystem.SpawnMode) })]
+        private static void Restore(DungeonGenerator __instance, Kept __state)
+        {
+            if (!__state.Changed || __instance == null)
+            {
+                return;
+            }
+            __instance.m_minRooms = __state.Min;
+            __instance.m_maxRooms = __state.Max;
         }
     }
 }

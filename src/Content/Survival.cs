@@ -197,8 +197,8 @@ namespace CysaRa.Content
             if (player.IsDead() || ((Character)player).InCutscene() || player.InIntro())
                 return;
 
-            // Lying in bed counts as sleeping even before sleep itself begins.
-            bool sleeping = player.IsSleeping() || player.InBed();
+            // Lying in bed counts as sleeping even before sleep itself begins; a faint does not.
+            bool sleeping = (player.IsSleeping() && !SurvivalPeril.Fainted) || player.InBed();
             // Computed once per tick, and Heading, Rest and the marks all read it.
             Steaming = InSteam(player);
 

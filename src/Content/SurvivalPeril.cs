@@ -109,6 +109,11 @@ internal static class SurvivalPeril
     internal static bool On => Enabled is { Value: true } && Survival.Active;
 
     /// <summary>
+    /// A faint lays the player down without sleep; only a collapse counts as sleeping.
+    /// </summary>
+    internal static bool Fainted => _holding && !_forced;
+
+    /// <summary>
     ///     How blurred the world is at a given sleep: none at BlurFrom and above, full at no
     ///     sleep at all.
     /// </summary>

@@ -27,6 +27,7 @@ namespace CysaRa.Tests
         internal static Player NewPlayer(string record = null)
         {
             var go = new GameObject("Player");
+            go.AddComponent<ZSyncAnimation>();
             go.AddComponent<Skills>();
             Player player = go.AddComponent<Player>();
             if (record != null) player.m_customData[Survival.DataKey] = record;
@@ -78,6 +79,26 @@ namespace CysaRa.Tests
             // The next session starts from the saved readings, not from a fresh 50.
             Assert.True(Readings(run.Play("wait 1"))[0] < 25f);
             Assert.True(Readings(run.Play("spawn fire_pit", "wait 40"))[0] > 40f);
+        }
+
+        [Fact]
+        public void AWarmFoodGivesAWarmBelly()
+        {
+            string output = GameRun.Start("[2 - Player]\nSurvival needs = true\n",
+                "spawn CookedMeat 1 1 p", "spawn CarrotSoup 1 1 p", "use CookedMeat", "wait 2", "use CarrotSoup", "wait 2").Output;
+            Assert.Single(Regex.Matches(output, "A warm belly"));
+            Assert.True(output.IndexOf("A warm belly") > output.IndexOf("Used CookedMeat"), output);
+        }
+
+        [Fact]
+        public void AFaintInTheHeatIsNoSleep()
+        {
+            // Ashlands at noon: the heat climbs to a faint, which cools it back to sweltering.
+            var run = GameRun.Prepare("[2 - Player]\nSurvival needs = true\nSurvival perils = true\n")
+                .Play("goto 0 -7000", "tod 0.5", "env Clear", "wait 400");
+            Assert.Matches("(?s)The heat is searing.*You are sweltering", run.Output);
+            // Awake all along, sleep only drains; a faint counted as sleep would have filled it.
+            Assert.True(Readings(run)[2] < 95f, "sleep " + Readings(run)[2]);
         }
 
         [Fact]

@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using BepInEx;
 using BepInEx.Bootstrap;
 using CysaRa.Content;
@@ -78,24 +81,12 @@ namespace CysaRa.Tests
         }
 
         [Fact]
-        public void ADungeonGrowsByTheBossesBeaten()
+        public void ADungeonGrowsByTheBossesBeatenAndNoMoreWhenGeneratedAgain()
         {
-            World();
-            Hooked(typeof(DungeonRooms), () =>
-            {
-                DungeonRooms.SunkenCrypts = Setting(0);
-                DungeonRooms.GrowthPerBoss = Setting(10);
-                foreach (string boss in new[] { "defeated_eikthyr", "defeated_gdking", "defeated_bonemass" })
-                    ZoneSystem.instance.SetGlobalKey(boss);
-                DungeonGenerator dungeon = new GameObject("Crypt").AddComponent<DungeonGenerator>();
-                dungeon.m_algorithm = DungeonGenerator.Algorithm.Dungeon;
-                dungeon.m_themes = Room.Theme.SunkenCrypt;
-                dungeon.m_minRooms = 20;
-                dungeon.m_maxRooms = 30;
-                dungeon.Generate(7, ZoneSystem.SpawnMode.Full);
-                Assert.Equal(39, dungeon.m_maxRooms);
-                Assert.Equal(29, dungeon.m_minRooms);
-            });
+            // Every burial chamber is laid out by its location's one generator, as in the game.
+            string output = GameRun.Start("[6 - World]\nDungeons grow with each boss = 10\n",
+                "setkey defeated_eikthyr", "location Crypt2", "location Crypt2").Output;
+            Assert.Equal(2, Regex.Matches(output, "Crypt2 \\(ForestCrypt\\) tries up to 44 rooms and keeps going past 33, where the game would try 40 ").Count);
         }
 
         [Fact]
@@ -121,7 +112,9 @@ namespace CysaRa.Tests
             World();
             new GameObject("Mistlands_DvergrTownEntrance1").AddComponent<Location>().transform.position = new Vector3(500f, 0f, 500f);
             GameObject stool = new GameObject("dvergrprops_stool");
+            stool.layer = LayerMask.NameToLayer("piece");
             stool.transform.position = new Vector3(505f, 0f, 500f);
+            stool.AddComponent<BoxCollider>();
             stool.AddComponent<ZNetView>();
             stool.AddComponent<WearNTear>();
             GameObject wall = new GameObject("woodwall");
@@ -132,9 +125,22 @@ namespace CysaRa.Tests
             Assert.True(DvergrHammer.Qualifies(stool));
             Assert.False(DvergrHammer.Qualifies(wall));
             Assert.False(DvergrHammer.Qualifies(farStool));
-            Assert.True(DvergrHammer.Remove(NewPlayer(), stool));
-            EngineLoop.Frame(0.02f);
-            Assert.True(stool == null);
+            // The game's remove, with the hammer in hand and the camera on the stool.
+            Hooked(typeof(DvergrHammer), () =>
+            {
+                DvergrHammer.Enabled = Setting(true);
+                Player player = NewPlayer();
+                player.transform.position = new Vector3(502f, 0f, 500f);
+                ItemDrop.ItemData hammer = Item("Hammer", ItemDrop.ItemData.ItemType.Tool);
+                player.GetInventory().AddItem(hammer);
+                player.EquipItem(hammer);
+                GameCamera camera = GameCamera.instance != null ? GameCamera.instance : new GameObject("_GameCamera").AddComponent<GameCamera>();
+                camera.transform.position = new Vector3(501f, 0f, 500f);
+                camera.transform.rotation = Quaternion.LookRotation(Vector3.right);
+                Assert.True((bool)AccessTools.Method(typeof(Player), "RemovePiece").Invoke(player, null));
+                EngineLoop.Frame(0.02f);
+                Assert.True(stool == null);
+            });
         }
 
         [Fact]
@@ -174,8 +180,23 @@ namespace CysaRa.Tests
         }
 
         [Fact]
+        public void WildlifeRunsFromAThunderStrikeAndThenGoesBackHome()
+        {
+            string output = GameRun.Start("[6 - World]\nCreature fear = true\n",
+                "env ThunderStorm", "spawn Boar", "wait 10", "printcreatures", "env Clear", "wait 40", "printcreatures").Output;
+            // The boar came at (0, 7) and wanders within a few metres of it while calm.
+            float[] away = output.Split(new[] { "Setting debug environment: Clear" }, StringSplitOptions.None).Select(part =>
+            {
+                Match at = Regex.Match(part, @"Boar level 1 at \((-?\d+), -?\d+, (-?\d+)\)");
+                return new Vector2(float.Parse(at.Groups[1].Value), float.Parse(at.Groups[2].Value) - 7f).magnitude;
+            }).ToArray();
+            Assert.True(away[0] > 6f && away[1] < 6f, string.Join(", ", away));
+        }
+
+        [Fact]
         public void ASpiritFleesATorchAndWildlifeFleesAStrike()
         {
+            World();
             Hooked(typeof(CreatureFear), () =>
             {
                 CreatureFear.Enabled = Setting(true);
@@ -195,11 +216,18 @@ namespace CysaRa.Tests
                 deer.transform.position = new Vector3(-1000f, 100f, 0f);
                 deer.AddComponent<Character>();
                 deer.AddComponent<MonsterAI>();
+                // A brain another machine owns fails its base step here, so it does not run.
+                GameObject theirs = new GameObject("Deer");
+                theirs.transform.position = new Vector3(-1000f, 100f, 5f);
+                theirs.AddComponent<ZNetView>().GetZDO().SetOwner(99L);
+                theirs.AddComponent<Character>();
+                theirs.AddComponent<MonsterAI>();
                 CreatureFear.Strike(new Vector3(-1010f, 100f, 0f));
                 // Calm creatures stand for their first five seconds; scared ones run away at once.
                 for (int i = 0; i < 100; i++) EngineLoop.Frame(0.02f);
                 Assert.True(ghost.transform.position.x > 1006f, "ghost at " + ghost.transform.position);
                 Assert.True(deer.transform.position.x > -998f, "deer at " + deer.transform.position);
+                Assert.Equal(-1000f, theirs.transform.position.x);
             });
         }
 

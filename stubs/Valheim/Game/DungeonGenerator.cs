@@ -21,10 +21,11 @@ public class DungeonGenerator : MonoBehaviour
 
     public void Generate(ZoneSystem.SpawnMode mode) { Generate(GetSeed(), mode); }
 
-    // The same seed always gives the same rooms.
+    // The same seed always gives the same rooms. The rooms are objects of the world, as the game's
+    // networked rooms are: a new generation lays out new ones, and the generator lists only its last.
     public void Generate(int seed, ZoneSystem.SpawnMode mode)
     {
-        Clear();
+        m_placedRooms.Clear();
         System.Random random = new System.Random(seed);
         int low = Mathf.Min(m_minRooms, m_maxRooms), high = Mathf.Max(m_minRooms, m_maxRooms);
         int count = m_algorithm == Algorithm.Dungeon ? random.Next(low, high + 1) : high;
@@ -33,7 +34,6 @@ public class DungeonGenerator : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             GameObject go = new GameObject(i == 0 ? "Entrance" : "Room" + i);
-            go.transform.SetParent(transform, false);
             go.transform.position = at;
             Room room = go.AddComponent<Room>();
             room.m_theme = theme;
@@ -43,13 +43,6 @@ public class DungeonGenerator : MonoBehaviour
             at += transform.rotation * new Vector3(0f, 0f, room.m_size.z);
         }
         Debug.Log("Dungeon " + name + " made " + m_placedRooms.Count + " rooms (" + theme + ")");
-    }
-
-    public void Clear()
-    {
-        foreach (Room room in m_placedRooms)
-            if (room != null) Destroy(room.gameObject);
-        m_placedRooms.Clear();
     }
 
     public int GetSeed()

@@ -62,6 +62,8 @@ public class Player : Humanoid
         s_players.Add(this);
         m_skills = GetComponent<Skills>();
         if (m_eye == null) m_eye = transform;
+        // What the build tool's remove may hit, as the game's player has it.
+        m_removeRayMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "terrain", "vehicle");
         m_maxHealth = m_baseHP;
         m_currentHealth = m_baseHP;
         m_maxStamina = m_baseStamina;

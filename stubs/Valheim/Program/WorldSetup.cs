@@ -29,6 +29,7 @@ internal static class WorldSetup
         UnityEngine.Object.DontDestroyOnLoad(s_holder);
         s_icon = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
         MakePrefabs();
+        FoodDungeonAndUse();
 
         Add<ZNet>("_ZNet", null);
         Add<ZNetScene>("_ZNetScene", s =>
@@ -218,6 +219,63 @@ internal static class WorldSetup
         foreach (string name in new[] { "StartTemple", "Eikthyrnir", "Vendor_BlackForest", "Runestone_Meadows" })
             Prefab(name).AddComponent<Location>();
         Made["Runestone_Meadows"].AddComponent<RuneStone>().m_text = "$tutorial_runestone";
+    }
+
+    // The player's animator, a warm food, a burial chamber with its dungeon, and two ways to reach
+    // them from the console: the game's own location devcommand, and use, which does what a click on
+    // an item in the inventory does (food is eaten, gear put on or taken off).
+    private static void FoodDungeonAndUse()
+    {
+        Made["Player"].AddComponent<ZSyncAnimation>();
+        ItemDrop.ItemData.SharedData soup = Item("CarrotSoup", "$item_carrotsoup", ItemDrop.ItemData.ItemType.Consumable, 10, 1f).m_itemData.m_shared;
+        soup.m_food = 15f;
+        soup.m_foodStamina = 45f;
+        soup.m_foodBurnTime = 1500f;
+        soup.m_foodRegen = 2f;
+        Localization.instance.AddWord("item_carrotsoup", "Carrot soup");
+        // The game's burial chamber tries 40 rooms and stops once it has 20.
+        GameObject crypt = Prefab("Crypt2");
+        crypt.AddComponent<Location>().m_hasInterior = true;
+        DungeonGenerator dungeon = crypt.AddComponent<DungeonGenerator>();
+        dungeon.m_algorithm = DungeonGenerator.Algorithm.Dungeon;
+        dungeon.m_themes = Room.Theme.ForestCrypt;
+        dungeon.m_minRooms = 20;
+        dungeon.m_maxRooms = 40;
+        // As the game's ZoneSystem spawns a location, the location prefab's own generator is set at
+        // the spot and lays the dungeon out there, so every burial chamber comes from one generator.
+        new Terminal.ConsoleCommand("location", "[name] - spawns a location 10 metres ahead of the player", a =>
+        {
+            Player player = Player.m_localPlayer;
+            GameObject prefab;
+            if (player == null || a.Length < 2 || !Made.TryGetValue(a[1], out prefab) || prefab.GetComponent<Location>() == null)
+            {
+                a.Context.AddString("Missing location " + (a.Length < 2 ? "" : a[1]));
+                return;
+            }
+            Vector3 at = player.transform.position + player.transform.forward * 10f;
+            at.y = ZoneSystem.instance.GetGroundHeight(at);
+            UnityEngine.Object.Instantiate(prefab, at, Quaternion.identity);
+            DungeonGenerator generator = prefab.GetComponent<DungeonGenerator>();
+            if (generator != null)
+            {
+                generator.transform.position = at;
+                generator.Generate(ZoneSystem.SpawnMode.Full);
+            }
+            a.Context.AddString("Spawned location " + a[1] + " at " + at.ToString("F0"));
+        }, true);
+        new Terminal.ConsoleCommand("use", "[item] - uses an item from the inventory, as a click on it there does", a =>
+        {
+            Player player = Player.m_localPlayer;
+            ItemDrop.ItemData item = player == null || a.Length < 2 ? null : player.GetInventory().GetAllItems().Find(i =>
+                i.m_dropPrefab != null && string.Equals(i.m_dropPrefab.name, a[1], StringComparison.OrdinalIgnoreCase));
+            if (item == null)
+            {
+                a.Context.AddString("No " + (a.Length < 2 ? "item" : a[1]) + " in the inventory");
+                return;
+            }
+            player.UseItem(null, item, true);
+            a.Context.AddString("Used " + item.m_dropPrefab.name);
+        });
     }
 
     // A wild tree: wood when felled, and sometimes its seed.
