@@ -206,6 +206,7 @@ namespace CysaRa
             Patches.DurabilityPatches.Init();
             Patches.VitalsPatches.Init();
             ClearSails.Init();
+            Content.TrophyDisplays.Init();
             StartupClock.Mark("tuning to clear sails");
             StartupClock.Mark("migrations");
             StartupClock.Mark("features init");

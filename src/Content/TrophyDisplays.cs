@@ -1,10 +1,10 @@
 /*
  * Supports trophy display pieces: TrophyFit holds the rack measures and hover box, TrophyPlate
- * draws a name plate on a stand, and TrophyDisplays reaches into ItemStand and maps trophy items
- * to creature names. A plate builds a world-space TextMeshPro canvas on Start. Then, every two
- * seconds while near, it reads the stand's synced item hash plus the ByKey name and DayKey day,
- * and asks CreatureOf for the label. CreatureOf fills its trophy-to-creature table from the
- * scene's prefabs the first time it is asked after the scene exists.
+ * draws a name plate on a stand, and TrophyDisplays makes the pieces, reaches into ItemStand and
+ * maps trophy items to creature names. A plate builds a world-space TextMeshPro canvas on Start.
+ * Then, every two seconds while near, it reads the stand's synced item name plus the ByKey name
+ * and DayKey day, and asks CreatureOf for the label. CreatureOf fills its trophy-to-creature table
+ * from the scene's prefabs the first time it is asked after the scene exists.
  */
 using System;
 using System.Collections.Generic;
@@ -191,7 +191,9 @@ namespace CysaRa.Content
                 return;
             }
             ZDO zdo = view.GetZDO();
-            int hash = zdo.GetInt(ZDOVars.s_item, 0);
+            // The stand keeps its item's prefab name.
+            string held = zdo.GetString(ZDOVars.s_item, "");
+            int hash = held.Length == 0 ? 0 : held.GetStableHashCode();
             string shown = "";
             // Hash 0 means an empty stand and clears the plate.
             if (hash != 0)
@@ -377,6 +379,271 @@ namespace CysaRa.Content
                         Creatures[key] = character.m_name;
                     }
                 }
+            }
+        }
+
+        /// <summary>Sorts the local player's build menu again.</summary>
+        private static readonly Action<Player> Resort = SafeAccess.Call<Action<Player>>(typeof(Player), "UpdateAvailablePiecesList");
+
+        /// <summary>
+        /// Joins the displays from the start: their pieces are made once the game's prefabs are
+        /// there while the setting is on, or when it is switched on in play, and each change sorts
+        /// the build menu again.
+        /// </summary>
+        internal static void Init()
+        {
+            if (Enabled == null)
+            {
+                return;
+            }
+            Enabled.Entry.SettingChanged += (_, __) => Follow();
+            Follow();
+        }
+
+        private static void Follow()
+        {
+            if (On && !_registered)
+            {
+                if (PrefabManager.Instance.GetPrefab(WallBase) != null)
+                {
+                    Register();
+                }
+                else if (!_hooked)
+                {
+                    _hooked = true;
+                    PrefabManager.OnVanillaPrefabsAvailable += Register;
+                }
+            }
+            if (Player.m_localPlayer != null && Resort != null)
+            {
+                Resort(Player.m_localPlayer);
+            }
+        }
+
+        /// <summary>
+        /// Makes the plaque from the wall stand, the pedestal from the floor stand and the rack with
+        /// its seat, once. Without the bundle, or a model of the piece's name in it, each keeps the
+        /// look of the stand it is made from.
+        /// </summary>
+        private static void Register()
+        {
+            if (_registered || !On)
+            {
+                return;
+            }
+            _registered = true;
+            AssetBundle bundle = Bundles.Present(BundleName) ? Bundles.Open(BundleName) : null;
+            // The seats sit side by side along the shelf, RackSpacing apart; each plate just below
+            // and in front of its seat.
+            for (int i = 0; i < RackAttach.Length; i++)
+            {
+                RackAttach[i] = new Vector3((i - 1.5f) * RackSpacing, 0f, 0f);
+                RackPlate[i] = RackAttach[i] + new Vector3(0f, -0.09f, TrophyFit.RackFore);
+            }
+            Display(Make(bundle, Plaque, WallBase, "Trophy plaque", "A trophy for a wall, with its name plate.",
+                Cost("Wood", 6), Cost("BronzeNails", 2)));
+            Display(Make(bundle, Pedestal, FloorBase, "Trophy pedestal", "A trophy on stone with a glowing rune band, with its name plate.",
+                Cost("Stone", 12), Cost("IronNails", 4), Cost("SurtlingCore", 1)));
+            GameObject rack = Make(bundle, Rack, WallBase, "Trophy rack", "A long wall shelf that holds four trophies, each with its name plate.",
+                Cost("FineWood", 10), Cost("BronzeNails", 4));
+            GameObject seat = rack != null ? PrefabManager.Instance.CreateClonedPrefab(SlotName, WallBase) : null;
+            if (seat != null)
+            {
+                // The rack is the shelf; its seats are stands of their own, looked at through their
+                // hover boxes, and no pieces.
+                UnityEngine.Object.DestroyImmediate(rack.GetComponent<ItemStand>());
+                UnityEngine.Object.DestroyImmediate(seat.GetComponent<Piece>());
+                UnityEngine.Object.DestroyImmediate(seat.GetComponent<WearNTear>());
+                foreach (Collider collider in seat.GetComponentsInChildren<Collider>(true))
+                {
+                    UnityEngine.Object.DestroyImmediate(collider);
+                }
+                seat.AddComponent<TrophySlot>();
+                Display(seat);
+                PrefabManager.Instance.AddPrefab(seat);
+            }
+            Plugin.Log.LogInfo("Trophy displays: " + Pieces.Count + " pieces in the hammer" + (bundle == null ? ", with the item stands' look, as " + BundleName + " is not there." : "."));
+        }
+
+        private static RequirementConfig Cost(string item, int amount)
+        {
+            return new RequirementConfig { Item = item, Amount = amount, Recover = true };
+        }
+
+        private static GameObject Make(AssetBundle bundle, string name, string from, string label, string about, params RequirementConfig[] cost)
+        {
+            GameObject prefab = PrefabManager.Instance.CreateClonedPrefab(name, from);
+            Piece piece = prefab != null ? prefab.GetComponent<Piece>() : null;
+            if (piece == null || prefab.GetComponent<ItemStand>() == null)
+            {
+                Plugin.Log.LogWarning(label + ": this game has no " + from + " to build it from.");
+                return null;
+            }
+            GameObject look = bundle != null ? bundle.LoadAsset<GameObject>(name) : null;
+            if (look != null)
+            {
+                UnityEngine.Object.Instantiate(look, prefab.transform, false);
+            }
+            var config = new PieceConfig
+            {
+                Name = label,
+                Description = about,
+                PieceTable = PieceTables.Hammer,
+                Category = PieceCategories.Furniture,
+                CraftingStation = CraftingStations.Workbench,
+                Requirements = cost,
+            };
+            if (!PieceManager.Instance.AddPiece(new CustomPiece(prefab, false, config)))
+            {
+                return null;
+            }
+            Pieces.Add(piece);
+            return prefab;
+        }
+
+        /// <summary>A stand made a display: it takes trophies only and wears a name plate.</summary>
+        private static void Display(GameObject prefab)
+        {
+            if (prefab == null)
+            {
+                return;
+            }
+            prefab.GetComponent<ItemStand>().m_supportedTypes = new List<ItemDrop.ItemData.ItemType> { ItemDrop.ItemData.ItemType.Trophy };
+            prefab.AddComponent<TrophyPlate>();
+        }
+
+        /// <summary>
+        /// A rack in the world gets its four seats once, from its owner, and the seats beside it are
+        /// joined to it.
+        /// </summary>
+        private static void Seat(Piece rack)
+        {
+            ZNetView view = rack.GetComponent<ZNetView>();
+            GameObject seat = PrefabManager.Instance.GetPrefab(SlotName);
+            if (view == null || !view.IsValid() || seat == null)
+            {
+                return;
+            }
+            ZDO zdo = view.GetZDO();
+            if (view.IsOwner() && !zdo.GetBool(MadeKey, false))
+            {
+                zdo.Set(MadeKey, true);
+                zdo.Set(RackKey, UnityEngine.Random.Range(1, int.MaxValue));
+                for (int i = 0; i < RackAttach.Length; i++)
+                {
+                    ZDO made = UnityEngine.Object.Instantiate(seat, rack.transform.position, rack.transform.rotation).GetComponent<ZNetView>().GetZDO();
+                    made.Set(SlotKey, i);
+                    made.Set(RackKey, zdo.GetInt(RackKey, 0));
+                }
+            }
+            foreach (TrophySlot slot in UnityEngine.Object.FindObjectsOfType<TrophySlot>())
+            {
+                if (slot.Rack == null)
+                {
+                    Fit(slot.GetComponent<ItemStand>());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Puts a seat's trophy, hover box and plate at its place on the rack, and finds the rack
+        /// standing where it does with the same RackKey.
+        /// </summary>
+        private static void Fit(ItemStand stand)
+        {
+            ZNetView view = View(stand);
+            TrophySlot slot = stand.GetComponent<TrophySlot>();
+            if (view == null || !view.IsValid())
+            {
+                return;
+            }
+            ZDO zdo = view.GetZDO();
+            int index = Mathf.Clamp(zdo.GetInt(SlotKey, 0), 0, RackAttach.Length - 1);
+            if (stand.m_attachOther != null)
+            {
+                stand.m_attachOther.localPosition = RackAttach[index];
+                stand.m_attachOther.localRotation = RackAttachTurn;
+            }
+            Hover(stand.gameObject, index);
+            stand.GetComponent<TrophyPlate>().Move(RackPlate[index]);
+            List<Piece> near = new List<Piece>();
+            Piece.GetAllPiecesInRadius(stand.transform.position, 0.5f, near);
+            foreach (Piece piece in near)
+            {
+                ZNetView rackView = piece.GetComponent<ZNetView>();
+                if (Utils.GetPrefabName(piece.gameObject) == Rack && rackView != null && rackView.IsValid() && rackView.GetZDO().GetInt(RackKey, 0) == zdo.GetInt(RackKey, 0))
+                {
+                    slot.Rack = piece;
+                }
+            }
+        }
+
+        // Off, the hammer does not offer the displays; built ones keep working.
+        [HarmonyPrefix]
+        [HarmonyPatch(typeof(PieceTable), "UpdateAvailable")]
+        private static void Offer()
+        {
+            foreach (Piece piece in Pieces)
+            {
+                piece.m_enabled = On;
+            }
+        }
+
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(Piece), "Awake")]
+        private static void Placed(Piece __instance)
+        {
+            if (Utils.GetPrefabName(__instance.gameObject) == Rack)
+            {
+                Seat(__instance);
+            }
+        }
+
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(ItemStand), "Awake")]
+        private static void Woke(ItemStand __instance)
+        {
+            if (__instance.GetComponent<TrophySlot>() != null)
+            {
+                Fit(__instance);
+            }
+        }
+
+        // A trophy put up on a display records who put it up and on which day, for its plate.
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(ItemStand), "UseItem")]
+        private static void PutUp(ItemStand __instance, Humanoid user, ItemDrop.ItemData item, bool __result)
+        {
+            Player player = user as Player;
+            ZNetView view = View(__instance);
+            if (!__result || player == null || item == null || item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Trophy
+                || !IsDisplay(__instance) || view == null || !view.IsValid())
+            {
+                return;
+            }
+            view.GetZDO().Set(ByKey, player.GetPlayerName());
+            view.GetZDO().Set(DayKey, EnvMan.instance != null ? EnvMan.instance.GetDay() : 0);
+            __instance.GetComponentInParent<TrophyPlate>().Refresh();
+        }
+
+        // A rack taken down drops what its seats hold, and its seats go with it.
+        [HarmonyPrefix]
+        [HarmonyPatch(typeof(WearNTear), "Destroy")]
+        private static void Down(WearNTear __instance)
+        {
+            Piece rack = __instance.GetComponent<Piece>();
+            if (rack == null || Utils.GetPrefabName(rack.gameObject) != Rack)
+            {
+                return;
+            }
+            foreach (TrophySlot slot in UnityEngine.Object.FindObjectsOfType<TrophySlot>())
+            {
+                if (slot.RackPiece() != rack)
+                {
+                    continue;
+                }
+                DropItem?.Invoke(slot.GetComponent<ItemStand>(), null);
+                ZNetScene.instance.Destroy(slot.gameObject);
             }
         }
 

@@ -223,7 +223,7 @@ namespace CysaRa.Tests
             TrophyPlate plate = stand.AddComponent<TrophyPlate>();
             plate.OneLine = true;
             EngineLoop.Frame(0.02f);
-            view.GetZDO().Set(ZDOVars.s_item, "TrophyNeck".GetStableHashCode());
+            view.GetZDO().Set(ZDOVars.s_item, "TrophyNeck");
             plate.Refresh();
             Assert.Equal("<b>Neck</b>", stand.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
         }

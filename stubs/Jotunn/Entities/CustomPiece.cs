@@ -1,5 +1,6 @@
-// Stand-in for Jotunn.Entities: a build piece a mod adds, with the config that names its piece table
-// and its cost.
+// Stand-in for Jotunn.Entities: a build piece a mod adds, with the config that names its piece table,
+// its build menu tab, its station and its cost.
+using System;
 using System.Collections.Generic;
 using Jotunn.Configs;
 using UnityEngine;
@@ -16,7 +17,7 @@ namespace Jotunn.Entities
 
         private readonly PieceConfig _config;
 
-        /// <summary>Takes the config's name and description now; the cost is read once the items exist.</summary>
+        /// <summary>Takes the config's name, description and tab now; the station and cost are read once the game's prefabs exist.</summary>
         public CustomPiece(GameObject piecePrefab, bool fixReference, PieceConfig pieceConfig)
         {
             PiecePrefab = piecePrefab;
@@ -28,13 +29,18 @@ namespace Jotunn.Entities
             {
                 if (pieceConfig.Name != null) Piece.m_name = pieceConfig.Name;
                 if (pieceConfig.Description != null) Piece.m_description = pieceConfig.Description;
+                Piece.PieceCategory category;
+                if (pieceConfig.Category != null && Enum.TryParse(pieceConfig.Category, out category)) Piece.m_category = category;
             }
         }
 
-        /// <summary>Sets the piece's cost from the config's requirements, with the items of the game's ObjectDB.</summary>
+        /// <summary>Sets the piece's station, and its cost from the config's requirements, with the items of the game's ObjectDB.</summary>
         internal void ApplyRequirements(ObjectDB db)
         {
-            if (Piece == null || _config?.Requirements == null) return;
+            if (Piece == null || _config == null) return;
+            if (!string.IsNullOrEmpty(_config.CraftingStation))
+                Piece.m_craftingStation = Managers.PrefabManager.Cache.GetPrefab<GameObject>(_config.CraftingStation)?.GetComponent<CraftingStation>();
+            if (_config.Requirements == null) return;
             var resources = new List<Piece.Requirement>();
             foreach (RequirementConfig requirement in _config.Requirements)
             {

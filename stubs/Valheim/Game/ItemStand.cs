@@ -1,5 +1,6 @@
 // Stand-in for the game's ItemStand: a stand (trophy mount, weapon rack) holding one item. The item
-// is kept in the ZDO by prefab name and shown as a copy of the item prefab's model.
+// is kept in the ZDO by prefab name and shown as a copy of the item prefab's model. An item of a
+// type it does not take is refused with the game's message, the use still counting as done.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,7 +41,12 @@ public class ItemStand : MonoBehaviour
     // Puts the user's item on the stand (taking it from their inventory).
     public bool UseItem(Humanoid user, ItemDrop.ItemData item)
     {
-        if (HaveAttachment() || item == null || !CanAttach(item) || item.m_dropPrefab == null) return false;
+        if (HaveAttachment() || item == null || item.m_dropPrefab == null) return false;
+        if (!CanAttach(item))
+        {
+            user.Message(MessageHud.MessageType.Center, "$piece_itemstand_cantattach");
+            return true;
+        }
         user.UnequipItem(item, true);
         user.GetInventory().RemoveItem(item, 1);
         ZDO zdo = m_nview.GetZDO();
@@ -50,6 +56,12 @@ public class ItemStand : MonoBehaviour
         m_effects.Create(transform.position, transform.rotation);
         UpdateVisual();
         return true;
+    }
+
+    // The prefab name of the item on the stand; empty when it holds none.
+    public string GetAttachedItem()
+    {
+        return m_nview != null && m_nview.GetZDO() != null ? m_nview.GetZDO().GetString(ZDOVars.s_item, "") : "";
     }
 
     // Takes the item off: it drops at the stand.

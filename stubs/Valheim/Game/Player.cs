@@ -1,6 +1,7 @@
 // Stand-in for the game's Player: the character a person plays. It eats (foods tick down), keeps
 // stamina and eitr, knows recipes and pieces, places, repairs and removes pieces with a build
-// tool, sleeps, and keeps custom data with the character.
+// tool, puts an item on the item stand it looks at, sleeps, and keeps custom data with the
+// character. PlacePiece is public here, as the game program's click in place mode.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -21,6 +22,7 @@ public class Player : Humanoid
     private static readonly List<Player> s_players = new List<Player>();
 
     public float m_maxPlaceDistance = 5f;
+    public float m_maxInteractDistance = 5f;
     public float m_maxCarryWeight = 300f;
     public float m_baseHP = 25f;
     public float m_baseStamina = 50f;
@@ -191,6 +193,14 @@ public class Player : Humanoid
     {
         if (inventory == null) inventory = m_inventory;
         if (item == null || !inventory.ContainsItem(item)) return;
+        // Used from the hotbar (not the bag's window), an item goes first to what the player looks
+        // at: an item stand takes it.
+        if (!fromInventoryGui)
+        {
+            GameObject hover = GetHoverObject();
+            ItemStand stand = hover != null ? hover.GetComponentInParent<ItemStand>() : null;
+            if (stand != null && stand.UseItem(this, item)) return;
+        }
         if (item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Consumable)
         {
             if (EatFood(item)) inventory.RemoveItem(item, 1);
@@ -420,6 +430,46 @@ public class Player : Humanoid
             return;
         }
         m_hoveringPiece = FindHoveringPiece();
+    }
+
+    // What the player looks at within reach: the first thing ahead of its eye.
+    public GameObject GetHoverObject()
+    {
+        Transform eye = m_eye != null ? m_eye : transform;
+        RaycastHit hit;
+        return Physics.Raycast(eye.position, eye.forward, out hit, m_maxInteractDistance) ? hit.collider.gameObject : null;
+    }
+
+    // A click in place mode: the piece picked from the held tool's build menu goes where the ghost
+    // stands, two metres ahead on the ground, turned as the player is. As in the game, a piece that
+    // needs a station needs one in build range, its cost must be in the bag and is taken, and the
+    // builder becomes its creator.
+    public bool PlacePiece(Piece piece)
+    {
+        if (!InPlaceMode() || piece == null || !GetBuildPieces().Contains(piece)) return false;
+        if (piece.m_craftingStation != null && CraftingStation.HaveBuildStationInRange(piece.m_craftingStation.m_name, transform.position) == null)
+        {
+            Message(MessageHud.MessageType.Center, "$msg_missingstation");
+            return false;
+        }
+        foreach (Piece.Requirement req in piece.m_resources)
+        {
+            if (req.m_resItem != null && m_inventory.CountItems(req.m_resItem.m_itemData.m_shared.m_name) < req.m_amount)
+            {
+                Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
+                return false;
+            }
+        }
+        Vector3 at = transform.position + transform.forward * 2f;
+        if (ZoneSystem.instance != null) at.y = ZoneSystem.instance.GetGroundHeight(at);
+        GameObject made = Instantiate(piece.gameObject, at, transform.rotation);
+        Piece placed = made.GetComponent<Piece>();
+        if (placed != null) placed.SetCreator(GetPlayerID(), Splatform.PlatformManager.DistributionPlatform.LocalUser.PlatformUserID);
+        foreach (Piece.Requirement req in piece.m_resources)
+        {
+            if (req.m_resItem != null) m_inventory.RemoveItem(req.m_resItem.m_itemData.m_shared.m_name, req.m_amount);
+        }
+        return true;
     }
 
     private Piece FindHoveringPiece()

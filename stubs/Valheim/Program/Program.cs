@@ -1,8 +1,8 @@
 // Stand-in for the game program valheim.exe. It plays the loader's part (BepInEx's chainloader
 // loads the plug-ins of <root>/BepInEx/plugins) and the game's: it makes a small world (see
 // WorldSetup), spawns the local player and runs frames. Each line read from standard input is
-// handed to the game's console, as the F5 console does; wait, quit and pieces are the program's
-// own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
+// handed to the game's console, as the F5 console does; wait, quit, pieces, place and use are the
+// program's own commands (place and use are the player's click in place mode and hotbar key). The game root is the folder of valheim.exe, or the one given by --root DIR;
 // --suite NAME asks the add-on to run that check suite.
 using System;
 using System.Collections.Generic;
@@ -51,6 +51,25 @@ internal static class Program
         {
             Player me = Player.m_localPlayer;
             if (me != null) a.Context.AddString("Build menu: " + string.Join(", ", me.GetBuildPieces().Select(p => Utils.GetPrefabName(p.gameObject)).ToArray()));
+        });
+        // The player's hands as text: a click in place mode builds a piece of the menu, a hotbar key
+        // uses an item of the bag on what the player looks at.
+        new Terminal.ConsoleCommand("place", "[piece] - builds that piece of the build menu two metres ahead", a =>
+        {
+            Player me = Player.m_localPlayer;
+            Piece piece = me != null && a.Length > 1 ? me.GetBuildPieces().Find(p => Utils.GetPrefabName(p.gameObject) == a[1]) : null;
+            if (piece == null) a.Context.AddString("The build menu has no " + (a.Length > 1 ? a[1] : "piece of that name"));
+            else if (me.PlacePiece(piece)) a.Context.AddString("Placed " + a[1]);
+        });
+        new Terminal.ConsoleCommand("use", "[item] - uses that item of the bag on what the player looks at", a =>
+        {
+            Player me = Player.m_localPlayer;
+            ItemDrop.ItemData item = me != null && a.Length > 1 ? me.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null && i.m_dropPrefab.name == a[1]) : null;
+            if (item == null) { a.Context.AddString("The bag has no " + (a.Length > 1 ? a[1] : "item of that name")); return; }
+            GameObject hover = me.GetHoverObject();
+            ItemStand stand = hover != null ? hover.GetComponentInParent<ItemStand>() : null;
+            me.UseItem(null, item, false);
+            if (stand != null) a.Context.AddString(Utils.GetPrefabName(stand.gameObject) + " holds " + (stand.GetAttachedItem().Length > 0 ? stand.GetAttachedItem() : "nothing"));
         });
         // Multiplayer in one process: this game becomes a player on a remote server, whose calls
         // the next command delivers.

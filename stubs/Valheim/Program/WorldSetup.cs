@@ -178,6 +178,26 @@ internal static class WorldSetup
         // A few pieces of the Fuling village kit, found in the world and not in the hammer.
         foreach (string name in new[] { "goblin_fence", "goblin_pole", "goblin_roof_45d", "goblin_stairs" })
             Piece(name, "$" + name);
+        // The hammer's item stands, for a wall and for the floor (thin boards that hold one item at
+        // their attach point), and the nails and core that trophy displays cost.
+        foreach (string name in new[] { "BronzeNails", "IronNails", "SurtlingCore" })
+            Item(name, "$item_" + name.ToLowerInvariant(), ItemDrop.ItemData.ItemType.Material, 100, 0.5f);
+        foreach (string name in new[] { "itemstand", "itemstandh" })
+        {
+            GameObject stand = Piece(name, "$piece_" + name, Req("Wood", 1));
+            stand.GetComponent<BoxCollider>().size = name == "itemstand" ? new Vector3(0.5f, 0.5f, 0.1f) : new Vector3(0.5f, 0.1f, 0.5f);
+            stand.GetComponent<BoxCollider>().center = name == "itemstand" ? new Vector3(0f, 0f, 0.1f) : Vector3.zero;
+            stand.GetComponent<Piece>().m_category = global::Piece.PieceCategory.Furniture;
+            stand.GetComponent<Piece>().m_craftingStation = bench.GetComponent<CraftingStation>();
+            ItemStand holder = stand.AddComponent<ItemStand>();
+            holder.m_name = "$piece_" + name;
+            holder.m_attachOther = new GameObject("attach").transform;
+            holder.m_attachOther.SetParent(stand.transform, false);
+            Made["Hammer"].GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces.Add(stand);
+        }
+        Localization.instance.AddWord("piece_itemstand_cantattach", "Can't attach that");
+        Localization.instance.AddWord("msg_missingstation", "A crafting station is needed nearby");
+        Localization.instance.AddWord("msg_missingrequirement", "Missing requirements");
         // The trader, who sells a belt for coins.
         GameObject haldor = Prefab("Haldor", LayerMask.NameToLayer("character"));
         Net(haldor);

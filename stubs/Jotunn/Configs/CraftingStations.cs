@@ -1,0 +1,8 @@
+// Stand-in for Jotunn.Configs: the prefab names of the game's crafting stations.
+namespace Jotunn.Configs
+{
+    public static class CraftingStations
+    {
+        public const string Workbench = "piece_workbench";
+    }
+}
