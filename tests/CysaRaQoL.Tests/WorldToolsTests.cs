@@ -32,7 +32,7 @@ namespace CysaRa.Tests
         [Fact]
         public void RemoveShowsFirstConfirmBacksUpUndoPutsBackAndPlayerBuildsStay()
         {
-            var run = GameRun.Start(On, "spawn Boar 3", "spawn Hammer 1 1 e", "wait 1", "place woodwall", "spawn woodwall",
+            var run = GameRun.Start(On, "spawn Boar 3", "spawn Hammer 1 1 e", "spawn Wood 20 1 p", "wait 1", "place piece_workbench", "place woodwall", "spawn woodwall",
                 "cysara world remove Boar 20", "cysara world count", "cysara world confirm", "cysara world count", "cysara world undo",
                 "cysara world count", "cysara world remove woodwall", "cysara world reset", "cysara world confirm", "cysara world count zone",
                 "cysara world reset builds", "cysara world confirm", "cysara world count zone");

@@ -1,6 +1,7 @@
 // Stand-in for the game's Player: the character a person plays. It eats (foods tick down), keeps
 // stamina and eitr, knows recipes and pieces, places, repairs and removes pieces with a build
-// tool, sees what it looks at, sleeps, and keeps custom data with the character.
+// tool, sees what it looks at, puts an item on the item stand it looks at, sleeps, and keeps
+// custom data with the character.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -194,6 +195,14 @@ public class Player : Humanoid
     {
         if (inventory == null) inventory = m_inventory;
         if (item == null || !inventory.ContainsItem(item)) return;
+        // Used from the hotbar (not the bag's window), an item goes first to what the player looks
+        // at: an item stand takes it.
+        if (!fromInventoryGui)
+        {
+            GameObject hover = GetHoverObject();
+            ItemStand stand = hover != null ? hover.GetComponentInParent<ItemStand>() : null;
+            if (stand != null && stand.UseItem(this, item)) return;
+        }
         if (item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Consumable)
         {
             if (EatFood(item)) inventory.RemoveItem(item, 1);
@@ -398,12 +407,16 @@ public class Player : Humanoid
         return m_buildPieces != null ? m_buildPieces.GetPiecesInSelectedCategory() : new List<Piece>();
     }
 
-    // Builds the piece where it is placed, marked as this player's.
+    // Builds the piece where it is placed, marked as this player's, and takes its cost from the bag.
     private bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot, bool doAttack)
     {
         GameObject built = Instantiate(piece.gameObject, pos, rot);
         Piece made = built.GetComponent<Piece>();
         if (made != null) made.SetCreator(GetPlayerID(), Splatform.PlatformManager.DistributionPlatform.LocalUser.PlatformUserID);
+        foreach (Piece.Requirement req in piece.m_resources)
+        {
+            if (req.m_resItem != null) m_inventory.RemoveItem(req.m_resItem.m_itemData.m_shared.m_name, req.m_amount);
+        }
         return true;
     }
 
@@ -434,14 +447,13 @@ public class Player : Humanoid
         m_hoveringPiece = FindHoveringPiece();
     }
 
-    // What the player looks at: the first thing on the camera's line, when it is within reach.
+    // What the player looks at: the first thing ahead of its eye, when it is within reach.
     public GameObject GetHoverObject()
     {
-        Transform view = GameCamera.instance != null ? GameCamera.instance.transform : m_eye;
-        foreach (RaycastHit hit in Physics.RaycastAll(view.position, view.forward, 50f))
+        Transform eye = m_eye != null ? m_eye : transform;
+        foreach (RaycastHit hit in Physics.RaycastAll(eye.position, eye.forward, m_maxInteractDistance))
         {
-            if (hit.collider.GetComponentInParent<Player>() == this) continue;
-            return Vector3.Distance(m_eye.position, hit.point) < m_maxInteractDistance ? hit.collider.gameObject : null;
+            if (hit.collider.GetComponentInParent<Player>() != this) return hit.collider.gameObject;
         }
         return null;
     }

@@ -1,8 +1,9 @@
 // Stand-in for the game program valheim.exe. It plays the loader's part (BepInEx's chainloader
 // loads the plug-ins of <root>/BepInEx/plugins) and the game's: it makes a small world (see
 // WorldSetup), spawns the local player and runs frames. Each line read from standard input is
-// handed to the game's console, as the F5 console does; wait, quit, pieces, place and look are the
-// program's own commands. The game root is the folder of valheim.exe, or the one given by --root DIR;
+// handed to the game's console, as the F5 console does; wait, quit, pieces, place, look and use are
+// the program's own commands (place and use are the player's click in place mode and hotbar key).
+// The game root is the folder of valheim.exe, or the one given by --root DIR;
 // --suite NAME asks the add-on to run that check suite.
 using System;
 using System.Collections.Generic;
@@ -52,13 +53,25 @@ internal static class Program
             Player me = Player.m_localPlayer;
             if (me != null) a.Context.AddString("Build menu: " + string.Join(", ", me.GetBuildPieces().Select(p => Utils.GetPrefabName(p.gameObject)).ToArray()));
         });
-        // Building as text: a piece of that menu placed 2 m ahead, the player its builder.
-        new Terminal.ConsoleCommand("place", "[piece] - places that piece of the held tool's build menu in front of the player", a =>
+        // The player's hands as text: a click in place mode builds a piece of the menu two metres
+        // ahead, where a station it needs is in build range and its cost is in the bag.
+        new Terminal.ConsoleCommand("place", "[piece] - builds that piece of the held tool's build menu two metres ahead", a =>
         {
             Player me = Player.m_localPlayer;
             Piece piece = me != null && a.Length > 1 ? me.GetBuildPieces().FirstOrDefault(p => Utils.GetPrefabName(p.gameObject) == a[1]) : null;
             if (piece == null) { a.Context.AddString("The held tool does not build " + (a.Length > 1 ? a[1] : "that")); return; }
+            if (piece.m_craftingStation != null && CraftingStation.HaveBuildStationInRange(piece.m_craftingStation.m_name, me.transform.position) == null)
+            {
+                me.Message(MessageHud.MessageType.Center, "$msg_missingstation");
+                return;
+            }
+            if (piece.m_resources.Any(r => r.m_resItem != null && me.GetInventory().CountItems(r.m_resItem.m_itemData.m_shared.m_name) < r.m_amount))
+            {
+                me.Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
+                return;
+            }
             Vector3 at = me.transform.position + me.transform.forward * 2f;
+            if (ZoneSystem.instance != null) at.y = ZoneSystem.instance.GetGroundHeight(at);
             // The player's own (private) PlacePiece, as a click in build mode calls it.
             typeof(Player).GetMethod("PlacePiece", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(me, new object[] { piece, at, me.transform.rotation, false });
             a.Context.AddString("Placed " + Utils.GetPrefabName(piece.gameObject) + " at " + at.ToString("F0"));
@@ -69,6 +82,17 @@ internal static class Program
             GameObject seen = Player.m_localPlayer != null ? Player.m_localPlayer.GetHoverObject() : null;
             Hoverable hover = seen != null ? seen.GetComponentInParent<Hoverable>() : null;
             a.Context.AddString(hover != null ? hover.GetHoverText() : "Nothing to look at");
+        });
+        // A hotbar key: uses an item of the bag on what the player looks at, else as the bag does.
+        new Terminal.ConsoleCommand("use", "[item] - uses that item of the bag on what the player looks at", a =>
+        {
+            Player me = Player.m_localPlayer;
+            ItemDrop.ItemData item = me != null && a.Length > 1 ? me.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null && i.m_dropPrefab.name == a[1]) : null;
+            if (item == null) { a.Context.AddString("The bag has no " + (a.Length > 1 ? a[1] : "item of that name")); return; }
+            GameObject hover = me.GetHoverObject();
+            ItemStand stand = hover != null ? hover.GetComponentInParent<ItemStand>() : null;
+            me.UseItem(null, item, false);
+            a.Context.AddString(stand == null ? "Used " + a[1] : Utils.GetPrefabName(stand.gameObject) + " holds " + (stand.GetAttachedItem().Length > 0 ? stand.GetAttachedItem() : "nothing"));
         });
         // Multiplayer in one process: this game becomes a player on a remote server, whose calls
         // the next command delivers.

@@ -182,6 +182,26 @@ internal static class WorldSetup
             Piece(name, "$" + name);
         // A beam of a Dvergr town, on neither of the add-on's hidden piece lists.
         Piece("dvergrtown_wood_beam", "$dvergrtown_wood_beam");
+        // The hammer's item stands, for a wall and for the floor (thin boards that hold one item at
+        // their attach point), and the nails and core that trophy displays cost.
+        foreach (string name in new[] { "BronzeNails", "IronNails", "SurtlingCore" })
+            Item(name, "$item_" + name.ToLowerInvariant(), ItemDrop.ItemData.ItemType.Material, 100, 0.5f);
+        foreach (string name in new[] { "itemstand", "itemstandh" })
+        {
+            GameObject stand = Piece(name, "$piece_" + name, Req("Wood", 1));
+            stand.GetComponent<BoxCollider>().size = name == "itemstand" ? new Vector3(0.5f, 0.5f, 0.1f) : new Vector3(0.5f, 0.1f, 0.5f);
+            stand.GetComponent<BoxCollider>().center = name == "itemstand" ? new Vector3(0f, 0f, 0.1f) : Vector3.zero;
+            stand.GetComponent<Piece>().m_category = global::Piece.PieceCategory.Furniture;
+            stand.GetComponent<Piece>().m_craftingStation = bench.GetComponent<CraftingStation>();
+            ItemStand holder = stand.AddComponent<ItemStand>();
+            holder.m_name = "$piece_" + name;
+            holder.m_attachOther = new GameObject("attach").transform;
+            holder.m_attachOther.SetParent(stand.transform, false);
+            Made["Hammer"].GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces.Add(stand);
+        }
+        Localization.instance.AddWord("piece_itemstand_cantattach", "Can't attach that");
+        Localization.instance.AddWord("msg_missingstation", "A crafting station is needed nearby");
+        Localization.instance.AddWord("msg_missingrequirement", "Missing requirements");
         // The trader, who sells a belt for coins.
         GameObject haldor = Prefab("Haldor", LayerMask.NameToLayer("character"));
         Net(haldor);
@@ -270,9 +290,8 @@ internal static class WorldSetup
         z.m_locations.Add(Place("SwampTree_GuckSack", Heightmap.Biome.Swamp, 5, 1000f, 2500f, false));
     }
 
-    // The player's animator, a warm food, a burial chamber with its dungeon, and two ways to reach
-    // them from the console: the game's own location devcommand, and use, which does what a click on
-    // an item in the inventory does (food is eaten, gear put on or taken off).
+    // The player's animator, a warm food, a burial chamber with its dungeon, and the game's own
+    // location devcommand to reach it from the console (food is eaten with the program's use).
     private static void FoodDungeonAndUse()
     {
         Made["Player"].AddComponent<ZSyncAnimation>();
@@ -312,19 +331,6 @@ internal static class WorldSetup
             }
             a.Context.AddString("Spawned location " + a[1] + " at " + at.ToString("F0"));
         }, true);
-        new Terminal.ConsoleCommand("use", "[item] - uses an item from the inventory, as a click on it there does", a =>
-        {
-            Player player = Player.m_localPlayer;
-            ItemDrop.ItemData item = player == null || a.Length < 2 ? null : player.GetInventory().GetAllItems().Find(i =>
-                i.m_dropPrefab != null && string.Equals(i.m_dropPrefab.name, a[1], StringComparison.OrdinalIgnoreCase));
-            if (item == null)
-            {
-                a.Context.AddString("No " + (a.Length < 2 ? "item" : a[1]) + " in the inventory");
-                return;
-            }
-            player.UseItem(null, item, true);
-            a.Context.AddString("Used " + item.m_dropPrefab.name);
-        });
     }
 
     // A wild tree: wood when felled, and sometimes its seed.
