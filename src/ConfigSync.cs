@@ -54,6 +54,10 @@ namespace CysaRa
         private static bool _asked;
         private static bool _wasRemote;
 
+        /// Raised when the server's values came, or went with the session: a server setting's own
+        /// entry does not change then, so its SettingChanged stays silent.
+        internal static event Action ServerValuesChanged;
+
         private static string KeyOf(ConfigEntryBase entry)
         {
             return entry.Definition.Section + "/" + entry.Definition.Key;
@@ -136,7 +140,9 @@ namespace CysaRa
                 _asked = false;
                 Plugin.Log.LogInfo("Left the server, so CysaRa QoL uses your own settings again.");
             }
+            bool joined = remote && !_wasRemote, left = !remote && _wasRemote;
             _wasRemote = remote;
+            if (joined || left) ServerValuesChanged?.Invoke();
         }
 
         /// The server sends every setting to everyone, after its settings file was read again.
@@ -177,16 +183,22 @@ namespace CysaRa
             return added;
         }
 
-        /// A setting, by its "Section/Key" or its name alone: the value in force and the player's own.
+        /// A setting of the add-on's own file, by its "Section/Key" or its name alone: the value in
+        /// force and the player's own.
         internal static string Describe(string name)
         {
-            foreach (KeyValuePair<string, ISynced> pair in Settings)
-                if (Named(pair.Key, name))
-                    return pair.Key + " = " + pair.Value.SerializeEffective() + " (your own: " + pair.Value.SerializeLocal()
+            ConfigFile file = QolMode.Real;
+            foreach (ConfigDefinition definition in file != null ? file.Keys : new ConfigDefinition[0])
+            {
+                string key = definition.Section + "/" + definition.Key;
+                if (!Named(key, name)) continue;
+                if (Settings.TryGetValue(key, out ISynced setting) && setting.Entry.ConfigFile == file)
+                    return key + " = " + setting.SerializeEffective() + " (your own: " + setting.SerializeLocal()
                         + (RemoteSession ? "; the server decides it)" : ")");
-            foreach (KeyValuePair<string, IPlayerOption> pair in Options)
-                if (Named(pair.Key, name))
-                    return pair.Key + " = " + pair.Value.SerializeEffective() + " (your own: " + pair.Value.SerializeLocal() + ")";
+                if (Options.TryGetValue(key, out IPlayerOption option))
+                    return key + " = " + option.SerializeEffective() + " (your own: " + option.SerializeLocal() + ")";
+                return key + " = " + file[definition].GetSerializedValue();
+            }
             return name + " is not a setting of CysaRa QoL.";
         }
 
@@ -251,6 +263,7 @@ namespace CysaRa
             if (!full)
             {
                 Plugin.Detail("The server changed " + count + " setting(s).");
+                ServerValuesChanged?.Invoke();
                 return;
             }
             // A setting the server did not send is one it does not have: the game's own value holds.
@@ -260,6 +273,7 @@ namespace CysaRa
                 if (!seen.Contains(pair.Key)) pair.Value.ClearServerValue();
             Plugin.Log.LogInfo("The server sent its settings: " + count
                 + " of them are in force while you are connected.");
+            ServerValuesChanged?.Invoke();
         }
     }
 }

@@ -238,16 +238,13 @@ namespace CysaRa
                 "Tool chest: Hammer, Pickaxe; Wood chest: !Coins. Putting things in a chest by hand " +
                 "always works. Chests you do not write take what they would have taken. Needs Chest " +
                 "store rules on. This is a server setting.");
-            // Unlike its neighbours, this description does not call the entry a server setting. It
-            // also says the first switch-on needs a restart, because the new saplings are added at
-            // that point.
+            // Unlike its neighbours, this description does not call the entry a server setting.
             QolTrees.Enabled = Bind(SecCraft, "Plant every tree", false,
                 "Every vanilla tree can be planted with the cultivator, in any biome. The saplings the " +
                 "game has stay, and the trees it never gave a sapling, like the frost fir and the " +
                 "swamp tree, get one, paid for with the seed their own tree drops. Tree saplings also " +
-                "grow in any biome, the cold and the heat included. Switching it on for the first time " +
-                "needs a restart to add the new saplings. Crops grow in any biome does the same for " +
-                "crops.");
+                "grow in any biome, the cold and the heat included. Crops grow in any biome does the " +
+                "same for crops.");
         }
 
         /// <summary>

@@ -1,11 +1,13 @@
 /*
  * Adds cultivator saplings for wild trees the cultivator cannot yet plant, and loosens ground and
- * biome limits on every tree sapling. Start hooks Register to the moment vanilla prefabs exist and
- * ApplyIcons to the moment pieces are registered. Register reads the cultivator's piece table to
- * find a sapling to clone and to note which trees and seeds it already covers, then calls Build
- * for each remaining kind. Build clones the sapling, points its Plant at the wild tree, registers
- * the piece and records the seed whose icon ApplyIcons later copies onto it. Separately, a Harmony
- * postfix on Piece.Awake removes biome limits from any plant that grows a tree.
+ * biome limits on every tree sapling. Start hooks Follow to the moment vanilla prefabs exist and to
+ * the setting's changes, and ApplyIcons to the moment pieces are registered. Follow calls Register
+ * the first time the setting is on, and switches the added pieces on and off with it. Register
+ * reads the cultivator's piece table to find a sapling to clone and to note which trees and seeds
+ * it already covers, then calls Build for each remaining kind. Build clones the sapling, points its
+ * Plant at the wild tree, registers the piece and records the seed whose icon ApplyIcons later
+ * copies onto it. Separately, a Harmony postfix on Piece.Awake removes biome limits from any plant
+ * that grows a tree.
  */
 using System;
 using System.Collections.Generic;
@@ -25,17 +27,36 @@ namespace CysaRa
         internal static Synced<bool> Enabled;
 
         private static bool _started;
+        // Set once the game's prefabs exist, and once the saplings were added.
+        private static bool _prefabs, _registered;
 
         internal static void Start()
         {
-            // Runs once, and only if the setting is on when Start is called; switching it on later
-            // adds nothing until the next start.
-            if (_started || Enabled == null || !Enabled.Value) return;
+            // Runs once; from then on the saplings follow the setting, from the file, a change in
+            // play or the server.
+            if (_started || Enabled == null) return;
             _started = true;
 
-            PrefabManager.OnVanillaPrefabsAvailable += Register;
+            PrefabManager.OnVanillaPrefabsAvailable += () => { _prefabs = true; Follow(); };
             // The seed icons are set once the pieces are registered.
             PieceManager.OnPiecesRegistered += ApplyIcons;
+            Enabled.Entry.SettingChanged += (_, __) => Follow();
+            ConfigSync.ServerValuesChanged += Follow;
+        }
+
+        // The saplings are added the first time the setting is on once the prefabs exist, and the
+        // cultivator offers them only while it is on.
+        private static void Follow()
+        {
+            if (!_prefabs) return;
+            bool on = Enabled.Value;
+            if (on && !_registered)
+            {
+                _registered = true;
+                Register();
+                ApplyIcons();
+            }
+            foreach (Piece piece in Made) if (piece != null) piece.m_enabled = on;
         }
 
         /// <summary>

@@ -80,10 +80,10 @@ namespace CysaRa
                 "Baús pegam dos seus bolsos", "O que um baú pega dos seus bolsos ao guardar rápido, escrito como os itens de baús para criação. Guardar à mão sempre funciona. Este é um ajuste do servidor.",
                 "I bauli prendono dalle tasche", "Cosa prende un baule dalle tue tasche col deposito rapido, scritto come gli oggetti dei bauli per creare. Mettere a mano funziona sempre. È un'impostazione del server." },
             new[] { "Plant every tree",
-                "Сажать любые деревья", "Любое дерево игры можно посадить культиватором в любом биоме, за семена, которые роняет само дерево. Первое включение требует перезапуска.",
-                "Plantar todos los árboles", "Cualquier árbol del juego se puede plantar con el cultivador en cualquier bioma, pagando con la semilla que suelta su propio árbol. Activarlo la primera vez pide reiniciar.",
-                "Plantar todas as árvores", "Qualquer árvore do jogo pode ser plantada com o cultivador em qualquer bioma, paga com a semente que a própria árvore solta. Ligar pela primeira vez pede reiniciar.",
-                "Pianta ogni albero", "Ogni albero del gioco si pianta con il coltivatore in qualsiasi bioma, pagando con il seme del suo albero. La prima accensione richiede un riavvio." },
+                "Сажать любые деревья", "Любое дерево игры можно посадить культиватором в любом биоме, за семена, которые роняет само дерево.",
+                "Plantar todos los árboles", "Cualquier árbol del juego se puede plantar con el cultivador en cualquier bioma, pagando con la semilla que suelta su propio árbol.",
+                "Plantar todas as árvores", "Qualquer árvore do jogo pode ser plantada com o cultivador em qualquer bioma, paga com a semente que a própria árvore solta.",
+                "Pianta ogni albero", "Ogni albero del gioco si pianta con il coltivatore in qualsiasi bioma, pagando con il seme del suo albero." },
         };
 
         internal static void Register()

@@ -109,7 +109,7 @@ namespace CysaRa.Content
                 CommandManager.Instance.AddConsoleCommand(new QolTerrainCommand());
                 CommandManager.Instance.AddConsoleCommand(new QolTableCommand(true));
                 CommandManager.Instance.AddConsoleCommand(new QolTableCommand(false));
-                new Terminal.ConsoleCommand("altars", Loc.T("altars_usage"), delegate(Terminal.ConsoleEventArgs a) { foreach (string line in ReplayAltars.Command(a.Args)) Say(line); });
+                CommandManager.Instance.AddConsoleCommand(new QolAltarsCommand());
             }
             catch (Exception ex) { Plugin.Log.LogWarning("Could not add the admin console commands of the QoL add-on: " + ex.Message); }
         }
@@ -248,6 +248,22 @@ namespace CysaRa.Content
         /// Verb words offered for the first argument, matching the cases in QolAdminBuild.Do.
         /// </summary>
         public override System.Collections.Generic.List<string> CommandOptionList() { return new System.Collections.Generic.List<string> { "level", "raise", "lower", "smooth", "paint", "reset" }; }
+    }
+
+    /// <summary>
+    /// Console command altars: its help is read once the console exists, after the texts are in;
+    /// ReplayAltars.Command reads the words with the command's name in front, as the console has them.
+    /// </summary>
+    internal sealed class QolAltarsCommand : ConsoleCommand
+    {
+        public override string Name { get { return "altars"; } }
+        public override string Help { get { return Loc.T("altars_usage"); } }
+        public override void Run(string[] args)
+        {
+            var words = new System.Collections.Generic.List<string> { Name };
+            if (args != null) words.AddRange(args);
+            foreach (string line in ReplayAltars.Command(words.ToArray())) QolAdmin.Say(line);
+        }
     }
 
     // Admin building tools: terrain edits and a copy clipboard around the player.

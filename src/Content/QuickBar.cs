@@ -15,7 +15,7 @@ namespace CysaRa.Content
             for (int index = 6; index < EquipmentSlots.QuickCount; index++)
             {
                 ConfigEntry<KeyboardShortcut> key = EquipmentSlots.KeyFor(EquipmentSlots.Kind.Quick, index);
-                if (key != null && key.Value.IsDown()) EquipmentSlots.Use(player, EquipmentSlots.Kind.Quick, index);
+                if (key != null && Shortcuts.Down(key.Value)) EquipmentSlots.Use(player, EquipmentSlots.Kind.Quick, index);
             }
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for Jotunn: the library's own plug-in. The loader starts it from the plugins folder like
-// any plug-in. Each frame it checks whether the game's prefab tables exist yet; when they do it tells
+// any plug-in. Each frame it hands the mods' console commands to the game's console once that exists,
+// and checks whether the game's prefab tables exist yet; when they do it tells
 // the managers, which announce the vanilla prefabs (once) and add their own prefabs, status effects
 // and pieces to the game (each time a new ObjectDB appears).
 using BepInEx;
@@ -29,6 +30,7 @@ namespace Jotunn
 
         private void Update()
         {
+            CommandManager.Instance.AddToConsole();
             if (ZNetScene.instance == null || ObjectDB.instance == null) return;
             PrefabManager.Instance.VanillaPrefabsAvailable();
             if (_registeredIn == ObjectDB.instance) return;

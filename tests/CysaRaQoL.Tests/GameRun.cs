@@ -34,7 +34,9 @@ namespace CysaRa.Tests
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
                 string rel = file.Substring(from.Length).TrimStart(Path.DirectorySeparatorChar);
-                if (rel.StartsWith("BepInEx" + Path.DirectorySeparatorChar + "config") || rel.StartsWith("worlds")) continue;
+                // No settings, worlds or check results of an earlier run.
+                if (rel.StartsWith("BepInEx" + Path.DirectorySeparatorChar + "config") || rel.StartsWith("worlds")
+                    || rel.StartsWith(Path.Combine("BepInEx", "pilot", "results"))) continue;
                 string to = Path.Combine(run.Root, rel);
                 Directory.CreateDirectory(Path.GetDirectoryName(to));
                 File.Copy(file, to);

@@ -20,8 +20,11 @@ namespace CysaRa.Tests
         [Fact]
         public void StartsBindsItsSettingsAndPatchesItsHooks()
         {
-            var run = GameRun.Start(null, "pos");
+            var run = GameRun.Start(null, "help");
             Assert.Contains("CysaRa QoL v1.0.0 loaded in", run.Output);
+            // The commands' help is their text, read once the texts are in.
+            Assert.Contains("adminbuild - adminbuild copy [radius]", run.Output);
+            Assert.Contains("altars - altars [pin] - lists the world's replay altars", run.Output);
             Assert.Contains("Smelter.Awake", run.Output);
             // The add-on's own settings are in its file, the full mod's are not.
             Assert.Contains("Admin building tools = false", run.Cfg);
@@ -88,20 +91,36 @@ namespace CysaRa.Tests
         }
 
         [Fact]
-        public void ServerSettingsFollowTheServerAndPersonalOnesStayYours()
+        public void ServerSettingsAndPlayerOptionsFollowTheServerAndQolstatusNamesTheFilesOwn()
         {
             string cfg = AdminTools + "[9 - Crafting and inventory]\nEquipment and quick slots = true\n";
             string package = ServerPackage(
                 "1 - Quality of Life/Admin building tools", "true",
                 "1 - Quality of Life/Server controls player options", "true",
-                "1 - Quality of Life/Players choose for themselves", "Say what crafting took from chests",
-                "9 - Crafting and inventory/Equipment and quick slots", "false",
-                "1 - Quality of Life/Say what crafting took from chests", "true");
+                "9 - Crafting and inventory/Equipment and quick slots", "false");
             var run = GameRun.Start(cfg, "join", "fromserver CysaRaQoL_Settings " + package, "wait 1",
-                "qolstatus Admin building tools, Equipment and quick slots, Say what crafting took from chests");
+                "qolstatus Admin building tools, Equipment and quick slots, Detailed log, Say what crafting took from chests");
             Assert.Contains("1 - Quality of Life/Admin building tools = true (your own: false; the server decides it)", run.Output);
             Assert.Contains("9 - Crafting and inventory/Equipment and quick slots = false (your own: true)", run.Output);
-            Assert.Contains("1 - Quality of Life/Say what crafting took from chests = false (your own: false)", run.Output);
+            // A plain setting of the file is described too; one of the full mod's, not in it, is not.
+            Assert.Contains("1 - Quality of Life/Detailed log = false", run.Output);
+            Assert.Contains("Say what crafting took from chests is not a setting of CysaRa QoL.", run.Output);
+        }
+
+        [Fact]
+        public void TheCultivatorsSaplingsFollowPlantEveryTreeFromAnEditOnDiskAndFromTheServer()
+        {
+            var run = GameRun.Prepare("[5 - Production]\nPlant every tree = false\n");
+            string output = Live(run, () =>
+            {
+                File.WriteAllText(run.ConfigPath, run.Cfg.Replace("Plant every tree = false", "Plant every tree = true"));
+            }, "wait 6", "wait 1", "spawn Cultivator 1 1 e", "wait 0.1", "pieces",
+                // Joined, the game's own value holds until the server's comes.
+                "join", "spawn Cultivator 1 1 e", "wait 0.1", "pieces",
+                "fromserver CysaRaQoL_Settings " + ServerPackage("5 - Production/Plant every tree", "true"),
+                "spawn Cultivator 1 1 e", "wait 0.1", "pieces");
+            var menus = Array.FindAll(output.Split('\n'), line => line.StartsWith("Build menu:"));
+            Assert.Equal(new[] { true, false, true }, Array.ConvertAll(menus, menu => menu.Contains("QolSapling_FrostFir")));
         }
 
         // ---- the rules these jobs rest on ----

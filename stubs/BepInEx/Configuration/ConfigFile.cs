@@ -221,9 +221,13 @@ namespace BepInEx.Configuration
             }
         }
 
-        /// <summary>Tells the entry's listeners, then the file's, that a setting changed, and saves when due.</summary>
+        /// <summary>Saves when due, then tells the entry's listeners, then the file's, that a setting changed.</summary>
         internal void OnSettingChanged(object sender, ConfigEntryBase changedEntry)
         {
+            if (_reloading)
+                _reloadChanged = true;
+            else if (SaveOnConfigSet)
+                Save();
             var args = new SettingChangedEventArgs(changedEntry);
             try
             {
@@ -248,10 +252,6 @@ namespace BepInEx.Configuration
                     }
                 }
             }
-            if (_reloading)
-                _reloadChanged = true;
-            else if (SaveOnConfigSet)
-                Save();
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Jotunn.Managers: console commands of mods. Each one is made a command of the game's
-// console, which passes it the words typed after the command name.
+// Stand-in for Jotunn.Managers: console commands of mods. Once the game's console exists, each one is
+// made a command of it, its help read then; the console passes it the words typed after its name.
 using System.Collections.Generic;
 using System.Linq;
 using Jotunn.Entities;
@@ -12,6 +12,8 @@ namespace Jotunn.Managers
         public static CommandManager Instance { get { return _instance ?? (_instance = new CommandManager()); } }
 
         internal readonly List<ConsoleCommand> CustomCommands = new List<ConsoleCommand>();
+        /// <summary>How many of CustomCommands are in the game's console.</summary>
+        private int _inConsole;
 
         public void AddConsoleCommand(ConsoleCommand cmd)
         {
@@ -26,7 +28,18 @@ namespace Jotunn.Managers
                 return;
             }
             CustomCommands.Add(cmd);
-            new Terminal.ConsoleCommand(cmd.Name, cmd.Help, args => cmd.Run(args.Args.Skip(1).ToArray()), cmd.IsCheat);
+            AddToConsole();
+        }
+
+        /// <summary>Makes the commands not in the game's console yet commands of it, once it exists.</summary>
+        internal void AddToConsole()
+        {
+            if (global::Console.instance == null) return;
+            for (; _inConsole < CustomCommands.Count; _inConsole++)
+            {
+                ConsoleCommand cmd = CustomCommands[_inConsole];
+                new Terminal.ConsoleCommand(cmd.Name, cmd.Help, args => cmd.Run(args.Args.Skip(1).ToArray()), cmd.IsCheat);
+            }
         }
     }
 }
