@@ -1,7 +1,8 @@
 /*
  * Starts the added pieces once: the tree saplings always get a chance, since QolTrees.Start checks
  * its own setting, while the collectors are initialised and hooked to register with the vanilla
- * prefabs, and follow each change of the tar, feather and guck settings from then on.
+ * prefabs, and follow each change of the tar, feather and guck settings from then on, the
+ * server's values too.
  */
 namespace CysaRa
 {
@@ -21,6 +22,8 @@ namespace CysaRa
             Jotunn.Managers.PrefabManager.OnVanillaPrefabsAvailable += CysaRa.Content.Collectors.Register;
             foreach (Synced<bool> on in new[] { CysaRa.Content.Collectors.TarOn, CysaRa.Content.Collectors.FeatherOn, CysaRa.Content.Collectors.GuckOn })
                 on.Entry.SettingChanged += (_, __) => CysaRa.Content.Collectors.Changed();
+            // The server's values change no entry, so they are followed when they arrive.
+            ConfigSync.ServerValuesChanged += CysaRa.Content.Collectors.Changed;
         }
     }
 }

@@ -97,7 +97,7 @@ namespace CysaRa.Content
         }
 
         /// <summary>
-        /// All four commands are added inside one try, so if one fails the later ones are skipped
+        /// All the commands are added inside one try, so if one fails the later ones are skipped
         /// and only a warning is logged. The two QolTableCommand instances differ only by the flag
         /// passed in.
         /// </summary>

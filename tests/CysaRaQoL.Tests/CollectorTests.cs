@@ -18,7 +18,7 @@ namespace CysaRa.Tests
         const string Tar = "[5 - Production]\nTar collector = {0}\nTar collector minutes = 0.5\nCollector capacity = 100\n";
 
         [Fact]
-        public void TheHammerOffersTheTarCollectorAsTheFileEditedInPlaySays()
+        public void TheHammerOffersTheTarCollectorAsTheFileEditedInPlayAndTheServerSay()
         {
             var run = GameRun.Prepare(string.Format(Tar, "false"));
             using (var game = new Live(run))
@@ -28,6 +28,9 @@ namespace CysaRa.Tests
                 Assert.Contains("MP_TarCollector", game.Type("wait 1", "pieces"));
                 game.Edit("Tar collector = true", "Tar collector = false");
                 Assert.DoesNotContain("MP_TarCollector", game.Type("wait 1", "pieces"));
+                // As a client, the server's value decides, with the hammer still in hand.
+                Assert.Contains("MP_TarCollector", game.Type("join", "fromserver CysaRaQoL_Settings " +
+                    StartTests.ServerPackage("5 - Production/Tar collector", "true"), "wait 1", "pieces"));
             }
         }
 

@@ -34,8 +34,8 @@ namespace CysaRa.Tests
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
                 string rel = file.Substring(from.Length).TrimStart(Path.DirectorySeparatorChar);
-                // No settings, worlds or check results of an earlier run.
-                if (rel.StartsWith("BepInEx" + Path.DirectorySeparatorChar + "config") || rel.StartsWith("worlds")
+                // No settings, worlds, characters or check results of an earlier run.
+                if (rel.StartsWith("BepInEx" + Path.DirectorySeparatorChar + "config") || rel.StartsWith("worlds") || rel.StartsWith("characters")
                     || rel.StartsWith(Path.Combine("BepInEx", "pilot", "results"))) continue;
                 string to = Path.Combine(run.Root, rel);
                 Directory.CreateDirectory(Path.GetDirectoryName(to));

@@ -171,7 +171,7 @@ namespace CysaRa.Tests
         // ---- helpers ----
 
         /// The package the server sends with its settings: every one, as key and value pairs.
-        static string ServerPackage(params string[] pairs)
+        internal static string ServerPackage(params string[] pairs)
         {
             var package = new ZPackage();
             package.Write(true);
