@@ -104,8 +104,8 @@ namespace CysaRa.Content
             Follow();
         }
 
-        // A switch changed in play or in the file: the hammer's menu is sorted again when that
-        // changed what it offers.
+        // A switch changed in play, in the file or by the server: the hammer's menu is sorted again
+        // when that changed what it offers.
         internal static void Changed()
         {
             if (Follow() && Player.m_localPlayer != null) RefreshMenu?.Invoke(Player.m_localPlayer);
@@ -226,7 +226,7 @@ namespace CysaRa.Content
     }
 
     // A collector gathers only as its setting and its spot allow, and empties into a chest beside
-    // it as it gathers; the hammer offers the collectors whose switches are on.
+    // it as it gathers.
     [HarmonyPatch]
     internal static class CollectorPatches
     {
@@ -242,15 +242,6 @@ namespace CysaRa.Content
         private static void AfterUpdate(Beehive __instance)
         {
             if (__instance.m_nview != null && __instance.m_nview.IsValid() && __instance.m_nview.IsOwner()) Collectors.Fill(__instance);
-        }
-
-        // The server's value reaches a player without a change event, so the menu reads the
-        // switches each time it is sorted.
-        [HarmonyPrefix]
-        [HarmonyPatch(typeof(PieceTable), "UpdateAvailable")]
-        private static void BeforeSort()
-        {
-            Collectors.Follow();
         }
     }
 }

@@ -152,11 +152,14 @@ namespace CysaRa.Content
             if (peer != 0 && ZRoutedRpc.instance != null) ZRoutedRpc.instance.InvokeRoutedRPC(peer, rpc, package);
         }
 
-        // Sends the roster to every other member, at the peer that owns its character.
-        private static void Share()
+        // Sends the roster to every other member.
+        private static void Share() { ToOthers(RosterRpc, Pack()); }
+
+        // Sends a call to every other member, at the peer that owns its character.
+        private static void ToOthers(string rpc, ZPackage package)
         {
             long me = Player.m_localPlayer != null ? Player.m_localPlayer.GetPlayerID() : 0;
-            foreach (Mate mate in Roster) if (mate.Id != me) Call(mate.Character.UserID, RosterRpc, Pack());
+            foreach (Mate mate in Roster) if (mate.Id != me) Call(mate.Character.UserID, rpc, package);
         }
 
         // The leader, then the count and each member.
@@ -336,8 +339,7 @@ namespace CysaRa.Content
             }
             if (changed) ViewVersion++;
             // The others far away learn where this player is.
-            if (InParty && me != null)
-                foreach (Mate mate in Roster) if (mate.Id != me.GetPlayerID()) Call(mate.Character.UserID, WhereRpc, Where(me));
+            if (InParty && me != null) ToOthers(WhereRpc, Where(me));
         }
     }
 
