@@ -3,10 +3,11 @@
  * takes the words after cysara world. count, find, remove, reset and places look at or change the
  * world around the admin; a change is shown first and carried out by confirm, right after Backup,
  * the point every backup goes through (QolAdminBackup's prefix on it saves the world and makes
- * the stamped copy). undo puts back what the last remove or fix took. Player builds, tames, graves
- * and items players own are kept unless the words hold builds. The watch (Tick) counts what is in
- * the zones around each player every 10 seconds and tells admins when one thing gains more than
- * the limit in a zone within a minute; fix then takes the new copies away.
+ * the stamped copy). undo puts back what the last remove or fix took, as it was. Player builds,
+ * tames, graves, items players own and ground edits are kept unless the words hold builds. The
+ * watch (Tick) counts what is in the zones around each player every 10 seconds and tells admins
+ * when one thing gains more than the limit in a zone within a minute; fix then takes the new
+ * copies away.
  */
 using System;
 using System.Collections.Generic;
@@ -53,16 +54,6 @@ namespace CysaRa.Content
         }
 
         /// <summary>
-        /// One thing a remove or fix took, kept for undo.
-        /// </summary>
-        private struct Gone
-        {
-            internal string Prefab;
-            internal Vector3 Position;
-            internal Quaternion Rotation;
-        }
-
-        /// <summary>
         /// One thing that gained too fast in one zone: from Before to Now within Seconds.
         /// </summary>
         internal sealed class Runaway
@@ -90,7 +81,14 @@ namespace CysaRa.Content
         }
 
         private static Change _pending;
-        private static readonly List<Gone> LastTaken = new List<Gone>();
+        /// <summary>
+        /// What the last remove or fix took, kept for undo: each thing's ZDO as saved, with all it held.
+        /// </summary>
+        private static readonly List<byte[]> LastTaken = new List<byte[]>();
+        /// <summary>
+        /// The game's own way to make an object for a ZDO, which undo uses to bring each thing back.
+        /// </summary>
+        private static readonly Func<ZNetScene, ZDO, GameObject> CreateObject = SafeAccess.Call<Func<ZNetScene, ZDO, GameObject>>(typeof(ZNetScene), "CreateObject");
         private static readonly Dictionary<Vector2s, Watched> Zones = new Dictionary<Vector2s, Watched>();
         /// <summary>
         /// Runaways told and not fixed yet; each is told once.
@@ -231,8 +229,8 @@ namespace CysaRa.Content
         }
 
         /// <summary>
-        /// Players always stay. Player builds (a creator), tames, graves (an owner) and items
-        /// players own (a crafter) stay unless builds was given.
+        /// Players always stay. Player builds (a creator), tames, graves (an owner), items players
+        /// own (a crafter) and ground edits (a zone's terrain compiler) stay unless builds was given.
         /// </summary>
         internal static bool Kept(ZDO zdo, bool builds)
         {
@@ -240,7 +238,7 @@ namespace CysaRa.Content
             if (prefab != null && prefab.GetComponent<Player>() != null) return true;
             if (builds) return false;
             return zdo.GetLong(ZDOVars.s_creator) != 0L || zdo.GetBool(ZDOVars.s_tamed) || zdo.GetLong(ZDOVars.s_owner) != 0L
-                || zdo.GetLong(ZDOVars.s_crafterID) != 0L;
+                || zdo.GetLong(ZDOVars.s_crafterID) != 0L || (prefab != null && prefab.GetComponent<TerrainComp>() != null);
         }
 
         private static string Count(string[] words)
@@ -381,14 +379,13 @@ namespace CysaRa.Content
         /// <summary>
         /// Takes the objects still there away, without drops, noting each in record when given.
         /// </summary>
-        private static int Take(List<ZDO> objects, List<Gone> record)
+        private static int Take(List<ZDO> objects, List<byte[]> record)
         {
             int taken = 0;
             foreach (ZDO zdo in objects)
             {
                 if (!zdo.IsValid()) continue;
-                GameObject prefab = PrefabOf(zdo);
-                if (record != null && prefab != null) record.Add(new Gone { Prefab = prefab.name, Position = zdo.GetPosition(), Rotation = zdo.GetRotation() });
+                if (record != null) { ZPackage saved = new ZPackage(); zdo.Save(saved); record.Add(saved.GetArray()); }
                 ZNetView view = ZNetScene.instance.FindInstance(zdo);
                 if (view != null)
                 {
@@ -418,12 +415,12 @@ namespace CysaRa.Content
         {
             if (LastTaken.Count == 0) return Loc.T("world_undo_none");
             int back = 0;
-            foreach (Gone gone in LastTaken)
+            foreach (byte[] gone in LastTaken)
             {
-                GameObject prefab = ZNetScene.instance.GetPrefab(gone.Prefab);
-                if (prefab == null) continue;
-                UnityEngine.Object.Instantiate(prefab, gone.Position, gone.Rotation);
-                back++;
+                ZDO zdo = ZDOMan.instance.CreateNewZDO(Vector3.zero, 0);
+                zdo.Load(new ZPackage(gone));
+                if (CreateObject?.Invoke(ZNetScene.instance, zdo) != null) back++;
+                else ZDOMan.instance.DestroyZDO(zdo);
             }
             LastTaken.Clear();
             return Loc.T("world_undone", back);

@@ -32,21 +32,27 @@ namespace CysaRa.Tests
         [Fact]
         public void RemoveShowsFirstConfirmBacksUpUndoPutsBackAndPlayerBuildsStay()
         {
-            var run = GameRun.Start(On, "spawn Boar 3", "spawn Hammer 1 1 e", "spawn Wood 20 1 p", "wait 1", "place piece_workbench", "place woodwall", "spawn woodwall",
-                "cysara world remove Boar 20", "cysara world count", "cysara world confirm", "cysara world count", "cysara world undo",
-                "cysara world count", "cysara world remove woodwall", "cysara world reset", "cysara world confirm", "cysara world count zone",
-                "cysara world reset builds", "cysara world confirm", "cysara world count zone");
+            var run = GameRun.Start("[1 - Quality of Life]\nAdmin building tools = true\n" + On, "spawn Boar 3 2", "spawn Hammer 1 1 e", "spawn Wood 20 1 p", "wait 1",
+                "place piece_workbench", "place woodwall", "spawn woodwall", "cysara world remove Boar 20", "cysara world count", "cysara world confirm",
+                "cysara world count", "cysara world undo", "printcreatures", "cysara world count", "cysara world remove woodwall", "terrain raise 6 3",
+                "cysara world reset", "cysara world confirm", "cysara world count zone", "goto 0 5", "cysara world reset builds", "cysara world confirm",
+                "cysara world count zone", "goto 0 5");
             string o = run.Output;
             Assert.Contains("remove takes away 3 Boar within 20 m.", o);
             Assert.Contains("  Boar: 3", Between(o, "remove takes away 3 Boar", "is saved, with a backup at"));
             Assert.DoesNotContain("Boar:", Between(o, "Took away 3 thing(s).", "Put back 3 thing(s)."));
             Assert.Contains("  Boar: 3", Between(o, "Put back 3 thing(s).", "remove takes away"));
-            // The piece spawned goes, the one placed stays: as a remove would, and through a reset.
+            // Each comes back as it was: the boars at their level.
+            Assert.Equal(3, Regex.Matches(Between(o, "Put back 3 thing(s).", "remove takes away"), "Boar level 2").Count);
+            // The piece spawned goes, the one placed stays: as a remove would, and through a reset;
+            // so does the raised ground, which only a reset with builds takes.
             Assert.Contains("remove takes away 1 woodwall within 32 m. 1 more are kept", o);
             string afterReset = Between(o, "Zone (0, 0) is made anew", "reset takes away");
             Assert.Contains("  woodwall: 1", afterReset);
             Assert.DoesNotContain("Boar", afterReset);
+            Assert.Contains("Moved to (0, 35, 5)", afterReset);
             Assert.DoesNotContain("woodwall", o.Substring(o.LastIndexOf("Zone (0, 0) is made anew")));
+            Assert.Contains("Moved to (0, 34, 5)", o.Substring(o.LastIndexOf("Zone (0, 0) is made anew")));
             var copies = Directory.GetFiles(Path.Combine(run.Root, "worlds", "qol-backups")).Select(Path.GetFileName).ToArray();
             Assert.Contains(copies, n => Regex.IsMatch(n, @"^Midgard-\d{8}-\d{6}\.db$"));
         }

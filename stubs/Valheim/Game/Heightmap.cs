@@ -144,13 +144,9 @@ public class Heightmap : MonoBehaviour
     {
         TerrainComp comp = TerrainComp.FindTerrainCompiler(transform.position);
         if (comp != null) return comp;
-        GameObject go = new GameObject("_TerrainCompiler");
-        go.SetActive(false);
-        go.transform.position = transform.position;
-        go.AddComponent<ZNetView>().m_persistent = true;
-        comp = go.AddComponent<TerrainComp>();
+        GameObject go = Instantiate(ZNetScene.instance.GetPrefab("_TerrainCompiler"), transform.position, Quaternion.identity);
         go.SetActive(true);
-        return comp;
+        return go.GetComponent<TerrainComp>();
     }
 
     public static Heightmap FindHeightmap(Vector3 point)

@@ -116,4 +116,21 @@ public class ZDO
         pkg.Write(m_byteArrays.Count);
         foreach (var kv in m_byteArrays) { pkg.Write(kv.Key); pkg.Write(kv.Value); }
     }
+
+    // Reads back what Save wrote; the id stays the one the object manager gave this ZDO.
+    public void Load(ZPackage pkg)
+    {
+        pkg.ReadZDOID();
+        m_prefab = pkg.ReadInt();
+        m_position = pkg.ReadVector3();
+        m_rotation = pkg.ReadQuaternion();
+        Persistent = pkg.ReadBool();
+        for (int n = pkg.ReadInt(); n > 0; n--) m_floats[pkg.ReadInt()] = pkg.ReadSingle();
+        for (int n = pkg.ReadInt(); n > 0; n--) m_ints[pkg.ReadInt()] = pkg.ReadInt();
+        for (int n = pkg.ReadInt(); n > 0; n--) m_longs[pkg.ReadInt()] = pkg.ReadLong();
+        for (int n = pkg.ReadInt(); n > 0; n--) m_strings[pkg.ReadInt()] = pkg.ReadString();
+        for (int n = pkg.ReadInt(); n > 0; n--) m_vec3[pkg.ReadInt()] = pkg.ReadVector3();
+        for (int n = pkg.ReadInt(); n > 0; n--) m_quats[pkg.ReadInt()] = pkg.ReadQuaternion();
+        for (int n = pkg.ReadInt(); n > 0; n--) m_byteArrays[pkg.ReadInt()] = pkg.ReadByteArray();
+    }
 }

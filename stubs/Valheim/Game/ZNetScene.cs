@@ -16,6 +16,13 @@ public class ZNetScene : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        // The game's own prefabs hold the terrain compiler, which keeps a zone's ground edits.
+        GameObject compiler = new GameObject("_TerrainCompiler");
+        compiler.transform.SetParent(transform, false);
+        compiler.SetActive(false);
+        compiler.AddComponent<ZNetView>().m_persistent = true;
+        compiler.AddComponent<TerrainComp>();
+        m_prefabs.Add(compiler);
         foreach (GameObject prefab in m_prefabs)
             if (prefab != null) m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
         foreach (GameObject prefab in m_nonNetViewPrefabs)

@@ -4,7 +4,7 @@
 // handed to the game's console, as the F5 console does; wait, quit, pieces, place, look and use are
 // the program's own commands (place and use are the player's click in place mode and hotbar key).
 // The game root is the folder of valheim.exe, or the one given by --root DIR;
-// --suite NAME asks the add-on to run that check suite.
+// --suite NAME asks the add-on to run that check suite; --language NAME plays in that language.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,12 +27,13 @@ internal static class Program
 
     private static int Main(string[] args)
     {
-        string root = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location));
+        string root = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location)), language = "English";
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--root") root = Path.GetFullPath(args[++i]);
             // The add-on's check suite to run in the world, as MP_PILOT names it.
             else if (args[i] == "--suite") Environment.SetEnvironmentVariable("MP_PILOT", args[++i]);
+            else if (args[i] == "--language") language = args[++i];
         }
         s_piped = System.Console.IsInputRedirected;
 
@@ -41,6 +42,7 @@ internal static class Program
             string.Join(", ", Chainloader.PluginInfos.Values.Select(p => p.Metadata.Name + " " + p.Metadata.Version).ToArray())));
 
         WorldSetup.Make(root, "Midgard");
+        Localization.instance.SetupLanguage(language);
         new Terminal.ConsoleCommand("wait", "[seconds] - lets that much game time pass before the next line is read", a =>
         {
             float seconds;
