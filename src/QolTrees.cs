@@ -45,7 +45,7 @@ namespace CysaRa
         }
 
         // The saplings are added the first time the setting is on once the prefabs exist, and the
-        // cultivator offers them only while it is on.
+        // cultivator offers them only while it is on, the held tool's menu at once.
         private static void Follow()
         {
             if (!_prefabs) return;
@@ -57,7 +57,11 @@ namespace CysaRa
                 ApplyIcons();
             }
             foreach (Piece piece in Made) if (piece != null) piece.m_enabled = on;
+            if (Player.m_localPlayer != null) RefreshMenu?.Invoke(Player.m_localPlayer);
         }
+
+        private static readonly Action<Player> RefreshMenu =
+            SafeAccess.Call<Action<Player>>(typeof(Player), "UpdateAvailablePiecesList");
 
         /// <summary>
         /// Any missing link from the Cultivator prefab to its piece table yields an empty list, so

@@ -76,5 +76,15 @@ namespace CysaRa.Tests
             Press(KeyCode.G);
             Assert.True(club.m_equipped);
         }
+
+        [Fact]
+        public void TheHeldCultivatorsMenuFollowsPlantEveryTreeFromTheServer()
+        {
+            string set = "fromserver CysaRaQoL_Settings ", name = "5 - Production/Plant every tree";
+            var run = GameRun.Start("[5 - Production]\nPlant every tree = false\n", "spawn Cultivator 1 1 e", "join",
+                set + StartTests.ServerPackage(name, "true"), "pieces", set + StartTests.ServerPackage(name, "false"), "pieces");
+            var menus = Array.FindAll(run.Output.Split('\n'), line => line.StartsWith("Build menu:"));
+            Assert.Equal(new[] { true, false }, Array.ConvertAll(menus, menu => menu.Contains("QolSapling_FrostFir")));
+        }
     }
 }

@@ -1,10 +1,11 @@
 // Stand-in for the game's ItemStand: a stand (trophy mount, weapon rack) holding one item. The item
 // is kept in the ZDO by prefab name and shown as a copy of the item prefab's model. An item of a
-// type it does not take is refused with the game's message, the use still counting as done.
+// type it does not take is refused with the game's message, the use still counting as done. Looked
+// at, it names itself and the item it holds.
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ItemStand : MonoBehaviour
+public class ItemStand : MonoBehaviour, Hoverable
 {
     public string m_name = "";
     public Transform m_attachOther;
@@ -18,6 +19,7 @@ public class ItemStand : MonoBehaviour
     private ZNetView m_nview;
     private GameObject m_visualItem;
     private string m_visualName = "";
+    private string m_currentItemName = "";
 
     private void Awake()
     {
@@ -36,6 +38,12 @@ public class ItemStand : MonoBehaviour
     private bool CanAttach(ItemDrop.ItemData item)
     {
         return m_supportedTypes.Count == 0 || m_supportedTypes.Contains(item.m_shared.m_itemType);
+    }
+
+    public string GetHoverText()
+    {
+        string text = HaveAttachment() ? m_name + " ( " + m_currentItemName + " )" : m_name;
+        return Localization.instance != null ? Localization.instance.Localize(text) : text;
     }
 
     // Puts the user's item on the stand (taking it from their inventory).
@@ -116,6 +124,7 @@ public class ItemStand : MonoBehaviour
         if (string.IsNullOrEmpty(itemName) || ObjectDB.instance == null) return;
         GameObject prefab = ObjectDB.instance.GetItemPrefab(itemName);
         if (prefab == null) return;
+        m_currentItemName = prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_name;
         Transform attach = prefab.transform.Find("attach");
         Transform parent = m_attachOther != null ? m_attachOther : transform;
         m_visualItem = attach != null ? Instantiate(attach.gameObject, parent, false) : new GameObject(itemName);

@@ -63,7 +63,15 @@ public class Player : Humanoid
         base.Awake();
         s_players.Add(this);
         m_skills = GetComponent<Skills>();
-        if (m_eye == null) m_eye = transform;
+        // The eye, at head height, looks down as the game's camera does at what is in front: the
+        // ground a little past two metres ahead, where the player builds.
+        if (m_eye == null)
+        {
+            m_eye = new GameObject("EyePos").transform;
+            m_eye.SetParent(transform, false);
+            m_eye.localPosition = new Vector3(0f, 1.8f, 0f);
+            m_eye.localRotation = Quaternion.Euler(Mathf.Atan2(1.8f, 2.2f) * Mathf.Rad2Deg, 0f, 0f);
+        }
         // What the build tool's remove may hit, as the game's player has it.
         m_removeRayMask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "piece_nonsolid", "terrain", "vehicle");
         m_maxHealth = m_baseHP;

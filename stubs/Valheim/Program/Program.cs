@@ -77,11 +77,14 @@ internal static class Program
             a.Context.AddString("Placed " + Utils.GetPrefabName(piece.gameObject) + " at " + at.ToString("F0"));
         });
         // The HUD's line for what the player looks at.
-        new Terminal.ConsoleCommand("look", "- prints what the HUD shows for the thing the player looks at", a =>
+        new Terminal.ConsoleCommand("look", "- prints what the HUD shows for the thing the player looks at, and what is written on it", a =>
         {
             GameObject seen = Player.m_localPlayer != null ? Player.m_localPlayer.GetHoverObject() : null;
             Hoverable hover = seen != null ? seen.GetComponentInParent<Hoverable>() : null;
             a.Context.AddString(hover != null ? hover.GetHoverText() : "Nothing to look at");
+            // What is written on it, such as a name plate, as the eye reads it.
+            if (hover != null) foreach (TMPro.TMP_Text text in ((Component)hover).GetComponentsInChildren<TMPro.TMP_Text>())
+                if (text.text.Length > 0) a.Context.AddString(System.Text.RegularExpressions.Regex.Replace(text.text, "<[^>]*>", ""));
         });
         // A hotbar key: uses an item of the bag on what the player looks at, else as the bag does.
         new Terminal.ConsoleCommand("use", "[item] - uses that item of the bag on what the player looks at", a =>
