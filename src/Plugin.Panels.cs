@@ -48,8 +48,8 @@ namespace CysaRa
                 "Off, worn bags add no rows. This is a server setting.");
 
             Parties.Enabled = Bind(QolSlots.World, "Parties", false,
-                "Players form parties with the party console command: party invite NAME, party leave, and party " +
-                "to see who is in it. Off, nobody is in a party. This is a server setting.");
+                "Players form parties with the party console command: party invite NAME, party accept, party leave, " +
+                "and party to see who is in it. Off, nobody is in a party. This is a server setting.");
             Parties.Size = Range(QolSlots.World, "Party size limit", 5, 2, 10,
                 "The most players a party holds. Needs Parties on. This is a server setting.");
             Jotunn.Managers.CommandManager.Instance.AddConsoleCommand(new PartyCommand());

@@ -1,8 +1,9 @@
 /*
  * Parties: a player leads a party and invites others to it with the party console command, up to
  * the Party size limit; the invited player is told over the game's routed calls and answers with
- * party accept. The roster holds the leader first, then the members, each with the name, id,
- * character and position last seen. It is one list that every member holds: whoever changes it
+ * party accept, and is in the party once the leader's roster with him in it comes back. The
+ * roster holds the leader first, then the members, each with the name, id, character and position
+ * last seen. It is one list that every member holds: whoever changes it
  * sends it to the others, and each member sends where it is to the others twice a second. Tick
  * refreshes who is online and where, and moves ViewVersion on whenever the roster or anyone's
  * online state changes, which is what PartyApi reads. The roster is kept in the player's custom
@@ -62,9 +63,10 @@ namespace CysaRa.Content
         private static ZRoutedRpc _registeredOn;
         // The character whose kept roster was loaded.
         private static long _loadedId;
-        // The invitation waiting for an answer: its roster, its leader and the peer that sent it.
+        // The invitation waiting for an answer: its roster and the peer that sent it; the peer whose
+        // roster answers party accept.
         private static List<Mate> _offer;
-        private static long _offerLeader, _inviter;
+        private static long _inviter, _asked;
         // The players this leader invited who have not answered.
         private static readonly HashSet<long> _invited = new HashSet<long>();
 
@@ -104,7 +106,8 @@ namespace CysaRa.Content
             return "You invited " + other.GetPlayerName() + " to your party.";
         }
 
-        // Joins the party of the last invitation, and answers its leader.
+        // Answers the last invitation: its leader's roster, with this player in it or not, says
+        // whether the leader took him.
         internal static string Accept()
         {
             Player me = Player.m_localPlayer;
@@ -112,21 +115,19 @@ namespace CysaRa.Content
             if (me == null) return "There is no player.";
             if (_offer == null) return "Nobody has invited you to a party.";
             if (InParty) return "Leave your party first.";
-            Roster.Clear();
-            Roster.AddRange(_offer);
-            LeaderId = _offerLeader;
-            if (!HasMate(me.GetPlayerID())) Roster.Add(MateOf(me));
+            _asked = _inviter;
             Call(_inviter, AnswerRpc, Where(me));
+            string leader = _offer[0].Name;
             _offer = null;
-            Changed();
-            return "You joined " + Roster[0].Name + "'s party.";
+            return "You accepted " + leader + "'s invitation.";
         }
 
         // Leaves the party; with one player left it ends.
         internal static string Leave()
         {
             Player me = Player.m_localPlayer;
-            if (Roster.Count == 0 || me == null) return "You are not in a party.";
+            _invited.Clear();
+            if (!InParty || me == null) return "You are not in a party.";
             // The others get the roster without this player; the next in line leads.
             Roster.RemoveAll(mate => mate.Id == me.GetPlayerID());
             if (LeaderId == me.GetPlayerID()) LeaderId = Roster.Count > 0 ? Roster[0].Id : 0;
@@ -206,25 +207,23 @@ namespace CysaRa.Content
         {
             Player me = Player.m_localPlayer;
             if (!On || me == null) return;
-            List<Mate> offer = Unpack(package, out long leader);
+            List<Mate> offer = Unpack(package, out _);
             if (offer.Count == 0) return;
             _offer = offer;
-            _offerLeader = leader;
             _inviter = sender;
             me.Message(MessageHud.MessageType.Center, offer[0].Name + " invites you to a party. Type party accept to join it.");
         }
 
         // On the leader: an invited player accepted. It joins while there is room, and everyone
-        // gets the roster; a player turned away gets it too, without itself.
+        // gets the roster; a player turned away, or no longer invited, gets it too, without itself.
         private static void Answered(long sender, ZPackage package)
         {
             Player me = Player.m_localPlayer;
-            if (!On || me == null || Roster.Count == 0 || LeaderId != me.GetPlayerID()) return;
+            if (!On || me == null) return;
             Mate mate = Read(package);
-            if (!_invited.Remove(mate.Id)) return;
             mate.Online = true;
             mate.Until = Time.time + Quiet;
-            if (HasMate(mate.Id) || Roster.Count >= Limit)
+            if (Roster.Count == 0 || LeaderId != me.GetPlayerID() || !_invited.Remove(mate.Id) || HasMate(mate.Id) || Roster.Count >= Limit)
             {
                 Call(sender, RosterRpc, Pack());
                 return;
@@ -235,14 +234,21 @@ namespace CysaRa.Content
             me.Message(MessageHud.MessageType.TopLeft, mate.Name + " joined your party.");
         }
 
-        // The roster from a member of this player's party. Without this player in it, or with one
-        // player left, this player is no longer in a party.
+        // The roster from a member of this player's party, or the leader's answer to party accept.
+        // Without this player in it, or with one player left, this player is not in that party.
         private static void Received(long sender, ZPackage package)
         {
             Player me = Player.m_localPlayer;
-            if (!On || me == null || !Roster.Exists(mate => mate.Character.UserID == sender)) return;
+            bool asked = _asked != 0 && sender == _asked;
+            if (!On || me == null || !asked && !Roster.Exists(mate => mate.Character.UserID == sender)) return;
+            if (asked) _asked = 0;
             List<Mate> party = Unpack(package, out long leader);
             bool stays = party.Count > 1 && party.Exists(mate => mate.Id == me.GetPlayerID());
+            if (asked && !stays)
+            {
+                me.Message(MessageHud.MessageType.TopLeft, party.Count >= Limit ? party[0].Name + "'s party is full." : "There is no party to join.");
+                return;
+            }
             foreach (Mate mate in party)
             {
                 Mate was = Roster.Find(old => old.Id == mate.Id);
@@ -252,6 +258,7 @@ namespace CysaRa.Content
             LeaderId = stays ? leader : 0;
             if (stays) Roster.AddRange(party);
             else me.Message(MessageHud.MessageType.TopLeft, "You are no longer in a party.");
+            if (asked) me.Message(MessageHud.MessageType.TopLeft, "You joined " + party[0].Name + "'s party.");
             Changed();
         }
 

@@ -26,7 +26,7 @@ public class PartyReader : BepInEx.BaseUnityPlugin
 }";
 
         [Fact]
-        public void AnInvitedPlayerJoinsTheLeadersPartyAndKeepsIt()
+        public void AnInvitedPlayerJoinsOnceTheLeaderTakesHimAndKeepsIt()
         {
             var run = GameRun.Prepare("[6 - World]\nParty API for other mods = true\n");
             var options = new CompilerParameters(new[] { "System.dll", typeof(BepInEx.BaseUnityPlugin).Assembly.Location,
@@ -35,7 +35,16 @@ public class PartyReader : BepInEx.BaseUnityPlugin
             var built = new CSharpCodeProvider().CompileAssemblyFromSource(options, Reader);
             Assert.False(built.Errors.HasErrors);
 
-            // The server turns Parties on; its host, far away, invites this player, then says where it is.
+            // The character of this game, and its player id.
+            run.Play("party invite");
+            Assert.Contains("Usage: party invite NAME", run.Output);
+            var profile = new ZPackage(File.ReadAllBytes(Path.Combine(run.Root, "characters", "Player.fch")));
+            profile.ReadInt();
+            profile.ReadString();
+            long me = profile.ReadLong();
+
+            // The server turns Parties on; its host, far away, invites this player, who accepts: the host,
+            // who has left, answers with no party; the next time it takes him, then says where it is.
             var settings = new ZPackage();
             settings.Write(true);
             settings.Write(1);
@@ -44,14 +53,25 @@ public class PartyReader : BepInEx.BaseUnityPlugin
             var invite = new ZPackage();
             invite.Write(777L);
             invite.Write(1);
-            Host(invite, 500f);
+            Mate(invite, 777L, "Host", 500f);
+            var none = new ZPackage();
+            none.Write(0L);
+            none.Write(0);
+            var roster = new ZPackage();
+            roster.Write(777L);
+            roster.Write(2);
+            Mate(roster, 777L, "Host", 500f);
+            Mate(roster, me, "Player", 0f);
             var where = new ZPackage();
-            Host(where, 900f);
-            run.Play("party invite", "join", "fromserver CysaRaQoL_Settings " + settings.GetBase64(),
-                "fromserver CysaRaQoL_PartyInvite " + invite.GetBase64(), "party accept", "wait 1",
-                "fromserver CysaRaQoL_PartyWhere " + where.GetBase64(), "wait 1");
-            Assert.Contains("Usage: party invite NAME", run.Output);
+            Mate(where, 777L, "Host", 900f);
+            string invited = "fromserver CysaRaQoL_PartyInvite " + invite.GetBase64();
+            run.Play("join", "fromserver CysaRaQoL_Settings " + settings.GetBase64(), invited, "party accept",
+                "fromserver CysaRaQoL_Party " + none.GetBase64(), "party", invited, "party accept",
+                "fromserver CysaRaQoL_Party " + roster.GetBase64(), "wait 1", "fromserver CysaRaQoL_PartyWhere " + where.GetBase64(), "wait 1");
             Assert.Contains("[Center] Host invites you to a party. Type party accept to join it.", run.Output);
+            Assert.Contains("You accepted Host's invitation.", run.Output);
+            Assert.Contains("[TopLeft] There is no party to join.\nYou are not in a party.", run.Output.Replace("\r", ""));
+            Assert.Contains("[TopLeft] You joined Host's party.", run.Output);
             Assert.Contains("PartyApi: in party True: Host leads at 500, Player at 0", run.Output);
             Assert.Contains("PartyApi: in party True: Host leads at 900, Player at 0", run.Output);
 
@@ -74,11 +94,22 @@ public class PartyReader : BepInEx.BaseUnityPlugin
             ZRoutedRpc.instance.HandleRoutedRPC(7L, "CysaRaQoL_PartyAnswer", answer);
         }
 
-        // The host's player as a party member: its id, name, character (on the server's peer) and position.
-        static void Host(ZPackage package, float x)
+        [Fact]
+        public void LeaveWithOnlyAnInvitationOutSaysSoAndWithdrawsIt()
         {
-            package.Write(777L);
-            package.Write("Host");
+            var answer = new ZPackage();
+            Mate(answer, 42L, "Bob", 0f);
+            GameRun run = GameRun.Start("[6 - World]\nParties = true\n", "near Bob 42 1", "party invite Bob", "party leave",
+                "fromserver CysaRaQoL_PartyAnswer " + answer.GetBase64(), "party");
+            Assert.Contains("You invited Bob to your party.\nYou are not in a party.", run.Output.Replace("\r", ""));
+            Assert.DoesNotContain("joined your party", run.Output);
+        }
+
+        // A player as a party member: its id, name, character (on the server's peer) and position.
+        static void Mate(ZPackage package, long id, string name, float x)
+        {
+            package.Write(id);
+            package.Write(name);
             package.Write(new ZDOID(1L, 1u));
             package.Write(new Vector3(x, 0f, 0f));
         }

@@ -31,6 +31,17 @@ public class ZDOMan
         return zdo;
     }
 
+    // An object another peer made, as its ZDO arrives when it comes into view; that peer owns it.
+    public ZDO AddPeerZDO(ZDOID id, int prefabHash, Vector3 position)
+    {
+        ZDO zdo = new ZDO { m_uid = id };
+        zdo.SetPosition(position);
+        zdo.SetPrefab(prefabHash);
+        zdo.SetOwner(id.UserID);
+        m_objectsByID[id] = zdo;
+        return zdo;
+    }
+
     public ZDO GetZDO(ZDOID id)
     {
         ZDO zdo;

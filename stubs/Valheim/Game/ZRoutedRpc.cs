@@ -1,6 +1,8 @@
-// Stand-in for the game's ZRoutedRpc: named calls routed between peers. Everything runs in one
-// process here, so a call reaches the handlers registered under its name on this peer, with the
-// caller's uid as the sender.
+// Stand-in for the game's ZRoutedRpc: named calls routed between peers. A call reaches the
+// handlers registered under its name on this peer, with the caller's uid as the sender; a call for
+// another game (a peer's uid, or everybody and so each connected peer) goes out as a line printed
+// for that game's program to take (its route command): route TO FROM METHOD, then each parameter,
+// a package, in base64.
 using System;
 using System.Collections.Generic;
 
@@ -48,11 +50,16 @@ public class ZRoutedRpc
     }
 
     // A call for an object goes to that object's own registered handlers; any other call goes to
-    // the handlers registered here. The only peer in this process is this one, so a call for
-    // another peer's uid reaches nobody.
+    // the handlers registered here, and out to the other games it is for.
     public void InvokeRoutedRPC(long targetPeerID, ZDOID targetZDO, string methodName, params object[] parameters)
     {
-        if (targetPeerID != Everybody && targetPeerID != m_id) return;
+        if (targetZDO.IsNone() && targetPeerID == Everybody && ZNet.instance != null)
+            foreach (ZNetPeer peer in ZNet.instance.GetPeers()) Send(peer.m_uid, methodName, parameters);
+        if (targetPeerID != Everybody && targetPeerID != m_id)
+        {
+            if (targetZDO.IsNone()) Send(targetPeerID, methodName, parameters);
+            return;
+        }
         if (!targetZDO.IsNone())
         {
             ZDO zdo = ZDOMan.instance != null ? ZDOMan.instance.GetZDO(targetZDO) : null;
@@ -62,6 +69,13 @@ public class ZRoutedRpc
         }
         RoutedMethod method;
         if (m_functions.TryGetValue(methodName.GetStableHashCode(), out method)) method.Invoke(m_id, parameters);
+    }
+
+    private void Send(long target, string methodName, object[] parameters)
+    {
+        string line = "route " + target + " " + m_id + " " + methodName;
+        foreach (object parameter in parameters ?? new object[0]) line += " " + ((ZPackage)parameter).GetBase64();
+        System.Console.WriteLine(line);
     }
 }
 

@@ -4,7 +4,8 @@
 // handed to the game's console, as the F5 console does; wait, quit, pieces, place, look and use are
 // the program's own commands (place and use are the player's click in place mode and hotbar key).
 // The game root is the folder of valheim.exe, or the one given by --root DIR;
-// --suite NAME asks the add-on to run that check suite.
+// --suite NAME asks the add-on to run that check suite; --name NAME plays the character of that name.
+// join, route and near play a game with others on one machine (see the README).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,7 @@ internal static class Program
 {
     private const float FrameTime = 0.02f;
     // The uid of the remote server after join.
-    private const long ServerUid = 1L;
+    private static long s_serverUid = 1L;
 
     private static readonly Queue<string> Lines = new Queue<string>();
     private static bool s_inputEnded;
@@ -27,12 +28,13 @@ internal static class Program
 
     private static int Main(string[] args)
     {
-        string root = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location));
+        string root = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location)), name = null;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--root") root = Path.GetFullPath(args[++i]);
             // The add-on's check suite to run in the world, as MP_PILOT names it.
             else if (args[i] == "--suite") Environment.SetEnvironmentVariable("MP_PILOT", args[++i]);
+            else if (args[i] == "--name") name = args[++i];
         }
         s_piped = System.Console.IsInputRedirected;
 
@@ -41,6 +43,7 @@ internal static class Program
             string.Join(", ", Chainloader.PluginInfos.Values.Select(p => p.Metadata.Name + " " + p.Metadata.Version).ToArray())));
 
         WorldSetup.Make(root, "Midgard");
+        if (name != null) Game.SetProfile(name);
         new Terminal.ConsoleCommand("wait", "[seconds] - lets that much game time pass before the next line is read", a =>
         {
             float seconds;
@@ -94,16 +97,36 @@ internal static class Program
             me.UseItem(null, item, false);
             a.Context.AddString(stand == null ? "Used " + a[1] : Utils.GetPrefabName(stand.gameObject) + " holds " + (stand.GetAttachedItem().Length > 0 ? stand.GetAttachedItem() : "nothing"));
         });
-        // Multiplayer in one process: this game becomes a player on a remote server, whose calls
-        // the next command delivers.
-        new Terminal.ConsoleCommand("join", "- from here on this game is a player on a remote server", a =>
+        // Multiplayer: this game becomes a player on a remote server (the game of that id), whose
+        // calls fromserver delivers; route takes the line another game printed for this one.
+        new Terminal.ConsoleCommand("join", "[id] - from here on this game is a player on the remote server of that game id (1 by default)", a =>
         {
+            long id;
+            if (a.Length > 1 && long.TryParse(a[1], out id)) s_serverUid = id;
             ZNet.SetServer(false, false, false, ZNet.instance.GetWorldName(), "", ZNet.World);
-            ZNet.instance.AddPeer(new ZNetPeer { m_uid = ServerUid, m_playerName = "Server", m_server = true });
+            ZNet.instance.AddPeer(new ZNetPeer { m_uid = s_serverUid, m_playerName = "Server", m_server = true });
         });
         new Terminal.ConsoleCommand("fromserver", "[rpc] [package in base64] - the remote server calls rpc with that package", a =>
         {
-            if (a.Length >= 3) ZRoutedRpc.instance.HandleRoutedRPC(ServerUid, a[1], new ZPackage(a[2]));
+            if (a.Length >= 3) ZRoutedRpc.instance.HandleRoutedRPC(s_serverUid, a[1], new ZPackage(a[2]));
+        });
+        new Terminal.ConsoleCommand("route", "[to] [from] [rpc] [packages] - the line another game printed: that game calls rpc here", a =>
+        {
+            long to, from;
+            if (a.Length < 4 || !long.TryParse(a[1], out to) || !long.TryParse(a[2], out from)) return;
+            if (to != ZNet.instance.GetUID()) a.Context.AddString("That call is for game " + to);
+            else ZRoutedRpc.instance.HandleRoutedRPC(from, a[3], a.Args.Skip(4).Select(p => (object)new ZPackage(p)).ToArray());
+        });
+        // Another game's player comes into view two metres ahead, as the network brings its character.
+        new Terminal.ConsoleCommand("near", "[name] [player id] [game id] - that player of another game comes into view", a =>
+        {
+            Player me = Player.m_localPlayer;
+            long id, game;
+            if (me == null || a.Length < 4 || !long.TryParse(a[2], out id) || !long.TryParse(a[3], out game)) return;
+            ZDO zdo = ZDOMan.instance.AddPeerZDO(new ZDOID(game, 1u), "Player".GetStableHashCode(), me.transform.position + me.transform.forward * 2f);
+            GameObject made = (GameObject)typeof(ZNetScene).GetMethod("CreateObject", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ZNetScene.instance, new object[] { zdo });
+            made.GetComponent<Player>().SetPlayerID(id, a[1]);
+            a.Context.AddString(a[1] + " comes into view");
         });
 
         // The world settles for a moment (zones are made, mods see the prefabs) before the player comes.
@@ -111,6 +134,8 @@ internal static class Program
         Player player = WorldSetup.SpawnPlayer();
         System.Console.WriteLine("World " + ZNet.instance.GetWorldName() + " is ready, " + player.GetPlayerName() + " stands at " +
             player.transform.position.ToString("F0") + "; dev commands " + (Terminal.m_cheat ? "on" : "off") + ". Type help for the commands.");
+        System.Console.WriteLine("This is game " + ZNet.instance.GetUID() + " (another game: join " + ZNet.instance.GetUID() + ", near " +
+            player.GetPlayerName() + " " + player.GetPlayerID() + " " + ZNet.instance.GetUID() + ")");
 
         Thread reader = new Thread(ReadInput) { IsBackground = true };
         reader.Start();
