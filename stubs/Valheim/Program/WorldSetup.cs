@@ -492,6 +492,7 @@ internal static class WorldSetup
         new[] { "item_beltstrength", "Megingjord" }, new[] { "item_hammer", "Hammer" }, new[] { "item_cultivator", "Cultivator" },
         new[] { "piece_woodwall", "Wood wall" }, new[] { "piece_woodfloor", "Wood floor" }, new[] { "piece_chestwood", "Chest" },
         new[] { "piece_workbench", "Workbench" }, new[] { "piece_firepit", "Campfire" },
+        new[] { "piece_itemstand", "Item stand" }, new[] { "piece_itemstandh", "Item stand" },
         new[] { "enemy_boar", "Boar" }, new[] { "enemy_greydwarf", "Greydwarf" }, new[] { "enemy_troll", "Troll" },
         new[] { "enemy_eikthyr", "Eikthyr" }, new[] { "msg_privatezone", "This area is protected" },
         new[] { "msg_repaired", "$1 repaired" }, new[] { "msg_cantopen", "Can't open" },
