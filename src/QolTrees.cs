@@ -57,11 +57,8 @@ namespace CysaRa
                 ApplyIcons();
             }
             foreach (Piece piece in Made) if (piece != null) piece.m_enabled = on;
-            if (Player.m_localPlayer != null) RefreshMenu?.Invoke(Player.m_localPlayer);
+            if (Player.m_localPlayer != null) HiddenPieces.Refresh?.Invoke(Player.m_localPlayer);
         }
-
-        private static readonly Action<Player> RefreshMenu =
-            SafeAccess.Call<Action<Player>>(typeof(Player), "UpdateAvailablePiecesList");
 
         /// <summary>
         /// Any missing link from the Cultivator prefab to its piece table yields an empty list, so

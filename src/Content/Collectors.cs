@@ -62,9 +62,6 @@ namespace CysaRa.Content
 
         private static readonly List<Kind> Kinds = new List<Kind>();
 
-        private static readonly Action<Player> RefreshMenu =
-            SafeAccess.Call<Action<Player>>(typeof(Player), "UpdateAvailablePiecesList");
-
         internal static void Init()
         {
             Kinds.Clear();
@@ -108,7 +105,7 @@ namespace CysaRa.Content
         // when that changed what it offers.
         internal static void Changed()
         {
-            if (Follow() && Player.m_localPlayer != null) RefreshMenu?.Invoke(Player.m_localPlayer);
+            if (Follow() && Player.m_localPlayer != null) HiddenPieces.Refresh?.Invoke(Player.m_localPlayer);
         }
 
         // Makes the piece of each collector switched on, once, and offers each made one exactly

@@ -526,7 +526,7 @@ namespace CysaRa.Content
         /// <summary>
         /// Bound once, by method name, when the type is initialised. Learn tolerates a null result.
         /// </summary>
-        private static readonly Action<Player> Refresh =
+        internal static readonly Action<Player> Refresh =
             SafeAccess.Call<Action<Player>>(typeof(Player), "UpdateAvailablePiecesList");
         private static readonly Action<Player> Know =
             SafeAccess.Call<Action<Player>>(typeof(Player), "UpdateKnownRecipesList");

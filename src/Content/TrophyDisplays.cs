@@ -382,13 +382,10 @@ namespace CysaRa.Content
             }
         }
 
-        /// <summary>Sorts the local player's build menu again.</summary>
-        private static readonly Action<Player> Resort = SafeAccess.Call<Action<Player>>(typeof(Player), "UpdateAvailablePiecesList");
-
         /// <summary>
         /// Joins the displays from the start: their pieces are made once the game's prefabs are
-        /// there while the setting is on, or when it is switched on in play, and each change sorts
-        /// the build menu again.
+        /// there while the setting is on, or when it is switched on in play, and each change (the
+        /// server's values too) offers them or not and sorts the build menu again.
         /// </summary>
         internal static void Init()
         {
@@ -397,6 +394,7 @@ namespace CysaRa.Content
                 return;
             }
             Enabled.Entry.SettingChanged += (_, __) => Follow();
+            ConfigSync.ServerValuesChanged += Follow;
             Follow();
         }
 
@@ -414,9 +412,14 @@ namespace CysaRa.Content
                     PrefabManager.OnVanillaPrefabsAvailable += Register;
                 }
             }
-            if (Player.m_localPlayer != null && Resort != null)
+            // Off, the hammer does not offer the displays; built ones keep working.
+            foreach (Piece piece in Pieces)
             {
-                Resort(Player.m_localPlayer);
+                piece.m_enabled = On;
+            }
+            if (Player.m_localPlayer != null && HiddenPieces.Refresh != null)
+            {
+                HiddenPieces.Refresh(Player.m_localPlayer);
             }
         }
 
@@ -575,17 +578,6 @@ namespace CysaRa.Content
                 {
                     slot.Rack = piece;
                 }
-            }
-        }
-
-        // Off, the hammer does not offer the displays; built ones keep working.
-        [HarmonyPrefix]
-        [HarmonyPatch(typeof(PieceTable), "UpdateAvailable")]
-        private static void Offer()
-        {
-            foreach (Piece piece in Pieces)
-            {
-                piece.m_enabled = On;
             }
         }
 
