@@ -115,6 +115,12 @@ namespace CysaRa.Content
             if (me == null) return "There is no player.";
             if (_offer == null) return "Nobody has invited you to a party.";
             if (InParty) return "Leave your party first.";
+            // The leader's game has left the session: nobody would answer.
+            if (ZNet.instance != null && !ZNet.instance.GetPlayerList().Exists(player => player.m_characterID.UserID == _inviter))
+            {
+                _offer = null;
+                return "There is no party to join.";
+            }
             _asked = _inviter;
             Call(_inviter, AnswerRpc, Where(me));
             string leader = _offer[0].Name;

@@ -105,6 +105,25 @@ public class PartyReader : BepInEx.BaseUnityPlugin
             Assert.DoesNotContain("joined your party", run.Output);
         }
 
+        [Fact]
+        public void AnInvitationFromAGameThatLeftTheSessionJoinsNoParty()
+        {
+            var settings = new ZPackage();
+            settings.Write(true);
+            settings.Write(1);
+            settings.Write("6 - World/Parties");
+            settings.Write("true");
+            var invite = new ZPackage();
+            invite.Write(777L);
+            invite.Write(1);
+            Mate(invite, 777L, "Host", 0f);
+            // The host invites, restarts as game 2, and this game joins it.
+            GameRun run = GameRun.Start("", "join", "fromserver CysaRaQoL_Settings " + settings.GetBase64(),
+                "fromserver CysaRaQoL_PartyInvite " + invite.GetBase64(), "join 2", "party accept", "party accept", "party");
+            Assert.Contains("There is no party to join.\nNobody has invited you to a party.\nYou are not in a party.", run.Output.Replace("\r", ""));
+            Assert.DoesNotContain("CysaRaQoL_PartyAnswer", run.Output);
+        }
+
         // A player as a party member: its id, name, character (on the server's peer) and position.
         static void Mate(ZPackage package, long id, string name, float x)
         {

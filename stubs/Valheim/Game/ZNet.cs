@@ -69,6 +69,21 @@ public class ZNet : MonoBehaviour
     // The server has no server peer to talk to.
     public ZNetPeer GetServerPeer() { return m_isServer ? null : (m_peers.Count > 0 ? m_peers[0] : null); }
 
+    // The players in the session: this game's, then each connected game's.
+    public List<PlayerInfo> GetPlayerList()
+    {
+        List<PlayerInfo> players = new List<PlayerInfo>();
+        if (Player.m_localPlayer != null) players.Add(new PlayerInfo { m_name = Player.m_localPlayer.GetPlayerName(), m_characterID = Player.m_localPlayer.GetZDOID() });
+        foreach (ZNetPeer peer in m_peers) players.Add(new PlayerInfo { m_name = peer.m_playerName, m_characterID = peer.m_characterID });
+        return players;
+    }
+
+    public struct PlayerInfo
+    {
+        public string m_name;
+        public ZDOID m_characterID;
+    }
+
     public ZNetPeer GetPeer(long uid)
     {
         foreach (ZNetPeer peer in m_peers)

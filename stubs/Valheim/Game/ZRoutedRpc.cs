@@ -2,7 +2,7 @@
 // handlers registered under its name on this peer, with the caller's uid as the sender; a call for
 // another game (a peer's uid, or everybody and so each connected peer) goes out as a line printed
 // for that game's program to take (its route command): route TO FROM METHOD, then each parameter,
-// a package, in base64.
+// a package, in base64 (or, when long, @ and the file it is written to).
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +14,8 @@ public class ZRoutedRpc
     private readonly Dictionary<int, RoutedMethod> m_functions = new Dictionary<int, RoutedMethod>();
     private readonly bool m_server;
     private long m_id;
+    // The packages written to files so far.
+    private int m_written;
 
     public ZRoutedRpc(bool server)
     {
@@ -74,7 +76,19 @@ public class ZRoutedRpc
     private void Send(long target, string methodName, object[] parameters)
     {
         string line = "route " + target + " " + m_id + " " + methodName;
-        foreach (object parameter in parameters ?? new object[0]) line += " " + ((ZPackage)parameter).GetBase64();
+        foreach (object parameter in parameters ?? new object[0])
+        {
+            // A terminal takes a pasted line only a few hundred characters long: a longer package
+            // is written to a file, which the line names as @PATH.
+            string package = ((ZPackage)parameter).GetBase64();
+            if (package.Length > 400)
+            {
+                string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "route-" + m_id + "-" + ++m_written + ".txt");
+                System.IO.File.WriteAllText(file, package);
+                package = "@" + file;
+            }
+            line += " " + package;
+        }
         System.Console.WriteLine(line);
     }
 }

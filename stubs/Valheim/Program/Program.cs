@@ -110,18 +110,21 @@ internal static class Program
             long id;
             if (a.Length > 1 && long.TryParse(a[1], out id)) s_serverUid = id;
             ZNet.SetServer(false, false, false, ZNet.instance.GetWorldName(), "", ZNet.World);
-            ZNet.instance.AddPeer(new ZNetPeer { m_uid = s_serverUid, m_playerName = "Server", m_server = true });
+            // A new session: the earlier one's games and their characters are gone.
+            ZNet.instance.GetPeers().Clear();
+            foreach (Player other in Player.GetAllPlayers().ToArray()) if (other != Player.m_localPlayer) ZNetScene.instance.Destroy(other.gameObject);
+            ZNet.instance.AddPeer(new ZNetPeer { m_uid = s_serverUid, m_playerName = "Server", m_characterID = new ZDOID(s_serverUid, 1u), m_server = true });
         });
         new Terminal.ConsoleCommand("fromserver", "[rpc] [package in base64] - the remote server calls rpc with that package", a =>
         {
-            if (a.Length >= 3) ZRoutedRpc.instance.HandleRoutedRPC(s_serverUid, a[1], new ZPackage(a[2]));
+            if (a.Length >= 3) Deliver(a, s_serverUid, a[1], a.Args.Skip(2));
         });
         new Terminal.ConsoleCommand("route", "[to] [from] [rpc] [packages] - the line another game printed: that game calls rpc here", a =>
         {
             long to, from;
             if (a.Length < 4 || !long.TryParse(a[1], out to) || !long.TryParse(a[2], out from)) return;
             if (to != ZNet.instance.GetUID()) a.Context.AddString("That call is for game " + to);
-            else ZRoutedRpc.instance.HandleRoutedRPC(from, a[3], a.Args.Skip(4).Select(p => (object)new ZPackage(p)).ToArray());
+            else Deliver(a, from, a[3], a.Args.Skip(4));
         });
         // Another game's player comes into view two metres ahead, as the network brings its character.
         new Terminal.ConsoleCommand("near", "[name] [player id] [game id] - that player of another game comes into view", a =>
@@ -132,6 +135,8 @@ internal static class Program
             ZDO zdo = ZDOMan.instance.AddPeerZDO(new ZDOID(game, 1u), "Player".GetStableHashCode(), me.transform.position + me.transform.forward * 2f);
             GameObject made = (GameObject)typeof(ZNetScene).GetMethod("CreateObject", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ZNetScene.instance, new object[] { zdo });
             made.GetComponent<Player>().SetPlayerID(id, a[1]);
+            // Its game is in the session.
+            if (ZNet.instance.GetPeer(game) == null) ZNet.instance.AddPeer(new ZNetPeer { m_uid = game, m_playerName = a[1], m_characterID = zdo.m_uid });
             a.Context.AddString(a[1] + " comes into view");
         });
 
@@ -179,6 +184,14 @@ internal static class Program
     {
         EngineLoop.Frame(FrameTime);
         if (!s_piped) Thread.Sleep((int)(FrameTime * 1000f));
+    }
+
+    // Another game's call reaches this game's handlers, each package in base64 or in the file @PATH
+    // that game wrote it to; a package that can't be read (a line cut short) is said so.
+    private static void Deliver(Terminal.ConsoleEventArgs a, long from, string rpc, IEnumerable<string> packages)
+    {
+        try { ZRoutedRpc.instance.HandleRoutedRPC(from, rpc, packages.Select(p => (object)new ZPackage(p.StartsWith("@") ? File.ReadAllText(p.Substring(1)) : p)).ToArray()); }
+        catch (Exception e) when (e is FormatException || e is IOException) { a.Context.AddString("The package of that " + rpc + " call can't be read: " + e.Message); }
     }
 
     private static void ReadInput()
