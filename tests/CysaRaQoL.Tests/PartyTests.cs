@@ -45,15 +45,7 @@ public class PartyReader : BepInEx.BaseUnityPlugin
 
             // The server turns Parties on; its host, far away, invites this player, who accepts: the host,
             // who has left, answers with no party; the next time it takes him, then says where it is.
-            var settings = new ZPackage();
-            settings.Write(true);
-            settings.Write(1);
-            settings.Write("6 - World/Parties");
-            settings.Write("true");
-            var invite = new ZPackage();
-            invite.Write(777L);
-            invite.Write(1);
-            Mate(invite, 777L, "Host", 500f);
+            ZPackage settings = PartiesOn(), invite = HostInvites();
             var none = new ZPackage();
             none.Write(0L);
             none.Write(0);
@@ -108,20 +100,32 @@ public class PartyReader : BepInEx.BaseUnityPlugin
         [Fact]
         public void AnInvitationFromAGameThatLeftTheSessionJoinsNoParty()
         {
+            // The host invites, restarts as game 2, and this game joins it.
+            GameRun run = GameRun.Start("", "join", "fromserver CysaRaQoL_Settings " + PartiesOn().GetBase64(),
+                "fromserver CysaRaQoL_PartyInvite " + HostInvites().GetBase64(), "join 2", "party accept", "party accept", "party");
+            Assert.Contains("There is no party to join.\nNobody has invited you to a party.\nYou are not in a party.", run.Output.Replace("\r", ""));
+            Assert.DoesNotContain("CysaRaQoL_PartyAnswer", run.Output);
+        }
+
+        // The server's settings, Parties on.
+        static ZPackage PartiesOn()
+        {
             var settings = new ZPackage();
             settings.Write(true);
             settings.Write(1);
             settings.Write("6 - World/Parties");
             settings.Write("true");
+            return settings;
+        }
+
+        // The host, on the server's peer, invites this player to its party.
+        static ZPackage HostInvites()
+        {
             var invite = new ZPackage();
             invite.Write(777L);
             invite.Write(1);
-            Mate(invite, 777L, "Host", 0f);
-            // The host invites, restarts as game 2, and this game joins it.
-            GameRun run = GameRun.Start("", "join", "fromserver CysaRaQoL_Settings " + settings.GetBase64(),
-                "fromserver CysaRaQoL_PartyInvite " + invite.GetBase64(), "join 2", "party accept", "party accept", "party");
-            Assert.Contains("There is no party to join.\nNobody has invited you to a party.\nYou are not in a party.", run.Output.Replace("\r", ""));
-            Assert.DoesNotContain("CysaRaQoL_PartyAnswer", run.Output);
+            Mate(invite, 777L, "Host", 500f);
+            return invite;
         }
 
         // A player as a party member: its id, name, character (on the server's peer) and position.
