@@ -209,7 +209,7 @@ namespace CysaRa.Content
                 // matches. A method that is not found gives null without the warning in the catch
                 // block.
                 var method = AccessTools.Method(type, name, parameters);
-                return method != null ? AccessTools.MethodDelegate<Func<BaseAI, float, bool>>(method) : null;
+                return method != null ? AccessTools.MethodDelegate<Func<BaseAI, float, bool>>(method, null, false, new[] { typeof(BaseAI), typeof(float) }) : null;
             }
             catch (Exception error)
             {
