@@ -128,9 +128,9 @@ namespace CysaRa.Content
             {
                 _go.SetActive(false);
             }
-            // Resetting to true means coming back while already out of stamina doesn't count as a
+            // Resetting to false means coming back while already out of stamina doesn't count as a
             // fresh drop.
-            _hadStamina = true;
+            _hadStamina = false;
         }
 
         private static void Build(Transform parent)
