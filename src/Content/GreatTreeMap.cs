@@ -2322,7 +2322,7 @@ namespace CysaRa.Content
 
         private static void Buttons(bool pad)
         {
-            if (Keys.Down(KeyCode.Home))
+            if (Keys.Down(KeyCode.Home) && (_search == null || !_search.isFocused))
             {
                 Home(false);
             }
@@ -2580,7 +2580,7 @@ namespace CysaRa.Content
                 // In controller mode the pick point is the view centre, where the cross is drawn.
                 mouse = Vector2.zero;
             }
-            else if (!MouseInView(out mouse) || OverCard(Input.mousePosition) || _dragMoved)
+            else if (!MouseInView(out mouse) || OverCard(Input.mousePosition) || (_dragging && _dragMoved))
             {
                 // Off the chart, over a card or mid-drag, the pointer gets a sentinel value that
                 // no town can match, so nothing is hovered.

@@ -145,7 +145,22 @@ namespace CysaRa.Tests
 
             GreatTree.SendBack("might2");
             Assert.Equal(3, GreatTree.Held.Count);
-            GreatTree.SendBack("might3");
+            // After a drag of the chart, a right click on a town still refunds it.
+            Vector3 from = new Vector3(900f, 500f, 0f);
+            EngineLoop.SetMouse(from);
+            EngineLoop.SetKey(KeyCode.Mouse0, true);
+            Frames(1);
+            EngineLoop.SetMouse(from + new Vector3(40f, 0f, 0f));
+            Frames(1);
+            EngineLoop.SetKey(KeyCode.Mouse0, false);
+            Frames(1);
+            var spots = (Dictionary<string, Vector2>)typeof(GreatTreeMap).GetField("Spots", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Vector2 town = Chart().anchoredPosition + spots["might3"] * Chart().localScale.x;
+            EngineLoop.SetMouse(new Vector3(town.x + Screen.width * 0.5f, town.y + Screen.height * 0.5f, 0f));
+            Frames(1);
+            EngineLoop.SetKey(KeyCode.Mouse1, true);
+            Frames(1);
+            EngineLoop.SetKey(KeyCode.Mouse1, false);
             Assert.Equal(new[] { "might1", "might2" }, GreatTree.Held);
 
             GreatTree.SendReset();
