@@ -420,14 +420,14 @@ namespace CysaRa.Content
                 foreach (var piece in QolTrees.Made)
                 {
                     var plant = piece.GetComponent<Plant>();
-                    c.Expect(plant != null && QolTrees.GrowsTree(plant), piece.name + " does not grow a tree");
-                    c.Expect(piece.m_resources != null && piece.m_resources.Length == 1
-                        && piece.m_resources[0].m_resItem != null, piece.name + " has no seed cost");
+                    bool grows = c.Expect(plant != null && QolTrees.GrowsTree(plant), piece.name + " does not grow a tree");
+                    if (!c.Expect(piece.m_resources != null && piece.m_resources.Length == 1
+                        && piece.m_resources[0].m_resItem != null, piece.name + " has no seed cost")) continue;
                     c.Expect(piece.m_resources[0].m_resItem.name != "Wood"
                         && ObjectDB.instance.GetItemPrefab(piece.m_resources[0].m_resItem.name) != null,
                         piece.name + " costs something that is not a vanilla item");
                     // records which tree each sapling grows and what seed it costs.
-                    c.Put(piece.name, plant.m_grownPrefabs[0].name + " for " + piece.m_resources[0].m_resItem.name);
+                    if (grows) c.Put(piece.name, plant.m_grownPrefabs[0].name + " for " + piece.m_resources[0].m_resItem.name);
                 }
                 // added saplings are recognised by the QolSapling_ prefix on their names.
                 c.Expect(Cultivated().Any(g => g != null && g.name.StartsWith("QolSapling_", StringComparison.Ordinal)),
