@@ -40,10 +40,11 @@ namespace CysaRa.Content
             var days = new[] { new DateTime(2026, 12, 20), new DateTime(2026, 7, 1), new DateTime(2026, 7, 1) };
             for (var i = 0; i < names.Length; i++)
             {
-                // The first two frames use whatever the themed setting already was.
-                if (i == 2 && Plugin.ThemedTitleScreen != null)
+                // The yule frame uses whatever the themed setting already was; the default frame is
+                // un-themed.
+                if (i >= 1 && Plugin.ThemedTitleScreen != null)
                 {
-                    Plugin.ThemedTitleScreen.Value = true;
+                    Plugin.ThemedTitleScreen.Value = i == 2;
                 }
                 TitleScreen.ForcedDate = days[i];
                 TitleScreen.Rebuild(menu);
