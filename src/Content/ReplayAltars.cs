@@ -182,7 +182,7 @@ namespace CysaRa.Content
 
                     // Only newly added pins are counted; one already on the map does not raise the
                     // total.
-                    if (pin && Pinned(spot.Position, label))
+                    if (pin && Pinned(spot.Position, Loc.Token(AltarPins[i])))
                     {
                         pinned++;
                     }
@@ -225,8 +225,8 @@ namespace CysaRa.Content
                 }
             }
 
-            // A saved boss-type pin named with the localized label, so a later check by that name
-            // and distance finds it again.
+            // A saved boss-type pin named with the label's localization token, so a later check by
+            // that name and distance finds it again.
             Minimap.instance.AddPin(position, Minimap.PinType.Boss, label, true, false, 0L, default(Splatform.PlatformUserID));
             return true;
         }

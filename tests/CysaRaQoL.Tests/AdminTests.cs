@@ -123,6 +123,9 @@ namespace CysaRa.Tests
                 zones.m_locationInstances[new Vector2s(9, 0)] = new ZoneSystem.LocationInstance { m_location = mosskin, m_position = new Vector3(600f, 0f, 0f), m_placed = true };
                 zones.m_locationInstances[new Vector2s(0, 3)] = new ZoneSystem.LocationInstance { m_location = mosskin, m_position = new Vector3(0f, 50f, 200f) };
                 zones.m_locationInstances[new Vector2s(2, 2)] = new ZoneSystem.LocationInstance { m_location = new ZoneSystem.ZoneLocation { m_prefabName = "Eikthyrnir" }, m_position = new Vector3(100f, 0f, 100f) };
+                // A sea altar already pinned when it was found is not pinned again.
+                zones.m_locationInstances[new Vector2s(5, 5)] = new ZoneSystem.LocationInstance { m_location = new ZoneSystem.ZoneLocation { m_prefabName = ReplayAltars.KrakenPrefab }, m_position = new Vector3(300f, 0f, 300f) };
+                ReplayAltars.Found(new Vector3(300f, 0f, 300f));
 
                 var lines = ReplayAltars.Command(new[] { "altars", "PIN" });
                 int near = lines.FindIndex(l => l.Contains("at 0, 200, 200 m away, not built yet"));
