@@ -165,7 +165,7 @@ internal sealed class VordrLife : MonoBehaviour
         }
         // With no low vertices no light is made, _hearth stays null, and Flare later only
         // brightens the ember material.
-        if (n == 0) return;
+        if (n == 0) { if (_blaze) Flare(); return; }
         Vector3 centre = sum / n;   // mesh space
 
         // Parented to his own spine, so his hearth rides him instead of standing
@@ -201,7 +201,7 @@ internal sealed class VordrLife : MonoBehaviour
         if (_blaze) return;
         _blaze = true;
         // Called before the bind pass, in which case Kindle reads it when it runs.
-        if (_hearth != null) Flare();
+        if (_hearth != null || _bound) Flare();
     }
 
     private void Flare()
