@@ -81,6 +81,8 @@ namespace CysaRa.Content
             if (_root == null)
             {
                 Build();
+                // A freshly built panel has no text yet, so the next write must happen.
+                _shown = "";
             }
             // Build returns early without a GUIManager instance, leaving _root null, so the text
             // is only remembered.

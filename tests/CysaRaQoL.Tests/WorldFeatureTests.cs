@@ -275,6 +275,9 @@ namespace CysaRa.Tests
         [Fact]
         public void TheTrackerPanelShowsItsText()
         {
+            // Shown first before the HUD is there, then with the same text once it is.
+            if (Hud.instance != null) UnityEngine.Object.DestroyImmediate(Hud.instance.gameObject);
+            ZeldaTracker.Show("Rune Hand", "Glue two planks", "[E]", null, "");
             Hud hud = TheHud();
             ZeldaTracker.Show("Rune Hand", "Glue two planks", "[E]", null, "");
             Assert.True(ZeldaTracker.Visible);
