@@ -1,7 +1,7 @@
 /*
- * Parts of the full mod that the add-on does not run. The binders in Plugin.4 to Plugin.8 store
- * their settings here, the tick table in Plugin.8 names their ticks, and the plug-in's start calls
- * their start-up steps. The add-on's lists name none of them, so their settings are bound detached
+ * Parts of the full mod that the add-on does not run. The settings binders of Plugin store
+ * their settings here, the tick table in Plugin.SettingTables names their ticks, and the
+ * plug-in's start calls their start-up steps. The add-on's lists name none of them, so their settings are bound detached
  * from the add-on's settings file and their ticks never run; each holds only the members the add-on
  * names, and does nothing.
  */

@@ -1,7 +1,7 @@
 /*
  * Binds every setting at the start: the add-on's own settings about its settings file, its log
- * and multiplayer first, then each group's binder from Plugin.2 to Plugin.8, Plugin.Panels and
- * Plugin.Survival. Which of them land in the real settings file is up to QolConfig and the
+ * and multiplayer first, then each group's binder in the Plugin files, Plugin.Panels and
+ * Plugin.Survival included. Which of them land in the real settings file is up to QolConfig and the
  * settings list.
  */
 using BepInEx;
