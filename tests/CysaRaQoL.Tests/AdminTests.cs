@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CysaRa.Tests
 {
-    /// The admin tools (jobs 4 to 9) through the game program's console, then a few of their rules
+    /// The admin tools through the game program's console, then a few of their rules
     /// in-process.
     public class AdminTests
     {

@@ -94,7 +94,7 @@ namespace CysaRa.Tests
             return player;
         }
 
-        // ---- job 10: chest rules --------------------------------------------------------------
+        // ---- chest rules --------------------------------------------------------------
 
         [Fact]
         public void CraftingTakesOnlyFromAllowedChestsAndAChestRefusesWhatItsRulesDeny()
@@ -160,7 +160,7 @@ namespace CysaRa.Tests
             Assert.False(StorageRoutes.Fits(ore, Item("Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material)));
         }
 
-        // ---- job 11: slots, bags and backpack ------------------------------------------------
+        // ---- slots, bags and backpack ------------------------------------------------
 
         void PanelOn(int quick, int food)
         {
@@ -232,7 +232,7 @@ namespace CysaRa.Tests
             Assert.True(SlotsApi.IsOpen("quick7"));
         }
 
-        // ---- job 12: parties -------------------------------------------------------------------
+        // ---- parties -------------------------------------------------------------------
 
         [Fact]
         public void PartyApiAnswersForAPartyOfTwoAndSaysChangedOncePerChange()
@@ -300,7 +300,7 @@ namespace CysaRa.Tests
             Parties.Leave();
         }
 
-        // ---- job 13: saplings, collectors, seeds and stumps ----------------------------------------
+        // ---- saplings, collectors, seeds and stumps ----------------------------------------
 
         [Fact]
         public void TheCultivatorPlantsTheWildTreesFromTheGameStart()
@@ -379,7 +379,7 @@ namespace CysaRa.Tests
             }
         }
 
-        // ---- job 14: hidden pieces ----------------------------------------------------------------
+        // ---- hidden pieces ----------------------------------------------------------------
 
         const string Kit = "[3 - Building]\nMore hidden game pieces = true\nHidden game pieces need finding first = true\nHaldor sells building plans = true\n";
 

@@ -11,7 +11,7 @@ using static CysaRa.Tests.SurvivalTests;
 
 namespace CysaRa.Tests
 {
-    /// The collectors (job 13): they follow their switches in play, gather only beside what they
+    /// The collectors: they follow their switches in play, gather only beside what they
     /// gather from, and stop when it is gone.
     public class CollectorTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace CysaRa.Tests
 {
-    /// Legendary weapons and Vordr (job 17): the hooks in the game program from its start, the rest
+    /// Legendary weapons and Vordr: the hooks in the game program from its start, the rest
     /// in-process through the add-on's own classes on the stand-in engine, since no console
     /// command makes a legendary; the tests hand one to a player.
     public class LegendTests : IDisposable

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CysaRa.Tests
 {
-    /// The skill tree map and the tree records (job 18): from the game program, then in-process on a
+    /// The skill tree map and the tree records: from the game program, then in-process on a
     /// small world of its own, where the map's key is pressed and its requests go through the routed
     /// calls to the tree's records.
     public class TreeTests : IDisposable

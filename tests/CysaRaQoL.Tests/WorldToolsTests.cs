@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CysaRa.Tests
 {
-    /// The world tools (job 6): the cysara world command through the game program's console, then
+    /// The world tools: the cysara world command through the game program's console, then
     /// the runaway watch's rule in-process.
     public class WorldToolsTests
     {
