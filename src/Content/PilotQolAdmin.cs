@@ -269,8 +269,8 @@ namespace CysaRa.Content
                 ", paste made " + QolAdminBuild.PlacedCount);
 
             QolAdminBuild.Run(new[] { "save", "pilotsel" });
-            QolAdminBuild.Run(new[] { "load", "pilotsel" });      // pastes it again
-            QolAdminBuild.Run(new[] { "undo" });                  // takes that back out
+            QolAdminBuild.Run(new[] { "load", "pilotsel" });      // fills the clipboard again
+            QolAdminBuild.Run(new[] { "undo" });                  // takes the paste back out
             yield return PilotKit.Seconds(1f);
             int afterUndo = PiecesAround(player.transform.position, 90f);
             c.Put("pieces_after_undo", afterUndo);
