@@ -234,8 +234,8 @@ namespace CysaRa
             Dictionary<string, string> names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (string key in Safe)
             {
-                // A key with no slash maps to itself. For example, "2 - Player/Auto eat" is stored
-                // under "Auto eat".
+                // A key is stored under its part after the first slash, or whole when it has none.
+                // For example, "2 - Player/Auto eat" is stored under "Auto eat".
                 int slash = key.IndexOf('/');
                 names[slash >= 0 ? key.Substring(slash + 1) : key] = key;
             }

@@ -38,7 +38,7 @@ namespace CysaRa
             BindPackItemSafe();
             BindPackUltrahand();
             BindPackOrphans();
-            BindPackTraits1121();
+            BindPackTraits();
             BindQolPanels();
             BindQolSurvival();
             BindQolTree();

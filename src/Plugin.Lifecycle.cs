@@ -314,7 +314,7 @@ namespace CysaRa
             return words.ToString() + " (" + typeName + ")";
         }
 
-        internal static string PartPlainNames_Join(IEnumerable<string> typeNames)
+        internal static string JoinPartPlainNames(IEnumerable<string> typeNames)
         {
             return string.Join(", ", typeNames.Select(PartPlainName).ToArray());
         }
@@ -359,7 +359,7 @@ namespace CysaRa
                 StartupClock.SayHooks();
                 if (PatchFailures.Count > 0)
                     Log.LogError(PatchFailures.Count + " part(s) of CysaRa could not patch the game: "
-                        + PartPlainNames_Join(PatchFailures) + ". Everything else works.");
+                        + JoinPartPlainNames(PatchFailures) + ". Everything else works.");
             }
         }
 
@@ -573,7 +573,7 @@ namespace CysaRa
             }
 
             // The settings lock follows a change a second after the last one.
-            if (_lockDirty) { _lockDirty = false; _lockDue = Time.realtimeSinceStartup + 1f; }
+            if (_lockDirty) { _lockDirty = false; _lockDue = Time.realtimeSinceStartup + LockQuiet; }
             if (_lockDue > 0 && Time.realtimeSinceStartup >= _lockDue)
             {
                 _lockDue = 0;
@@ -587,9 +587,9 @@ namespace CysaRa
                 if (QolMode.RunsTick(Ticks[i])) RunTick(Ticks[i], names?[i]);
             RunTick(AddonPump, AddonName);
 
-            long same = _timed ? Stopwatch.GetTimestamp() : 0;
+            long stampPoll = _timed ? Stopwatch.GetTimestamp() : 0;
             PollConfigFile();
-            if (same != 0) Timing.Check(same, "the cysara.cfg check");
+            if (stampPoll != 0) Timing.Check(stampPoll, "the cysara.cfg check");
             if (!_configDirty) return;
 
             // Several change events land as the file is written; the reload waits until

@@ -45,7 +45,7 @@ namespace CysaRa
         // Built pieces a strong blow no longer takes.
         private void BindPackBuildGuard()
         {
-            // The only Choice setting. The default "Off" is also the first entry in the options
+            // The only Choice setting in this file. The default "Off" is also the first entry in the options
             // array, and the description explains each option by its exact wording. Any option
             // renamed or added in the array needs the same change in the text.
             BuildGuard.Pieces = Choice(SecBuild, "Protect built pieces from", "Off",

@@ -152,7 +152,7 @@ namespace CysaRa
         /// synced server settings under the literal section "4 - Combat". Every bool here defaults
         /// to false, and VanillaOf registers false for each.
         /// </summary>
-        private void BindPackTraits1121()
+        private void BindPackTraits()
         {
             // -- Creature traits: turn single ones on for this server ------------------------------
             TraitPool.Swift = Bind("4 - Combat", "Swift trait", false,

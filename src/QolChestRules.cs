@@ -329,7 +329,7 @@ namespace CysaRa
         // survives the next few calls.
         private static List<Container> Borrow()
         {
-            // The ninth call after this one gets and clears this same list, so a result must not
+            // The eighth call after this one gets and clears this same list, so a result must not
             // be kept across more than seven further calls to Apply or ForItem.
             List<Container> list = Pool[_next];
             _next = (_next + 1) % Ring;

@@ -210,7 +210,7 @@ namespace CysaRa
             Plugin.Log.LogInfo("The plain backpack is in the item list.");
         }
 
-        // Other mods' entry point: tag a bag by its prefab name with its real bank rows.
+        // Other mods' entry point: tag a bag by its prefab name with its real bag rows.
         internal static void TagBag(string prefab, int rows)
         {
             // Rows are capped at 3 but, unlike the names box, never raised; a count of 0 or less,
