@@ -35,7 +35,7 @@ namespace CysaRa.Content
         /// </summary>
         internal static void Register()
         {
-            TestPilot.Suites[S] = (Func<TestPilot, IEnumerator>)Suite;
+            TestPilot.Suites[S] = Suite;
         }
 
         private static IEnumerator Suite(TestPilot t)
@@ -137,15 +137,15 @@ namespace CysaRa.Content
                                 .GetValue(null, null);
                 c.Put("qol_stepped_aside", aside);
                 c.Expect(aside, "both are installed but CysaRa QoL did not step aside");
-                var both = 0;
-                // both counts methods carrying at least one patch owned by cysara.
+                var patched = 0;
+                // patched counts methods carrying at least one patch owned by cysara.
                 foreach (var m in Harmony.GetAllPatchedMethods())
                 {
                     var info = Harmony.GetPatchInfo(m);
                     if (info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers)
                             .Concat(info.Finalizers).Count(p => p.owner == "cysara") > 0)
                     {
-                        both++;
+                        patched++;
                     }
                     // A clash is the same patch method applied twice to one method.
                     if (info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers)
@@ -159,7 +159,7 @@ namespace CysaRa.Content
                                + " has the same patch twice");
                     }
                 }
-                c.Put("patched_methods", both);
+                c.Put("patched_methods", patched);
                 // The add-on's own config file is only reported here, not required.
                 c.Put("qol_config_exists", File.Exists(Path.Combine(Paths.ConfigPath, "cysara.qol.cfg")));
             }
@@ -168,9 +168,9 @@ namespace CysaRa.Content
                 // This expectation always passes; it only records which plugin runs.
                 c.Expect(true, "the plugin that is running is cysara.qol");
                 // Counts methods listing cysara among their owners, whatever the patch kind.
-                var both = Harmony.GetAllPatchedMethods().Count(m =>
+                var patched = Harmony.GetAllPatchedMethods().Count(m =>
                     Harmony.GetPatchInfo(m).Owners.Contains("cysara"));
-                c.Put("patched_methods", both);
+                c.Put("patched_methods", patched);
                 c.Put("settings_in_config", Plugin.Settings.Keys.Count);
                 // On its own, the add-on must expose more than 300 settings.
                 c.Expect(Plugin.Settings.Keys.Count > 300,

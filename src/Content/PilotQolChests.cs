@@ -544,24 +544,24 @@ namespace CysaRa.Content
             var floats = PilotKit.CfgGet(world, "Everything floats");
             var decay = PilotKit.CfgGet(building, "Buildings decay in the rain");
             // declared outside the try so the finally block can remove both drops.
-            ItemDrop none = null, sunk = null;
+            ItemDrop offDrop = null, onDrop = null;
             try
             {
                 PilotKit.Cfg(world, "Everything floats", false);
                 // the two drops land 2 units apart sideways, 6 and 8 units, so they stay separate.
-                none = ItemDrop.DropItem(PilotKit.Make("IronOre", 1), 1, PilotKit.Ahead(3f, 6f) + Vector3.up, Quaternion.identity);
+                offDrop = ItemDrop.DropItem(PilotKit.Make("IronOre", 1), 1, PilotKit.Ahead(3f, 6f) + Vector3.up, Quaternion.identity);
                 // waits 0.3 seconds before checking for a Floating component.
                 yield return new WaitForSeconds(0.3f);
-                bool plain = none != null && none.GetComponent<Floating>() != null; // iron sinks, so only the setting floats it
+                bool floatsOff = offDrop != null && offDrop.GetComponent<Floating>() != null; // iron sinks, so only the setting floats it
 
                 PilotKit.Cfg(world, "Everything floats", true);
-                sunk = ItemDrop.DropItem(PilotKit.Make("IronOre", 1), 1, PilotKit.Ahead(3f, 8f) + Vector3.up, Quaternion.identity);
+                onDrop = ItemDrop.DropItem(PilotKit.Make("IronOre", 1), 1, PilotKit.Ahead(3f, 8f) + Vector3.up, Quaternion.identity);
                 yield return new WaitForSeconds(0.3f);
-                bool floats2 = sunk != null && sunk.GetComponent<Floating>() != null;
-                c.Put("ore_floats_off_on", plain + "/" + floats2);
+                bool floatsOn = onDrop != null && onDrop.GetComponent<Floating>() != null;
+                c.Put("ore_floats_off_on", floatsOff + "/" + floatsOn);
                 // passes only when the ore does not float with the setting off and does float with
                 // it on.
-                c.Expect(!plain && floats2, "Everything floats did not change an iron ore drop in the add-on");
+                c.Expect(!floatsOff && floatsOn, "Everything floats did not change an iron ore drop in the add-on");
 
                 // the rain wear switch, read by the decay patch itself
                 PilotKit.Cfg(building, "Buildings decay in the rain", false);
@@ -575,8 +575,8 @@ namespace CysaRa.Content
             {
                 if (floats != null) PilotKit.Cfg(world, "Everything floats", floats);
                 if (decay != null) PilotKit.Cfg(building, "Buildings decay in the rain", decay);
-                if (none != null) PilotKit.Remove(none.gameObject);
-                if (sunk != null) PilotKit.Remove(sunk.gameObject);
+                if (offDrop != null) PilotKit.Remove(offDrop.gameObject);
+                if (onDrop != null) PilotKit.Remove(onDrop.gameObject);
             }
         }
 

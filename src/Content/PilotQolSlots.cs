@@ -85,7 +85,7 @@ namespace CysaRa.Content
                 ConfigEntryBase entry = Plugin.Settings[new ConfigDefinition(Inv, key)];
                 c.Expect(entry != null, "no setting " + key);
                 object d = entry != null ? entry.DefaultValue : null;
-                if (d is bool) { bool db = (bool)d; c.Expect(!db, key + " defaults on"); }
+                if (d is bool) c.Expect(!(bool)d, key + " defaults on");
                 if (d is string)
                     c.Expect(((string)d).Length == 0, key + " defaults to " + (string)d);
             }
@@ -423,8 +423,7 @@ namespace CysaRa.Content
             float armour = p.GetBodyArmor();
             // ChestHash gives the hash of the chest being drawn, compared throughout with
             // GetStableHashCode of a prefab name.
-            int showHash = ChestHash(p);
-            c.Expect(showHash == "ArmorLeatherChest".GetStableHashCode(),
+            c.Expect(ChestHash(p) == "ArmorLeatherChest".GetStableHashCode(),
                 "the leather chest is not what shows before a look is set");
             // CycleLook returns the prefab name of the look it chose, and an empty string counts
             // as nothing picked.
@@ -630,8 +629,7 @@ namespace CysaRa.Content
             c.Expect(PartyApi.GetSizeLimit() >= 2,
                 "the party size limit is " + PartyApi.GetSizeLimit());
             // The change stamp is only recorded, with no expected value.
-            int stamp = PartyApi.ChangeStamp;
-            c.Put("change_stamp", stamp);
+            c.Put("change_stamp", PartyApi.ChangeStamp);
             PilotKit.Cfg("6 - World", "Party API for other mods", false);
             PilotKit.Cfg("6 - World", "Parties", false);
         }
