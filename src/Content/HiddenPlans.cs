@@ -43,7 +43,7 @@ namespace CysaRa.Content
         /// </summary>
         internal static string KeyOf(string kind)
         {
-            return "MP_Plans_" + kind;
+            return HiddenPieces.PlanKey + kind;
         }
 
         internal sealed class Plan

@@ -82,7 +82,7 @@ namespace CysaRa.Content
             return InParty && HasMate(a) && HasMate(b);
         }
 
-        // Adds the player of that name to the party, the local player leading a new one. The
+        // Invites the player of that name to the party, the local player leading a new one. The
         // answer says what happened.
         internal static string Invite(string name)
         {

@@ -406,7 +406,7 @@ namespace CysaRa.Content
         /// Holds the bodies playing now, with the time each one ends; its Count is what MostLive
         /// limits.
         /// </summary>
-        private static readonly List<Live> _running = new List<Live>(12);
+        private static readonly List<Live> _running = new List<Live>(MostLive);
 
         // level picks a size other than the configured one; source 1 asks for the pack's body, 0 for the built
         // one, and a negative source leaves it to PackKinds

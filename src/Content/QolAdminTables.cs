@@ -146,10 +146,10 @@ namespace CysaRa.Content
             {
                 if (File.Exists(path))
                 {
-                    DateTime now = File.GetLastWriteTimeUtc(path);
+                    DateTime written = File.GetLastWriteTimeUtc(path);
                     // An unchanged write time ends the call unless forced.
-                    if (now == stamp && !force) return;
-                    stamp = now;
+                    if (written == stamp && !force) return;
+                    stamp = written;
                     text = File.ReadAllText(path, Encoding.UTF8);
                 }
                 else if (!force && setting.LocalValue.Length == 0)
@@ -186,8 +186,7 @@ namespace CysaRa.Content
                 {
                     _spawnSeen = text;
                     _spawnTable = Read("spawn", text);
-                    // Raising the version makes SpawnUpdate and DropList rebuild on their next
-                    // call.
+                    // Raising the version makes SpawnUpdate rebuild on its next call.
                     _spawnVersion++;
                     Plugin.Log.LogInfo("Spawn table: " + text.Length + " characters read, " + SpawnCreatures +
                         " creatures, version " + _spawnVersion + ", " + (IsServer ? "server" : "client") + ".");

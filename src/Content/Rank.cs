@@ -1,6 +1,6 @@
 /*
- * The eight bands of reputation, lowest first. Renown indexes its floor, key and colour tables by
- * a band's value, so the order here must stay the order of those tables.
+ * The eight bands of reputation, lowest first. Renown indexes its floor and key tables by a band's
+ * value, so the order here must stay the order of those tables.
  */
 namespace CysaRa.Content
 {

@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace CysaRa.Content
 {
-    // SKAL-40. Dive off the longship and when you climb back in your hands are empty.
+    // Dive off the longship and when you climb back in your hands are empty.
     //
     // Swimming puts away what you hold and nothing takes it out again, so the axe sits
     // in your bag after the swim. What you had is noted while you are in deep water and

@@ -10,7 +10,7 @@ using HarmonyLib;
 
 namespace CysaRa.Content
 {
-    // SKAL-41. Regeneration takes its pace from how big your pool is, because a recovery
+    // Regeneration takes its pace from how big your pool is, because a recovery
     // the game times by seconds is a smaller share of a bigger pool than it was of the
     // small one it was tuned against.
     //

@@ -1,15 +1,14 @@
 /*
  * Maps a reputation value to one of eight named bands, and gives each band a localized name, a
- * colour, a floor value and whether it counts as hostile. Of is the single lookup all the other
- * members use. It scans the ascending floor table from the top and returns the index of the band
- * as a Rank. The floor, key and colour choices all rely on the arrays being in the same band order
- * as Rank.
+ * colour, a floor value and whether it counts as hostile. Name, Attacks and Colour go through Of,
+ * which scans the ascending floor table from the top and returns the index of the band as a Rank.
+ * The floor and key lookups rely on the arrays being in the same band order as Rank.
  */
 using UnityEngine;
 
 namespace CysaRa.Content
 {
-    /// <summary>SKAL-24 - named standing between the two ends of the reputation scale.
+    /// <summary>Named standing between the two ends of the reputation scale.
     ///
     /// Reputation runs from -100 to 100. The bands and their names are what the panel
     /// shows; nothing here is applied to anyone's fight.</summary>
@@ -67,7 +66,7 @@ namespace CysaRa.Content
         /// <summary>The word for a standing, in the language the panel is read in.</summary>
         internal static string Name(int reputation) => Loc.T(Keys[(int)Of(reputation)]);
 
-        /// <summary>Only the two lowest bands make a stranger draw on you (SKAL-18).</summary>
+        /// <summary>Only the two lowest bands make a stranger draw on you.</summary>
         internal static bool Attacks(int reputation) => Of(reputation) <= Rank.Hostile;
 
         /// <summary>The lowest reputation a rank still holds.</summary>

@@ -19,7 +19,7 @@ using UnityEngine;
 
 namespace CysaRa.Content
 {
-    // SKAL-13. Altars where the bosses can be faced again, placed in the world as
+    // Altars where the bosses can be faced again, placed in the world as
     // locations of their own. The console command below lists every one the world
     // holds, nearest first, and with "pin" marks them on the map.
     [HarmonyPatch]
@@ -34,7 +34,7 @@ namespace CysaRa.Content
 
         private const float BossAltarClearance = 300f;
 
-        private const float StepBudget = 0.01f;
+        private const float SmallestSize = 0.01f;
 
         private const float FelledReach = 100f;
 
@@ -400,11 +400,11 @@ namespace CysaRa.Content
         }
 
         /// <summary>
-        /// The scale that turns a size of have into want, with have held at least at StepBudget so
+        /// The scale that turns a size of have into want, with have held at least at SmallestSize so
         /// a flat mesh cannot divide by zero. For example, want 2 and have 0.5 gives 4, while have
         /// 0 gives 2 / 0.01 = 200.
         /// </summary>
-        private static float Fit(float want, float have) => want / Mathf.Max(StepBudget, have);
+        private static float Fit(float want, float have) => want / Mathf.Max(SmallestSize, have);
 
         /// <summary>
         /// Copies every mesh under the prefab's glow child into part, keeping each mesh's offset

@@ -2,8 +2,8 @@
  * Turns a held attack button into either a storm call or, when a wrath exists and the charge bar
  * is ready, a charged wrath release. Tick runs once per frame: it reads the local player's weapon,
  * looks up its legend's storm_call and thunder_wrath states, and adds up hold time in _pressed.
- * _tried latches after one attempt so each hold fires at most once, and it clears only when the
- * button is released while the power is usable.
+ * _tried latches after one attempt so each hold fires at most once, and it clears whenever the
+ * button is up.
  */
 using HarmonyLib;
 using UnityEngine;

@@ -24,7 +24,7 @@ namespace CysaRa.Content
         /// Warm and Drop find the effect by this hash, so it must come from the same string as
         /// EffectName, the name Made gives the effect.
         /// </summary>
-        private static readonly int StatusHash = "MP_SummerWarm".GetStableHashCode();
+        private static readonly int StatusHash = EffectName.GetStableHashCode();
         internal const string EffectName = "MP_SummerWarm";
         /// <summary>
         /// Names of existing status effects, tried in order; the first one found with an icon lends

@@ -102,7 +102,7 @@ namespace CysaRa.Content
         internal static float Sleep { get { return _sleep; } }
 
         /// <summary>
-        /// The heat level from WorkOutLevel, from -2 (freezing) to 2 (hottest); Heading sets it to
+        /// The heat level from WorkOutLevel, from -2 (freezing) to 2 (hottest); Heating sets it to
         /// 0 when heat is off.
         /// </summary>
         internal static int Level { get; private set; }
@@ -133,9 +133,8 @@ namespace CysaRa.Content
 
         private static bool HasMark(Player player, Mark mark)
         {
-            // The cast allows the null-conditional call, so a null player gives false rather than
-            // throwing.
-            SEMan sem = ((Character)player)?.GetSEMan();
+            // A null player gives false rather than throwing.
+            SEMan sem = player?.GetSEMan();
             return sem != null && sem.HaveStatusEffect(StringExtensionMethods.GetStableHashCode(NameOf(mark)));
         }
 
@@ -199,12 +198,12 @@ namespace CysaRa.Content
 
             // Lying in bed counts as sleeping even before sleep itself begins; a faint does not.
             bool sleeping = (player.IsSleeping() && !SurvivalPeril.Fainted) || player.InBed();
-            // Computed once per tick, and Heading, Rest and the marks all read it.
+            // Computed once per tick, and Heating, Rest and the marks all read it.
             Steaming = InSteam(player);
 
-            // The order matters: Weariness reads the heat that Heading just wrote, and Grow reads
+            // The order matters: Weariness reads the heat that Heating just wrote, and Grow reads
             // the sleep and vigour that Rest just wrote.
-            Heading(player, dt);
+            Heating(player, dt);
             Weariness(player, dt, sleeping);
             Rest(player, dt, sleeping);
             Grow(player, dt, sleeping);
@@ -400,7 +399,7 @@ namespace CysaRa.Content
 
         // -- the tick -----------------------------------------------------
 
-        private static void Heading(Player player, float step)
+        private static void Heating(Player player, float step)
         {
             if (!HeatActive)
             {
@@ -413,8 +412,8 @@ namespace CysaRa.Content
 
             int level = WorkOutLevel(player);
             Level = level;
-            bool kept = ByFire(player);
-            float target = SurvivalMath.Target(level, kept);
+            bool byFire = ByFire(player);
+            float target = SurvivalMath.Target(level, byFire);
             // Steam keeps the target at 55 or higher, so a wet player in a warm shelter still
             // warms up.
             if (Steaming) target = Mathf.Max(target, 55f);
@@ -422,7 +421,7 @@ namespace CysaRa.Content
             bool soaked = player.GetSEMan() != null && player.GetSEMan().HaveStatusEffect(SEMan.s_statusEffectWet);
             // A fire or steam lets SurvivalMath use its faster warming case, and hardiness,
             // insulation, wetness and season change the speed.
-            float speed = SurvivalMath.Rate(_heat, target, kept || Steaming, Push,
+            float speed = SurvivalMath.Rate(_heat, target, byFire || Steaming, Push,
                 Hardy, Insulation(player), soaked, Season());
 
             _heat = SurvivalMath.Step(_heat, target, speed, step);
@@ -606,12 +605,12 @@ namespace CysaRa.Content
 
         private static void Marks(Player player)
         {
-            bool heading = HeatActive;
+            bool heatOn = HeatActive;
             // The heat bands are disjoint: Chilled at 20 or less, Swelter from 70 up to 88, Sear
             // at 88 or more.
-            Set(player, Mark.Chilled, heading && _heat <= 20f);
-            Set(player, Mark.Sear, heading && _heat >= 88f);
-            Set(player, Mark.Swelter, heading && _heat >= 70f && _heat < 88f);
+            Set(player, Mark.Chilled, heatOn && _heat <= 20f);
+            Set(player, Mark.Sear, heatOn && _heat >= 88f);
+            Set(player, Mark.Swelter, heatOn && _heat >= 70f && _heat < 88f);
 
             bool weariness = VigourActive;
             // Spent and Worn never overlap: Worn covers 8 < vigour <= 25, and Spent covers vigour
@@ -625,7 +624,7 @@ namespace CysaRa.Content
             Set(player, Mark.Drowsy, SleepActive && _sleep <= 20f);
 
             // With heat off, the belly effects go too.
-            if (!heading)
+            if (!heatOn)
             {
                 // Belly marks are only cleared here, and only when heat is off; otherwise their
                 // own timer ends them.

@@ -268,10 +268,9 @@ internal static class SurvivalHud
 
         // The comfort mark sits on the centre of the heat bar, so a player can see how far
         // off comfort they are.
-        Image mark;
         // The mark is added after the fill, making it a later sibling that Unity UI draws on top
         // of the heat fill.
-        RectTransform comfort = Strip(_heat.Bar, "Middle", Middle, out mark);
+        RectTransform comfort = Strip(_heat.Bar, "Middle", Middle, out _);
         // Width/2 - 1 centres the 2-pixel mark; it stands 4 pixels taller than the bar.
         comfort.anchoredPosition = new Vector2(Width / 2f - 1f, 0f);
         comfort.sizeDelta = new Vector2(2f, BarHeight + 4f);
