@@ -314,7 +314,6 @@ namespace UnityEngine
                 var l = (IList)v;
                 var nl = (IList)Activator.CreateInstance(type);
                 map[v] = nl;
-                Type et = type.GetGenericArguments()[0];
                 foreach (var e in l)
                 {
                     bool eok;

@@ -52,7 +52,7 @@ namespace CysaRa.Tests
 
         static void Frame()
         {
-            // Two frames, as one frame's time is capped at a third of a second.
+            // Two frames, 0.6 s of game time.
             EngineLoop.Frame(0.3f);
             EngineLoop.Frame(0.3f);
         }

@@ -8,7 +8,7 @@ using static CysaRa.Tests.SurvivalTests;
 
 namespace CysaRa.Tests
 {
-    /// Job 14: the hidden pieces' settings from the game's start, their texts, and the kit pieces a
+    /// The hidden pieces' settings from the game's start, their texts, and the kit pieces a
     /// player builds.
     public class HiddenPiecesTests
     {

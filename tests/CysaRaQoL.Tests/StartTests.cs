@@ -123,7 +123,7 @@ namespace CysaRa.Tests
             Assert.Equal(new[] { true, false, true }, Array.ConvertAll(menus, menu => menu.Contains("QolSapling_FrostFir")));
         }
 
-        // ---- the rules these jobs rest on ----
+        // ---- the rules the start and the settings rest on ----
 
         [Fact]
         public void FixKeysNamesSymbolsAndLeavesKeyNamesAndOtherSettingsAlone()

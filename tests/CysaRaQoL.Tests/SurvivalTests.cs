@@ -12,7 +12,7 @@ using Xunit;
 
 namespace CysaRa.Tests
 {
-    /// Job 15: heat, vigour and sleep, their meters and perils, summer heat and the edge warnings.
+    /// Heat, vigour and sleep, their meters and perils, summer heat and the edge warnings.
     public class SurvivalTests
     {
         /// A server setting with this value, on a settings file of its own.

@@ -5,7 +5,7 @@ using static CysaRa.Tests.SurvivalTests;
 
 namespace CysaRa.Tests
 {
-    /// Job 16, trophy displays: the three pieces in the hammer and their name plates.
+    /// Trophy displays: the three pieces in the hammer and their name plates.
     public class TrophyTests
     {
         [Fact]

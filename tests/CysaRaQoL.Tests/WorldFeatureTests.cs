@@ -13,7 +13,7 @@ using static CysaRa.Tests.SurvivalTests;
 
 namespace CysaRa.Tests
 {
-    /// Job 16: regen scale, durability left out, dungeon rooms, the Dvergr hammer, tools back after a
+    /// Regen scale, durability left out, dungeon rooms, the Dvergr hammer, tools back after a
     /// swim, creature fear, trophy plates, the loot add-on check, the tracker panel and standing.
     public class WorldFeatureTests
     {

@@ -1,5 +1,5 @@
 // Stand-in for the game's Plant: a sapling or crop that grows, after its grow time, into one of its
-// grown prefabs (when it is in a biome it may grow in and has room).
+// grown prefabs (when it is in a biome it may grow in).
 using UnityEngine;
 
 public class Plant : MonoBehaviour

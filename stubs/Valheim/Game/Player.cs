@@ -307,8 +307,7 @@ public class Player : Humanoid
 
     public float GetMaxCarryWeight()
     {
-        float weight = m_maxCarryWeight;
-        return weight;
+        return m_maxCarryWeight;
     }
 
     public float GetBodyArmor()
@@ -328,7 +327,7 @@ public class Player : Humanoid
         return Heightmap.FindBiome(transform.position);
     }
 
-    // Under a roof: something solid overhead within a few metres.
+    // Under a roof: something solid overhead, up to 30 metres above the head.
     public bool InShelter()
     {
         return Physics.Raycast(transform.position + Vector3.up * 2f, Vector3.up, 30f);

@@ -1,6 +1,6 @@
 // Stand-in for the game's SpawnArea: a spawner object (a nest, a bone pile) that now and then
-// spawns one creature, picked by weight, around itself while a player is near and too few of
-// its creatures are about.
+// spawns one creature, picked by weight, around itself while a player is near and too few
+// creatures are about.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

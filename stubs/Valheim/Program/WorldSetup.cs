@@ -1,5 +1,5 @@
 // Stand-in for the game program: the small world it plays in. A server world (the local player
-// is its admin) on near-flat Meadows ground, the prefabs jobs need (items, pieces, creatures,
+// is its admin) on near-flat Meadows ground, the prefabs the add-on needs (items, pieces, creatures,
 // wild trees, a beehive, a few kit pieces, the trader, the player) in ZNetScene and ObjectDB, a
 // few locations, weathers for EnvMan, English words, and the HUD, map, console and camera objects
 // of a running game.
