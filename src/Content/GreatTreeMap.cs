@@ -927,16 +927,16 @@ namespace CysaRa.Content
             stars.Picture = GlowTexture();
             // A fixed seed gives the same star field on every open, spread over the current view
             // size.
-            var sky2 = new System.Random(1670);
+            var random = new System.Random(1670);
             for (var s = 0; s < 380; s++)
             {
-                var x = ((float)sky2.NextDouble() - 0.5f) * ViewWidth;
-                var y = ((float)sky2.NextDouble() - 0.5f) * ViewHeight;
+                var x = ((float)random.NextDouble() - 0.5f) * ViewWidth;
+                var y = ((float)random.NextDouble() - 0.5f) * ViewHeight;
                 // Star radii run from 0.7 to 2.2 and alpha from 0.18 to 0.58, and about 18% of the
                 // stars are warm gold instead of pale blue.
-                var size = 0.7f + (float)sky2.NextDouble() * 1.5f;
-                var bright = 0.18f + (float)sky2.NextDouble() * 0.40f;
-                var gold = sky2.NextDouble() < 0.18;
+                var size = 0.7f + (float)random.NextDouble() * 1.5f;
+                var bright = 0.18f + (float)random.NextDouble() * 0.40f;
+                var gold = random.NextDouble() < 0.18;
                 stars.Add(new Vector2(x, y), size,
                     gold ? new Color(1f, 0.90f, 0.75f, bright) : new Color(0.80f, 0.88f, 1f, bright));
             }
@@ -1486,10 +1486,10 @@ namespace CysaRa.Content
                 }
 
                 // The rune scales with the start's radius. For example, the default start radius
-                // 46 gives during ≈ 35.9, a font size of 38 and a 71.8 x 71.8 box.
-                var during = Radius[start.Id] * 0.78f;
+                // 46 gives inner ≈ 35.9, a font size of 38 and a 71.8 x 71.8 box.
+                var inner = Radius[start.Id] * 0.78f;
                 var mark = MakeText(_content, RuneOf(region), new Vector2(start.X, start.Y),
-                    Mathf.RoundToInt(during * 1.05f), during * 2f, during * 2f, gui.NorseBold,
+                    Mathf.RoundToInt(inner * 1.05f), inner * 2f, inner * 2f, gui.NorseBold,
                     new Color(0.95f, 0.92f, 0.85f, 0.95f), true);
                 mark.raycastTarget = false;
             }
@@ -1764,15 +1764,15 @@ namespace CysaRa.Content
             _gemRings.Clear();
 
             // The rings around the centre, in the colour of the chosen start's district.
-            var headline = def.Starts.ContainsKey(start) ? def.Starts[start].Region : "";
+            var startRegion = def.Starts.ContainsKey(start) ? def.Starts[start].Region : "";
             // A missing or root start region falls back to the beige default.
-            var kingmark = RegionColour.ContainsKey(headline ?? "")
-                ? RegionColour[headline ?? ""]
+            var startColour = RegionColour.ContainsKey(startRegion ?? "")
+                ? RegionColour[startRegion ?? ""]
                 : new Color(0.84f, 0.8f, 0.71f, 1f);
             // The halo and the three rings around the medallion, in the colour of the chosen
             // start's district, fading outward.
-            _halos.Add(Vector2.zero, 420f, new Color(kingmark.r, kingmark.g, kingmark.b, 0.16f));
-            _rings.Add(Vector2.zero, 156f, Color.Lerp(kingmark, Color.white, 0.1f));
+            _halos.Add(Vector2.zero, 420f, new Color(startColour.r, startColour.g, startColour.b, 0.16f));
+            _rings.Add(Vector2.zero, 156f, Color.Lerp(startColour, Color.white, 0.1f));
             _rings.Add(Vector2.zero, 166f, new Color(0.7f, 0.66f, 0.56f, 0.55f));
             _rings.Add(Vector2.zero, 178f, new Color(0.6f, 0.62f, 0.74f, 0.22f));
 
@@ -1797,23 +1797,23 @@ namespace CysaRa.Content
                 }
 
                 var at = Spots[node.Id];
-                var during = Radius[node.Id] * 0.78f;
+                var inner = Radius[node.Id] * 0.78f;
                 var tint = RegionOf(def, node.Id);
                 // The start only counts as chosen once one has been picked, even if StartId is
                 // already set.
                 var chosen = node.Id == start && GreatTree.StartPicked;
                 // The chosen start fills with its own tint, darkened; the others are mostly the
                 // dark fill colour.
-                _fills.Add(at, during, chosen ? Color.Lerp(tint, Color.black, 0.2f) : Color.Lerp(tint, Fill, 0.7f));
+                _fills.Add(at, inner, chosen ? Color.Lerp(tint, Color.black, 0.2f) : Color.Lerp(tint, Fill, 0.7f));
                 // The chosen start gets brighter rings and halo.
-                _rings.Add(at, during + 4f, chosen ? Color.Lerp(tint, Color.white, 0.3f) : Color.Lerp(tint, Pale, 0.4f));
+                _rings.Add(at, inner + 4f, chosen ? Color.Lerp(tint, Color.white, 0.3f) : Color.Lerp(tint, Pale, 0.4f));
                 // The outer ring and the halo are more opaque for the chosen start.
-                _rings.Add(at, during + 14f, new Color(tint.r, tint.g, tint.b, chosen ? 0.6f : 0.25f));
-                _halos.Add(at, during + 46f, new Color(tint.r, tint.g, tint.b, chosen ? 0.5f : 0.2f));
+                _rings.Add(at, inner + 14f, new Color(tint.r, tint.g, tint.b, chosen ? 0.6f : 0.25f));
+                _halos.Add(at, inner + 46f, new Color(tint.r, tint.g, tint.b, chosen ? 0.5f : 0.2f));
             }
 
             // A dark ink, so the rings and diamonds lift off the chart.
-            var inkOf = new Color(0.04f, 0.05f, 0.085f, 1f);
+            var ink = new Color(0.04f, 0.05f, 0.085f, 1f);
             foreach (var node in def.Nodes)
             {
                 var at = Spots[node.Id];
@@ -1823,37 +1823,37 @@ namespace CysaRa.Content
                 var key = node.Kind == "keystone";
                 var notable = node.Kind == "notable";
 
-                // face colours the visible mark, ring the dark body behind it, and halo, if any, a
-                // glow under it. Only owned and open towns get a halo.
-                Color face, ring;
+                // face colours the visible mark, bodyColour the dark body behind it, and halo, if
+                // any, a glow under it. Only owned and open towns get a halo.
+                Color face, bodyColour;
                 var halo = Color.clear;
                 switch (state)
                 {
                     case GreatTree.Spot.Owned:
                         face = Color.Lerp(tint, Color.white, 0.55f);
-                        ring = Color.Lerp(tint, Color.white, 0.15f);
+                        bodyColour = Color.Lerp(tint, Color.white, 0.15f);
                         halo = new Color(tint.r, tint.g, tint.b, 0.55f);
                         break;
                     case GreatTree.Spot.Open:
                         face = new Color(0.95f, 0.8f, 0.5f, 1f);
-                        ring = Color.Lerp(inkOf, tint, 0.35f);
+                        bodyColour = Color.Lerp(ink, tint, 0.35f);
                         halo = new Color(0.95f, 0.8f, 0.5f, 0.22f);
                         break;
                     case GreatTree.Spot.Short:
                         face = Color.Lerp(Pale, Bronze, 0.5f);
-                        ring = Color.Lerp(inkOf, tint, 0.2f);
+                        bodyColour = Color.Lerp(ink, tint, 0.2f);
                         break;
                     case GreatTree.Spot.Off:
                     case GreatTree.Spot.OffOwned:
                         face = DeadRed;
-                        ring = Color.Lerp(inkOf, DeadRed, 0.3f);
+                        bodyColour = Color.Lerp(ink, DeadRed, 0.3f);
                         break;
                     default:
                         // Locked and any other states are pale with a trace of the district
                         // colour. Notables and keystones are more opaque than small towns.
                         face = Color.Lerp(Pale, tint, notable || key ? 0.2f : 0.32f);
                         face.a = notable || key ? 0.95f : 0.66f;
-                        ring = notable || key ? Color.Lerp(inkOf, tint, 0.10f) : Color.Lerp(inkOf, face, 0.42f);
+                        bodyColour = notable || key ? Color.Lerp(ink, tint, 0.10f) : Color.Lerp(ink, face, 0.42f);
                         break;
                 }
 
@@ -1862,7 +1862,7 @@ namespace CysaRa.Content
                 if (key)
                 {
                     var size = 21f * ease;
-                    _gems.Add(at, size, ring);
+                    _gems.Add(at, size, bodyColour);
                     // The collar, then the keystone's own tint inside it.
                     _gemRings.Add(at, size + 6f * ease, face);
                     _gemRings.Add(at, size - 5f * ease, new Color(face.r, face.g, face.b, face.a * 0.7f));
@@ -1875,7 +1875,7 @@ namespace CysaRa.Content
                 {
                     // Notables are a filled disc with a face ring 3.5 units outside it.
                     var size = 12.5f * ease;
-                    _fills.Add(at, size, ring);
+                    _fills.Add(at, size, bodyColour);
                     _rings.Add(at, size + 3.5f * ease, face);
                     if (halo.a > 0f)
                     {
@@ -1888,7 +1888,7 @@ namespace CysaRa.Content
                     var size = (state == GreatTree.Spot.Owned ? 5.6f : 4.4f) * scale;
                     // Small towns are a dark disc with a face ring 2.8 units outside, scaled by
                     // the full step.
-                    _fills.Add(at, size, ring);
+                    _fills.Add(at, size, bodyColour);
                     _rings.Add(at, size + 2.8f * scale, face);
                     if (halo.a > 0f)
                     {
@@ -3016,11 +3016,11 @@ namespace CysaRa.Content
 
             // The right column keeps its place on a wide window and yields to the
             // points line when there is less room, instead of reading over it.
-            var buttons = Mathf.Clamp(ViewWidth * 0.18f, 180f, 300f);
+            var searchWidth = Mathf.Clamp(ViewWidth * 0.18f, 180f, 300f);
             var leftAt = left + 24f + 280f;
             // For example, at 1920 wide the right column is clamp(345.6, 180, 300) = 300, leftAt
             // is -656, and the points line gets 960 - 152 - 300 + 656 = 1164 pixels.
-            var width = Mathf.Max(200f, right - 152f - buttons - leftAt);
+            var width = Mathf.Max(200f, right - 152f - searchWidth - leftAt);
             var line = MakeText(bar, summary, new Vector2(leftAt + width * 0.5f, top - 19f), 17, width, 26f,
                 gui.AveriaSerifBold, pale, false);
             line.alignment = TextAnchor.MiddleLeft;
@@ -3066,8 +3066,8 @@ namespace CysaRa.Content
             if (_search == null)
             {
                 var box = gui.CreateInputField(bar, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f),
-                    new Vector2(right - 152f - buttons * 0.5f, top - HeaderHeight * 0.5f), InputField.ContentType.Standard,
-                    Loc.T("tpoe_ui_search"), 16, buttons, 34f);
+                    new Vector2(right - 152f - searchWidth * 0.5f, top - HeaderHeight * 0.5f), InputField.ContentType.Standard,
+                    Loc.T("tpoe_ui_search"), 16, searchWidth, 34f);
                 var input = box.GetComponent<Image>();
                 if (input != null)
                 {
@@ -3089,7 +3089,7 @@ namespace CysaRa.Content
                 }
 
                 // The hit count sits just under the header, centred under the search box.
-                _hitsText = MakeText(bar, "", new Vector2(right - 152f - buttons * 0.5f, top - HeaderHeight - 14f), 13, 300f, 20f,
+                _hitsText = MakeText(bar, "", new Vector2(right - 152f - searchWidth * 0.5f, top - HeaderHeight - 14f), 13, 300f, 20f,
                     gui.AveriaSerif, pale, true);
             }
 
@@ -3098,8 +3098,8 @@ namespace CysaRa.Content
             if (_search != null)
             {
                 var rect = (RectTransform)_search.transform;
-                rect.sizeDelta = new Vector2(buttons, 34f);
-                rect.anchoredPosition = new Vector2(right - 152f - buttons * 0.5f, top - HeaderHeight * 0.5f);
+                rect.sizeDelta = new Vector2(searchWidth, 34f);
+                rect.anchoredPosition = new Vector2(right - 152f - searchWidth * 0.5f, top - HeaderHeight * 0.5f);
                 rect.name = "Search";
                 HeaderParts.Add(rect);
             }
@@ -3110,11 +3110,11 @@ namespace CysaRa.Content
             var bottom = FooterHeight * 0.5f - top;
             // The count covers reset, copy and paste, plus switch when allowed, follow and clear
             // when a plan is loaded, and the two buttons at the right.
-            var rows = 3 + (AdminPanel.TreeSwitchAllowed ? 1 : 0) + (GreatTree.Plan.Count > 0 ? 2 : 0) + 2;
+            var buttonCount = 3 + (AdminPanel.TreeSwitchAllowed ? 1 : 0) + (GreatTree.Plan.Count > 0 ? 2 : 0) + 2;
             // All footer buttons share one width, kept between 90 and 205. For example, 1920 wide
             // with 5 buttons gives (1860 - 24) / 5 = 367, capped to 205; 1280 wide with 8 gives
             // (1220 - 48) / 8 = 146.5.
-            var buttonWidth = Mathf.Clamp((ViewWidth - 40f - 20f - 8f * (rows - 2)) / rows, 90f, 205f);
+            var buttonWidth = Mathf.Clamp((ViewWidth - 40f - 20f - 8f * (buttonCount - 2)) / buttonCount, 90f, 205f);
             var step = buttonWidth + 8f;
             var x = left + 20f + buttonWidth * 0.5f;
 
@@ -3174,10 +3174,10 @@ namespace CysaRa.Content
             }
 
             // Sources and Home are laid out from the right edge leftward, one step apart.
-            var right2 = right - 20f - buttonWidth * 0.5f;
-            FooterButton(bar, Loc.T("t21_ui_sources"), new Vector2(right2, bottom), buttonWidth,
+            var rightX = right - 20f - buttonWidth * 0.5f;
+            FooterButton(bar, Loc.T("t21_ui_sources"), new Vector2(rightX, bottom), buttonWidth,
                 delegate { _sources = !_sources; _selected = _sources ? "" : _selected; Detail(); });
-            FooterButton(bar, Loc.T("tpoe_ui_home"), new Vector2(right2 - step, bottom), buttonWidth,
+            FooterButton(bar, Loc.T("tpoe_ui_home"), new Vector2(rightX - step, bottom), buttonWidth,
                 delegate { Home(false); });
 
             // A plate behind the shortcut line, so it stays legible over the field.
@@ -3460,9 +3460,9 @@ namespace CysaRa.Content
 
             if (isStart)
             {
-                var region = def.Starts[_selected];
-                var where = def.RegionDef(region.Region);
-                name = GreatTree.Text(where != null ? where.Name : null, region.Region);
+                var start = def.Starts[_selected];
+                var where = def.RegionDef(start.Region);
+                name = GreatTree.Text(where != null ? where.Name : null, start.Region);
                 gloss = GreatTree.Text(where != null ? where.Gloss : null, "");
                 MakeText(_detail.transform, name, new Vector2(-14f, cursorY), 24, width - 60f, 32f,
                     gui.AveriaSerifBold, gui.ValheimOrange, true);
@@ -3473,24 +3473,24 @@ namespace CysaRa.Content
                 MakeText(_detail.transform, GreatTree.Text(where != null ? where.Blurb : null, ""), new Vector2(0f, cursorY), 15,
                     width - 30f, 100f, gui.AveriaSerif, gui.ValheimBeige, true);
                 cursorY -= 90f;
-                MakeText(_detail.transform, StartStatus(region.Id), new Vector2(0f, cursorY), 14, width - 30f, 60f,
+                MakeText(_detail.transform, StartStatus(start.Id), new Vector2(0f, cursorY), 14, width - 30f, 60f,
                     gui.AveriaSerif, new Color(0.9f, 0.84f, 0.7f, 1f), true);
 
                 // Same held test as StartStatus. The button is hidden only for a start that is
                 // current and was actually picked.
-                var here = region.Id == GreatTree.StartId && (GreatTree.StartPicked || region.Id == def.Root);
+                var here = start.Id == GreatTree.StartId && (GreatTree.StartPicked || start.Id == def.Root);
                 if (!here || !GreatTree.StartPicked)
                 {
                     var price = GreatTree.MoveStartPrice();
                     // With nothing held, one press starts here. Otherwise the button shows the
                     // move price or free, and the confirm text once armed for this start.
                     var chooser = GreatTree.Held.Count == 0 ? Loc.T("tpoe_ui_start_here") :
-                        _moveArmed == region.Id ? Loc.T("t21_ui_reset_sure") :
+                        _moveArmed == start.Id ? Loc.T("t21_ui_reset_sure") :
                         price > 0 ? Loc.T("tpoe_ui_move_here", price.ToString(CultureInfo.InvariantCulture)) : Loc.T("tpoe_ui_move_here_free");
                     // Region and id are copied into locals, so the button's delegate keeps this
                     // card's start.
-                    var startRegion = region.Region;
-                    var startTown = region.Id;
+                    var startRegion = start.Region;
+                    var startTown = start.Id;
                     Button(_detail.transform, chooser, new Vector2(0f, -height * 0.5f + 40f), 300f, delegate
                     {
                         // One press is enough before anything is held. Afterwards the

@@ -24,7 +24,7 @@ namespace CysaRa.Content
         /// </summary>
         public readonly List<string> Nodes = new List<string>();
 
-        /// <summary>When each badge was taken, in ticks.</summary>
+        /// <summary>When each town was taken, in ticks.</summary>
         public readonly Dictionary<string, long> TakenAt = new Dictionary<string, long>(StringComparer.Ordinal);
 
         /// <summary>Deeds counted per key.</summary>
@@ -34,10 +34,10 @@ namespace CysaRa.Content
         public readonly HashSet<string> MidgardBosses = new HashSet<string>(StringComparer.Ordinal);
         public int Resets;
 
-        /// <summary>When the freebie last reset, in ticks.</summary>
+        /// <summary>When the build was last reset, free or paid, in ticks.</summary>
         public long ResetAt;
 
-        /// <summary>The badges of the build before a respec, and what you started at.</summary>
+        /// <summary>The towns of the build before a respec, and what you started at.</summary>
         public readonly List<string> OldBuild = new List<string>();
         public string Start = "";
         public int Migrated;

@@ -263,9 +263,9 @@ namespace CysaRa.Content
                     List<object> nodes = raw as List<object>;
                     if (nodes != null)
                     {
-                        foreach (object item2 in nodes)
+                        foreach (object node in nodes)
                         {
-                            string s = Clip(item2 as string, MaxIdLength);
+                            string s = Clip(node as string, MaxIdLength);
                             // Same cleanup as old_build: entries are clipped, with no empties or
                             // repeats, and order is kept.
                             if (s.Length > 0 && !record.Nodes.Contains(s))
@@ -305,9 +305,9 @@ namespace CysaRa.Content
                     List<object> bosses = raw as List<object>;
                     if (bosses != null)
                     {
-                        foreach (object item3 in bosses)
+                        foreach (object boss in bosses)
                         {
-                            string key = item3 as string;
+                            string key = boss as string;
                             // Non-string or empty entries are dropped; the set removes repeats.
                             if (key != null && key.Length > 0)
                             {

@@ -145,9 +145,8 @@ namespace CysaRa.Content
                     after.Add(item);
                     continue;
                 }
-                int 
-                    afterOne = Patches.GatheringPatches.Scale(1, factor);
-                for (int i = 0; i < afterOne; i++)
+                int copies = Patches.GatheringPatches.Scale(1, factor);
+                for (int i = 0; i < copies; i++)
                 {
                     after.Add(item);
                 }
