@@ -360,8 +360,8 @@ namespace CysaRa.Content
                 // eight metres, farther than the six metres used for fire areas and pieces.
                 if (delta.sqrMagnitude <= 64.799995f) { at = player.transform.position; return true; }
             }
-            var feast = EffectArea.IsPointInsideArea(origin, EffectArea.Type.Fire, 6f);
-            if (feast != null) { at = feast.transform.position; return true; }
+            var fire = EffectArea.IsPointInsideArea(origin, EffectArea.Type.Fire, ShyReach);
+            if (fire != null) { at = fire.transform.position; return true; }
             // Walking backwards means RemoveAt on a destroyed piece does not skip the next entry.
             for (var i = Lanterns.Count - 1; i >= 0; i--)
             {
@@ -370,7 +370,7 @@ namespace CysaRa.Content
                 var delta = piece.transform.position - origin;
                 // Distance is checked before Lit, because Lit searches all the children of the
                 // piece.
-                if (delta.sqrMagnitude > 36f || !Lit(piece)) continue;
+                if (delta.sqrMagnitude > ShyReach * ShyReach || !Lit(piece)) continue;
                 at = piece.transform.position;
                 return true;
             }
@@ -384,7 +384,7 @@ namespace CysaRa.Content
             // Only one strike is remembered; a new strike replaces the spot and restarts the
             // eight-second window.
             _panicAt = at;
-            _panicUntil = Time.time + 8f;
+            _panicUntil = Time.time + PanicHold;
         }
 
         /// <summary>
@@ -426,9 +426,9 @@ namespace CysaRa.Content
         {
             // GetOrCreateValue makes a fresh Scare on first use, and its Wild of -1 forces exactly
             // one real check.
-            var hit = Scares.GetOrCreateValue(ai);
-            if (hit.Wild < 0) hit.Wild = Wild(body) ? 1 : 0;
-            return hit.Wild == 1;
+            var scare = Scares.GetOrCreateValue(ai);
+            if (scare.Wild < 0) scare.Wild = Wild(body) ? 1 : 0;
+            return scare.Wild == 1;
         }
 
         /// <summary>Decides what, if anything, this creature is afraid of now: a light for a spirit, a recent strike for wildlife.</summary>
@@ -445,7 +445,7 @@ namespace CysaRa.Content
             // Example: a deer 30 metres from the strike gives a squared distance of 900, within
             // 2025, so it flees from the strike spot until the shared panic window ends; at 50
             // metres (2500) it stays calm.
-            if (Flag(Thunder) && IsWild(ai, body) && now < _panicUntil && (body.transform.position - _panicAt).sqrMagnitude <= 45f * 45f) { scare.From = _panicAt; scare.Until = _panicUntil; }
+            if (Flag(Thunder) && IsWild(ai, body) && now < _panicUntil && (body.transform.position - _panicAt).sqrMagnitude <= StrikeReach * StrikeReach) { scare.From = _panicAt; scare.Until = _panicUntil; }
         }
 
         /// <summary>One step of a run. With DryFeet on, wildlife picks a new flee target up to four times while the chosen one is in water.</summary>

@@ -242,7 +242,7 @@ namespace CysaRa.Content
             }
             Piece piece = thing.GetComponent<Piece>();
             WearNTear wear = thing.GetComponent<WearNTear>();
-            Destructible stone = thing.GetComponent<Destructible>();
+            Destructible destructible = thing.GetComponent<Destructible>();
             if (wear != null)
             {
                 // The creator id is set to 1 for the removal and put back in finally, so the piece
@@ -266,9 +266,9 @@ namespace CysaRa.Content
                     }
                 }
             }
-            else if (stone != null)
+            else if (destructible != null)
             {
-                stone.DestroyNow();
+                destructible.DestroyNow();
             }
             else
             {

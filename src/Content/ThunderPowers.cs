@@ -141,11 +141,11 @@ namespace CysaRa.Content
                 if (clone == null) return false;
                 // The same source-or-new Aoe choice as the thunderclap.
                 Aoe area = clone.GetComponent<Aoe>() ?? clone.AddComponent<Aoe>();
-                TimedDestruction died = clone.GetComponent<TimedDestruction>();
+                TimedDestruction timer = clone.GetComponent<TimedDestruction>();
                 // The clone's own timed destruction could remove it before the ring ends, so a
                 // timeout shorter than Life is raised to Life plus 1 s; timeout 2 with Life 6
                 // becomes 7.
-                if (died != null && died.m_timeout < Life) died.m_timeout = Life + 1f;
+                if (timer != null && timer.m_timeout < Life) timer.m_timeout = Life + 1f;
                 area.m_name = prefab;
                 area.m_useAttackSettings = false;
                 area.m_damage = new HitData.DamageTypes();

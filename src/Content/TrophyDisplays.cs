@@ -159,8 +159,7 @@ namespace CysaRa.Content
             {
                 return;
             }
-            Quaternion turn = Quaternion.Euler(0f, Front + 180f, 0f);
-            _canvas.transform.localRotation = turn;
+            _canvas.transform.localRotation = Quaternion.Euler(0f, Front + 180f, 0f);
             // Pushed 0.004 along the facing direction so the text sits just in front of the plate
             // surface.
             _canvas.transform.localPosition = plate + Quaternion.Euler(0f, Front, 0f) * new UnityEngine.Vector3(0f, 0f, 0.004f);

@@ -145,7 +145,7 @@ namespace CysaRa.Content
         // --- the tools ---
 
         /// <summary>
-        /// Where count, find, remove and fix look: a radius around a point, or one zone.
+        /// Where count, remove, reset and fix look: a radius around a point, or one zone.
         /// </summary>
         private struct Area
         {
