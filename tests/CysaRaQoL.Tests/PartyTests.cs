@@ -45,7 +45,7 @@ public class PartyReader : BepInEx.BaseUnityPlugin
 
             // The server turns Parties on; its host, far away, invites this player, who accepts: the host,
             // who has left, answers with no party; the next time it takes him, then says where it is.
-            ZPackage settings = PartiesOn(), invite = HostInvites();
+            ZPackage invite = HostInvites();
             var none = new ZPackage();
             none.Write(0L);
             none.Write(0);
@@ -57,7 +57,7 @@ public class PartyReader : BepInEx.BaseUnityPlugin
             var where = new ZPackage();
             Mate(where, 777L, "Host", 900f);
             string invited = "fromserver CysaRaQoL_PartyInvite " + invite.GetBase64();
-            run.Play("join", "fromserver CysaRaQoL_Settings " + settings.GetBase64(), invited, "party accept",
+            run.Play("join", "fromserver CysaRaQoL_Settings " + PartiesOn, invited, "party accept",
                 "fromserver CysaRaQoL_Party " + none.GetBase64(), "party", invited, "party accept",
                 "fromserver CysaRaQoL_Party " + roster.GetBase64(), "wait 1", "fromserver CysaRaQoL_PartyWhere " + where.GetBase64(), "wait 1");
             Assert.Contains("[Center] Host invites you to a party. Type party accept to join it.", run.Output);
@@ -101,22 +101,14 @@ public class PartyReader : BepInEx.BaseUnityPlugin
         public void AnInvitationFromAGameThatLeftTheSessionJoinsNoParty()
         {
             // The host invites, restarts as game 2, and this game joins it.
-            GameRun run = GameRun.Start("", "join", "fromserver CysaRaQoL_Settings " + PartiesOn().GetBase64(),
+            GameRun run = GameRun.Start("", "join", "fromserver CysaRaQoL_Settings " + PartiesOn,
                 "fromserver CysaRaQoL_PartyInvite " + HostInvites().GetBase64(), "join 2", "party accept", "party accept", "party");
             Assert.Contains("There is no party to join.\nNobody has invited you to a party.\nYou are not in a party.", run.Output.Replace("\r", ""));
             Assert.DoesNotContain("CysaRaQoL_PartyAnswer", run.Output);
         }
 
         // The server's settings, Parties on.
-        static ZPackage PartiesOn()
-        {
-            var settings = new ZPackage();
-            settings.Write(true);
-            settings.Write(1);
-            settings.Write("6 - World/Parties");
-            settings.Write("true");
-            return settings;
-        }
+        static readonly string PartiesOn = StartTests.ServerPackage("6 - World/Parties", "true");
 
         // The host, on the server's peer, invites this player to its party.
         static ZPackage HostInvites()
