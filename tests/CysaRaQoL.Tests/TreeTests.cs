@@ -158,9 +158,7 @@ namespace CysaRa.Tests
             Vector2 town = Chart().anchoredPosition + spots["might3"] * Chart().localScale.x;
             EngineLoop.SetMouse(new Vector3(town.x + Screen.width * 0.5f, town.y + Screen.height * 0.5f, 0f));
             Frames(1);
-            EngineLoop.SetKey(KeyCode.Mouse1, true);
-            Frames(1);
-            EngineLoop.SetKey(KeyCode.Mouse1, false);
+            Press(KeyCode.Mouse1, 1);
             Assert.Equal(new[] { "might1", "might2" }, GreatTree.Held);
 
             GreatTree.SendReset();
