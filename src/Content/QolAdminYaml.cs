@@ -43,9 +43,14 @@ namespace CysaRa.Content
 
             int at = 0;
             Node root = new Node { Map = new Dictionary<string, Node>(StringComparer.OrdinalIgnoreCase) };
-            // The root indent comes from the first row, so a uniformly indented document still
-            // parses; with no rows the result is an empty map.
-            if (rows.Count > 0) root = Block(rows, ref at, rows[0].Indent, problems);
+            // The root indent is the smallest one, so a uniformly indented document still parses
+            // and a first row set deeper than the rest is reported rather than ending the root;
+            // with no rows the result is an empty map.
+            int least = int.MaxValue;
+            foreach (Row row in rows) least = Math.Min(least, row.Indent);
+            if (rows.Count > 0) root = Block(rows, ref at, least, problems);
+            // Rows a root list stops before are reported, not dropped without a word.
+            for (; at < rows.Count; at++) problems?.Add("line " + rows[at].Line + ": the spacing is wrong here");
             return root;
         }
 
@@ -71,7 +76,9 @@ namespace CysaRa.Content
                             ? Block(rows, ref at, rows[at].Indent, problems)
                             : new Node { Value = "", Line = row.Line });
                     }
-                    else if (inline.IndexOf(':') < 0)
+                    // Only a colon followed by a space or ending the item starts a mapping, so
+                    // "- 10:30" stays a scalar.
+                    else if (inline.IndexOf(": ", StringComparison.Ordinal) < 0 && !inline.EndsWith(":", StringComparison.Ordinal))
                     {
                         node.List.Add(new Node { Value = Clean(inline), Line = row.Line });
                         at++;

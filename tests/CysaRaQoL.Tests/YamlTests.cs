@@ -17,5 +17,19 @@ namespace CysaRa.Tests
             Assert.Equal(0.5f, boar.Get("drops").List[0].Number("chance", 0f));
             Assert.Equal(new[] { "line 6: not a pair" }, problems);
         }
+
+        [Fact]
+        public void ReadsRowsAfterAnIndentedFirstRowAndColonsInListItems()
+        {
+            var problems = new List<string>();
+            var root = QolAdminYaml.Parse("  Boar:\n    max: 3\nNeck:\n  times:\n    - 10:30\n    - at:\n", problems);
+            Assert.Equal(new[] { "line 1: the spacing is wrong here", "line 2: the spacing is wrong here" }, problems);
+            Assert.Equal("10:30", root.Get("neck").Get("times").List[0].Value);
+            Assert.Equal("", root.Get("neck").Get("times").List[1].Text("at"));
+
+            problems.Clear();
+            QolAdminYaml.Parse("- a\nBoar: 1\n", problems);
+            Assert.Equal(new[] { "line 2: the spacing is wrong here" }, problems);
+        }
     }
 }
